@@ -1,0 +1,12 @@
+namespace ReceivedKeyProcessorApp.Core.Models;
+
+/// <summary>
+/// Values are numbered from zero in order, so adding members in the middle changes stored or
+/// compared numbers.
+/// </summary>
+public enum TasksEnum
+{
+    eReceiveKey,
+    eGetVersion,
+    eReadFdusFromFile
+}

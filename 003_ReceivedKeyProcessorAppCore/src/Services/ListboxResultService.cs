@@ -1,0 +1,9 @@
+namespace ReceivedKeyProcessorApp.Core.Services
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class ListboxResultService
+    {
+    }
+}

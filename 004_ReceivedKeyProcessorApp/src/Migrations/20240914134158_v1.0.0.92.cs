@@ -1,0 +1,9 @@
+#nullable disable
+
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#pragma warning disable CA1814 // Prefer jagged arrays over multidimensional
+
+namespace ReceivedKeyProcessorApp.Migrations
+{
+}
