@@ -1,5 +1,3 @@
-using ReceivedKeyProcessorApp.Domain.Enums;
-using ReceivedKeyProcessorApp.Domain.Json;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

@@ -30,7 +30,7 @@ namespace ReceivedKeyProcessorApp.Domain.Models
         public int? TRITransactionNumber { get; set; }
 
         [Column("KeySetName")]
-        public string KeySetName { get; set; }
+        public string? KeySetName { get; set; }
 
         /// <summary>
         /// Copies every scalar, KeyId included, but gives a new empty ShortTitle list, so the copy

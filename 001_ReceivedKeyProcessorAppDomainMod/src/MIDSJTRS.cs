@@ -1,4 +1,3 @@
-using ReceivedKeyProcessorApp.Domain.Json;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json.Serialization;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using ReceivedKeyProcessorApp.Domain.Json;
 using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

@@ -6,7 +6,10 @@ namespace ReceivedKeyProcessorApp.Core.Models;
 /// </summary>
 public enum TasksEnum
 {
-    eReceiveKey,
-    eGetVersion,
-    eReadFdusFromFile
+    ReceiveKey,
+    GetVersion,
+    ReadFdusFromFile,
+    ReceiveKeyFromEKM,
+    TEST_RECEIVE,
+    TEST_WAKEUP
 }

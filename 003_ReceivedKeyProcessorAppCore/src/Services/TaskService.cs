@@ -14,11 +14,11 @@ namespace ReceivedKeyProcessorApp.Core.Services
         public List<ITaskItem> GetTasks()
         {
             List<ITaskItem> tasks = new();
-            TaskItem temp = new() { Name = "Receive Key", Id = TasksEnum.eReceiveKey, Alias = "receivekey"};
+            TaskItem temp = new() { Name = "Receive Key", Id = TasksEnum.ReceiveKey, Alias = "receivekey"};
             tasks.Add(temp);
-            temp = new() { Name = "Read FDUs From File", Id = TasksEnum.eReadFdusFromFile, Alias = "readfdusfromfile"};
+            temp = new() { Name = "Read FDUs From File", Id = TasksEnum.ReadFdusFromFile, Alias = "readfdusfromfile"};
             tasks.Add(temp);
-            temp = new() { Name = "Get Version", Id = TasksEnum.eGetVersion, Alias = "getversion"};
+            temp = new() { Name = "Get Version", Id = TasksEnum.GetVersion, Alias = "getversion"};
             tasks.Add(temp);
 
             return tasks;

@@ -3,7 +3,7 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Xml.Serialization;
 
-namespace ReceivedKeyProcessorApp.Core.Models;
+namespace ReceivedKeyProcessorApp.Domain.Models;
 
 /// <summary>
 /// Short title with its editions, material type and an optional link to a Key.
@@ -28,6 +28,8 @@ public class ShortTitle
 
     [XmlAttribute(AttributeName = "MaterialType")]
     public int MaterialType { get; set; }
+
+    public virtual MaterialType MaterialTypeNavigation { get; set; }
 
     [XmlElement(ElementName = "KMID")]
     public virtual KMID KMID { get; set; }
