@@ -541,9 +541,14 @@ namespace ReceivedKeyProcessorApp
             
             OneSegmentOnly,
             
+            /// <summary>Keys may only be loaded into IFF location A and no other (IFFx rule).</summary>
             OneSegmentAndLocation,
             
+            /// <summary>Only one location may hold keys across the whole ECU.</summary>
             OneLocationOnly,
+
+            /// <summary>No restriction beyond one key per location.</summary>
+            None = Unrestricted,
         }
         
         /// <summary>

@@ -39,13 +39,13 @@ public class ToastNotificationActivationHandler : IActivationHandler
     public async Task HandleAsync()
     {
         // Acts only when a shell window is already open; otherwise nothing is changed.
-        if (Application.Current.Windows.OfType<IShellWindow>().Count() != 0)
+        if (System.Windows.Application.Current.Windows.OfType<IShellWindow>().Count() != 0)
         {
-            Application.Current.MainWindow.Activate();
+            System.Windows.Application.Current.MainWindow.Activate();
             // Activate alone does not un-minimise the window, so its state is restored to Normal
             // explicitly.
-            if (Application.Current.MainWindow.WindowState == WindowState.Minimized)
-                Application.Current.MainWindow.WindowState = WindowState.Normal;
+            if (System.Windows.Application.Current.MainWindow.WindowState == WindowState.Minimized)
+                System.Windows.Application.Current.MainWindow.WindowState = WindowState.Normal;
         }
 
         // No asynchronous work happens; this just satisfies the async interface.

@@ -31,7 +31,7 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
                 || row.TemplateId == null)
                 return;
 
-            var app = (App)Application.Current;
+            var app = (App)System.Windows.Application.Current;
             // The general editor and the service are resolved before the template kind is known,
             // so a missing service ends the click even for TR templates.
             var editorViewModel = app.GetService<MIDSJTRSTagTemplateEditorViewModel>();

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.EntityFrameworkCore;
 using ReceivedKeyProcessorApp.Application;
-using ReceivedKeyProcessorApp.Application.Models;
 using ReceivedKeyProcessorApp.Domain.Models;
 using ReceivedKeyProcessorApp.Infrastructure.Data;
 using ReceivedKeyProcessorApp.Models;

@@ -1,19 +1,6 @@
 namespace ReceivedKeyProcessorApp.Services;
 
 /// <summary>
-/// ECU load restriction (TB 1066: Allowable combinations of equipment and key).
-/// </summary>
-public enum EcuRestriction
-{
-    /// <summary>No restriction beyond one key per location.</summary>
-    None,
-    /// <summary>Only one location may hold keys across the whole ECU.</summary>
-    OneLocationOnly,
-    /// <summary>Keys may only be loaded into IFF location A and no other (IFFx rule).</summary>
-    OneSegmentAndLocation,
-}
-
-/// <summary>
 /// Named ECU key locations per TB 1066. Pattern locations (e.g. "IFFx") represent
 /// a family of equipment locations (IFF1, IFF2, ...) that accept the same key type
 /// under a per-location restriction.

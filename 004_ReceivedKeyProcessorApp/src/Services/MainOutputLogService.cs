@@ -12,7 +12,7 @@ namespace ReceivedKeyProcessorApp.Services
 
         public void Add(string line)
         {
-            // Application.Current is null outside a running WPF application, and then the line is
+            // System.Windows.Application.Current is null outside a running WPF application, and then the line is
             // added directly on the calling thread.
             var dispatcher = System.Windows.Application.Current?.Dispatcher;
             if (dispatcher != null && !dispatcher.CheckAccess())

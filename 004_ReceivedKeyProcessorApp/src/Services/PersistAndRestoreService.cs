@@ -44,7 +44,7 @@ public class PersistAndRestoreService : IPersistAndRestoreService
             var folderPath = Path.Combine(_localAppData, _appConfig.ConfigurationsFolder);
             var fileName = _appConfig.AppPropertiesFileName;
 
-            // Application.Current.Properties holds the values restored at startup, so this writes
+            // System.Windows.Application.Current.Properties holds the values restored at startup, so this writes
             // them back to the per-user file under LocalApplicationData.
             _fileService.Save(folderPath, fileName, System.Windows.Application.Current.Properties);
         }

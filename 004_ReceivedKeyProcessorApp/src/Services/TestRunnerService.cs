@@ -4,7 +4,6 @@ using ReceivedKeyProcessorApp.Tests;
 using ReceivedKeyProcessorApp.Services;
 using ReceivedKeyProcessorApp.Contracts.Services;
 using ReceivedKeyProcessorApp.Models;
-using ReceivedKeyProcessorApp.Core.Database;
 using Microsoft.EntityFrameworkCore;
 
 namespace ReceivedKeyProcessorApp.Services;

@@ -67,7 +67,7 @@ public class ThemeService : IThemeService
             UpdateWindowThemes(theme, accent);
             
             // Apply custom theme resources
-            var resources = Application.Current.Resources;
+            var resources = System.Windows.Application.Current.Resources;
             // Each step below catches its own exceptions, so a failed step logs a message and the
             // following steps still run.
             if (resources != null)
@@ -93,7 +93,7 @@ public class ThemeService : IThemeService
     {
         try
         {
-            var resources = Application.Current.Resources;
+            var resources = System.Windows.Application.Current.Resources;
             // Without an application resource dictionary no MahApps theme is swapped in at all.
             if (resources == null) return;
 
@@ -168,9 +168,9 @@ public class ThemeService : IThemeService
                 _ => "#0078D4"
             };
 
-            // Application.Current.Windows returns a snapshot of the open windows, so windows
+            // System.Windows.Application.Current.Windows returns a snapshot of the open windows, so windows
             // opened later are not themed by this loop.
-            foreach (Window window in Application.Current.Windows)
+            foreach (Window window in System.Windows.Application.Current.Windows)
             {
                 if (window != null)
                 {

@@ -15,8 +15,6 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Options;
 using Microsoft.Win32;
 using ReceivedKeyProcessorApp.Application.Contracts.Services;
-using ReceivedKeyProcessorApp.Config;
-using ReceivedKeyProcessorApp.Contracts.Security;
 using ReceivedKeyProcessorApp.Contracts.Services;
 using ReceivedKeyProcessorApp.Core.Contracts;
 using ReceivedKeyProcessorApp.Core.Models;
@@ -46,7 +44,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
   {
     try
     {
-      Application.Current.Dispatcher.BeginInvoke(() =>
+      System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
       {
         AddListboxResult("DEBUG: Worker_DoWork started");
       });
@@ -62,7 +60,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
 
       if (continuousReceive)
       {
-        Application.Current.Dispatcher.BeginInvoke(() =>
+        System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
         {
           AddListboxResult($"Continuous receive enabled; keeps listening across disconnects and per-key EOTs, ends after {rxSessionTimeoutSeconds} s of inactivity. Press Cancel to abort.");
         });
@@ -107,7 +105,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
 					// Safety net: 10 minutes elapsed without the completion banner.
 					// Force-reenable so the user is never deadlocked, and surface the timeout so
 					// the operator knows to investigate rather than importing an incomplete output file.
-					Application.Current.Dispatcher.BeginInvoke(() =>
+					System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
 					{
 						AddListboxResult("ERROR: EKMS2 did not report completion within the timeout; proceeding may import incomplete output.");
 					});
@@ -141,7 +139,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
       string argumentString = string.Empty;
 
       // Add initial logging
-      Application.Current.Dispatcher.BeginInvoke(() =>
+      System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
       {
         AddListboxResult("DEBUG: BuildArgumentList started");
       });
@@ -150,7 +148,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
       // logged and a warning is shown.
       if (SelectedTask == null)
       {
- 					Application.Current.Dispatcher.BeginInvoke(() =>
+ 					System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
  					{
 						AddListboxResult("ERROR: SelectedTask is null");
 					});
@@ -160,7 +158,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
 
       if (SelectedTask.Name == null)
       {
- 					Application.Current.Dispatcher.BeginInvoke(() =>
+ 					System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
 						{
 							AddListboxResult("ERROR: SelectedTask.Name is null");
 						});
@@ -180,7 +178,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
 
       if (SelectedProtocol == null)
       {
-				Application.Current.Dispatcher.BeginInvoke(() =>
+				System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
 				{
 					AddListboxResult("ERROR: SelectedProtocol is null");
 				});
@@ -190,7 +188,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
 
       if (SelectedProtocol.Name == null)
       {
-				Application.Current.Dispatcher.BeginInvoke(() =>
+				System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
 				{
 					AddListboxResult("ERROR: SelectedProtocol.Name is null");
 				});
@@ -240,7 +238,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
       }
 
       // Debug: Check BaudRate
-      Application.Current.Dispatcher.BeginInvoke(() =>
+      System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
       {
         AddListboxResult($"DEBUG: Checking BaudRate - SelectedBaudRate null: {this.SelectedBaudRate == null}, BaudRate null: {this.BaudRate == null}, BaudRate.Count: {this.BaudRate?.Count ?? 0}");
       });
@@ -251,7 +249,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
         // This call has a side effect: an unset baud rate becomes the first (default) entry, and
         // the selection stays set afterwards.
         this.SelectedBaudRate = this.BaudRate.First();
-        Application.Current.Dispatcher.BeginInvoke(() =>
+        System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
         {
           AddListboxResult($"DEBUG: Fixed null SelectedBaudRate to: {this.SelectedBaudRate?.Num}");
         });
@@ -648,7 +646,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
 				{
 					// Output handlers run on a thread-pool thread, so the list update goes through
 					// the dispatcher.
-					Application.Current.Dispatcher.BeginInvoke(() =>
+					System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
 					{
 						// Stream stderr to the same listbox/log as stdout so progress isn't
 						// silently swallowed.
@@ -669,7 +667,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
 				log.DebugFormat("Data Received: {0}", e.Data);
 				try
 				{
-					Application.Current.Dispatcher.BeginInvoke(() =>
+					System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
 					{
 						AddListboxResult(e.Data);
 					}, null);
@@ -729,7 +727,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
         _hardwareLockService.ReleaseLock(HardwareLockIdentifier);
         // The stop event and Run state belong to the UI side, so they are reset on the dispatcher
         // after the lock is released.
-        Application.Current.Dispatcher.BeginInvoke(() =>
+        System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
         {
           CleanupRxStopEvent();
           CanRunExecute = true;
@@ -750,7 +748,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
 		{
 			try
 			{
-				Application.Current.Dispatcher.BeginInvoke(() =>
+				System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
 				{   
 					AddListboxResult("DEBUG: Worker_DoWork started");
 				});

@@ -11,7 +11,6 @@ using System.Xml;
 using ReceivedKeyProcessorApp.Core.Contracts;
 using ReceivedKeyProcessorApp.Core.Models;
 using ReceivedKeyProcessorApp.Services;
-using ReceivedKeyProcessorApp.Infrastructure.Repositories;
 using ReceivedKeyProcessorApp.Infrastructure.Services;
 using ReceivedKeyProcessorApp.Models;
 using ReceivedKeyProcessorApp.Views;

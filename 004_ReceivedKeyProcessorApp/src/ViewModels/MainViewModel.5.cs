@@ -6,23 +6,14 @@ using CommunityToolkit.Mvvm.Input;
 using NullFX.CRC;
 using log4net;
 using ReceivedKeyProcessorApp;
-using ReceivedKeyProcessorApp.Commands;
 using ReceivedKeyProcessorApp.Core.Contracts;
 using ReceivedKeyProcessorApp.Core.Models;
-using ReceivedKeyProcessorApp.Protocols;
 using ReceivedKeyProcessorApp.Services;
-using ReceivedKeyProcessorApp.Services.Routers.ToFdu;
 using Newtonsoft.Json;
 using CommunityToolkit.Mvvm.Messaging;
 using ReceivedKeyProcessorApp.Application;
 using ReceivedKeyProcessorApp.Domain.Models;
-using ReceivedKeyProcessorApp.Messaging;
 using ReceivedKeyProcessorApp.Models;
-using ReceivedKeyProcessorApp.Session;
-using ReceivedKeyProcessorApp.Infrastructure.Database.Persistence;
-using ReceivedKeyProcessorApp.Infrastructure.Database.Repositories;
-using ReceivedKeyProcessorApp.Services.Readers;
-using static ReceivedKeyProcessorApp.Core.Interfaces.ISettingsService;
 
 namespace ReceivedKeyProcessorApp.ViewModels;
 
@@ -32,47 +23,6 @@ namespace ReceivedKeyProcessorApp.ViewModels;
 /// </summary>
 public partial class MainViewModel : ObservableObject
 {
-    [ObservableProperty] private ObservableCollection<string> _listboxResults = [];
-    [ObservableProperty] private IProtocol? _selectedProtocol;
-    [ObservableProperty] private ITaskItem? _selectedTask;
-    [ObservableProperty] private TasksEnum _selectedTaskId;
-    [ObservableProperty] private ReceivedKeyProcessorApp.Core.Contracts.IBaudRate? _selectedBaudRate;
-    [ObservableProperty] private string? _filePath8727;
-    [ObservableProperty] private string? _filePath8727Short;
-    [ObservableProperty] private bool _importSgmpFolder;
-    [ObservableProperty] private string? _fileDirectory;
-    [ObservableProperty] private string? _fileOutput;
-    [ObservableProperty] private string? _ctsDirectory;
-    [ObservableProperty] private bool _output723;
-    [ObservableProperty] private bool _outputSpirent;
-    [ObservableProperty] private bool _outputKeyFDU = true;
-    [ObservableProperty] private bool _outputKeyWithTag;
-    [ObservableProperty] private bool _outputTier3XML;
-    [ObservableProperty] private bool _outputToDatabase;
-    [ObservableProperty] private bool _outputNoTag;
-    [ObservableProperty] private string? _secondaryAddress;
-    [ObservableProperty] private string? _timer1;
-    [ObservableProperty] private string? _timer2;
-    [ObservableProperty] private string? _connectionRetries;
-    [ObservableProperty] private string? _receiveSessionTimeoutSeconds;
-    [ObservableProperty] private string? _stationId;
-    [ObservableProperty] private bool _wakeup;
-    [ObservableProperty] private bool _canRunExecute;
-    [ObservableProperty] private string? _zeroizeDirectory;
-    [ObservableProperty] private bool _secondaryAddressEnabled;
-    [ObservableProperty] private bool _baudRateEnabled;
-    [ObservableProperty] private bool _timer1Enabled;
-    [ObservableProperty] private bool _timer2Enabled;
-    [ObservableProperty] private bool _connectionRetriesEnabled;
-    [ObservableProperty] private bool _stationIdEnabled;
-    [ObservableProperty] private bool _wakeupEnabled;
-    [ObservableProperty] private bool _executeEnabled;
-    [ObservableProperty] private bool _fileInputEnabled;
-    [ObservableProperty] private bool _noTagEnabled;
-    [ObservableProperty] private bool _canExecute;
-    [ObservableProperty] private bool _printCommandLine;
-    [ObservableProperty] private string? _lastBrowseDirectory;
-
     /// <summary>
     /// The carrier object receives the same collection instance, so items added through either
     /// reference are visible to both.

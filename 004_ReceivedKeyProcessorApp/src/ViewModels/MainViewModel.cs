@@ -125,7 +125,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
         /// Key FDU output.
         /// </summary>
         [ObservableProperty]
-        private bool _outputKeyFDU;
+        private bool _outputKeyFDU = true;
         /// <summary>
         /// Key with Tag output.
         /// </summary>

@@ -1,14 +1,10 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
 using ReceivedKeyProcessorApp.Core.Contracts;
-using ReceivedKeyProcessorApp.Core.Logging;
 using ReceivedKeyProcessorApp.Core.Models;
 using ReceivedKeyProcessorApp.Domain.Models;
 using ReceivedKeyProcessorApp.Services;
-using ReceivedKeyProcessorApp.Services.RDA;
-using ReceivedKeyProcessorApp.Core.Validation;
 using ReceivedKeyProcessorApp.Views;
 using System;
 using System.Collections.Concurrent;

@@ -21,21 +21,16 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using ReceivedKeyProcessorApp.Application.Interfaces;
 using ReceivedKeyProcessorApp.Domain.Models;
-using ReceivedKeyProcessorApp.WPF.Services;
 using ReceivedKeyProcessorApp;
 using System.Resources;
 using System.Runtime.Versioning;
 using ReceivedKeyProcessorApp.Core.Models;
-using ReceivedKeyProcessorApp.Core.Equipment;
 using ReceivedKeyProcessorApp.Services;
 using ReceivedKeyProcessorApp.Helpers;
 
-using ReceivedKeyProcessorApp.WPF;
 using System.Collections.Concurrent;
 
-using static ReceivedKeyProcessorApp.Services.NumberSegmentService;
 
 #pragma warning disable CS8625 // Cannot convert null literal to non-nullable reference type
 

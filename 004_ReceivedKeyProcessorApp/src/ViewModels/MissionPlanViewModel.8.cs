@@ -25,69 +25,6 @@ namespace ReceivedKeyProcessorApp.ViewModels
         };
         #endregion
 
-        #region -- Observable Properties --
-
-        [ObservableProperty]
-        private IEncryption _encryptionType;
-
-        [ObservableProperty]
-        private string _startDate;
-
-        [ObservableProperty]
-        private string _endDate;
-
-        [ObservableProperty]
-        private string _missionStartDate;
-
-        [ObservableProperty]
-        private string _missionEndDate;
-
-        [ObservableProperty]
-        private bool _l3HRTXVisible;
-
-        [ObservableProperty]
-        private bool _zalroZaVisible;
-
-        [ObservableProperty]
-        private bool _rTXVisible;
-
-        [ObservableProperty]
-        private bool _kS0Visible;
-
-        [ObservableProperty]
-        private bool _dailySetVisible;
-
-        [ObservableProperty]
-        private int _editionMonth;
-
-        [ObservableProperty]
-        private int[] _crc32Table;
-
-        [ObservableProperty]
-        private bool _isBusy;
-
-        [ObservableProperty]
-        private bool _executeEnabled;
-
-        [ObservableProperty]
-        private string _exportStatus;
-
-        [ObservableProperty]
-        private bool _hasBlockingDuplicateWarning;
-
-        [ObservableProperty]
-        private string _duplicateIdentitySummary;
-
-        [ObservableProperty]
-        private string _fileOutput;
-
-        [ObservableProperty]
-        private bool _prependFDUHeader;
-
-        [ObservableProperty]
-        private bool _useIssueFDU;
-        #endregion
-
         #region -- Property Changed Methods --
 
         //***************************************************************

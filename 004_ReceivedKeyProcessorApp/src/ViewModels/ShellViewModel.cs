@@ -196,7 +196,7 @@ public class ShellViewModel : ObservableObject   // ✅ INotifyPropertyChanged (
 
     private void OnCommsStateChanged(object sender, EventArgs e)
     {
-        var app = Application.Current;
+        var app = System.Windows.Application.Current;
         if (app == null)
         {
             // With no Application, as when the view model is built outside a running WPF app,
@@ -357,7 +357,7 @@ public class ShellViewModel : ObservableObject   // ✅ INotifyPropertyChanged (
         Window aboutWindow = new AboutWindow();
         // Owning the dialog by the main window keeps it centred over and in front of the shell.
         // ShowDialog blocks until it closes.
-        aboutWindow.Owner = Application.Current.MainWindow;
+        aboutWindow.Owner = System.Windows.Application.Current.MainWindow;
         aboutWindow.ShowDialog();
     }
 

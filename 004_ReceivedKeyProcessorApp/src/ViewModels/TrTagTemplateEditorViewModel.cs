@@ -4,7 +4,6 @@ using System.Text;
 using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ReceivedKeyProcessorApp.Domain.Constants;
 using ReceivedKeyProcessorApp.Domain.Entities;
 using ReceivedKeyProcessorApp.Domain.Models;
 using ReceivedKeyProcessorApp.Services;
