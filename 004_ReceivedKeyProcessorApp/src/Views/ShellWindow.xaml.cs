@@ -30,6 +30,21 @@ public partial class ShellWindow : MetroWindow, IShellWindow
         SizeChanged += ShellWindow_SizeChanged;
     }
 
+    private void ShellWindow_Loaded(object sender, RoutedEventArgs e) =>
+        (DataContext as ShellViewModel)?.LoadedCommand.Execute(null);
+
+    private void ShellWindow_Unloaded(object sender, RoutedEventArgs e) =>
+        (DataContext as ShellViewModel)?.UnloadedCommand.Execute(null);
+
+    /// <summary>The clicked item is already the bound selection; the view model acts on it.</summary>
+    private void HamburgerMenu_ItemInvoked(object? sender, HamburgerMenuItemInvokedEventArgs e)
+    {
+        if (DataContext is ShellViewModel vm)
+        {
+            (e.IsItemOptions ? vm.OptionsMenuItemInvokedCommand : vm.MenuItemInvokedCommand).Execute(null);
+        }
+    }
+
     public Frame GetNavigationFrame()
     {
         return shellFrame;
