@@ -49,7 +49,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
             => SelectedDevice?.Classification.Contains("Easy", StringComparison.OrdinalIgnoreCase) == true;
 
         public string SelectedSerial
-            => SelectedDevice?.DeviceId.Substring(SelectedDevice.DeviceId.IndexOf('\\') + 1) ?? "";
+            => SelectedDevice?.DeviceId.Substring(SelectedDevice.DeviceId.LastIndexOf('\\') + 1) ?? "";
 
         public string DeviceSummary
         {
@@ -115,6 +115,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
         /// Sets the test LED to this panel’s identify color.
         /// The Easy DS-101’s LED is factory-fixed blue and cannot change color.
         /// </summary>
+        [RelayCommand]
         public async Task ApplyIdentifyColor()
         {
             // The selection is captured once so that a change during the awaited write cannot
