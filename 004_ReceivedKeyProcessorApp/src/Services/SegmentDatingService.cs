@@ -151,7 +151,7 @@ namespace ReceivedKeyProcessorApp.Services
         /// <summary>
         /// Gets the number of days for a given crypto period
         /// </summary>
-        private int GetCryptoPeriodDays(string cryptoDuration, int cryptoUnits)
+        public int GetCryptoPeriodDays(string cryptoDuration, int cryptoUnits)
         {
             // Hourly maps to 1 day here, not the enum's 24. Unknown or null durations also fall
             // back to 1 day, so a period is never zero and the divisions further down never divide
@@ -171,7 +171,7 @@ namespace ReceivedKeyProcessorApp.Services
         /// <summary>
         /// Gets the number of days for a given supersession period
         /// </summary>
-        private int GetSupersessionPeriodDays(string supersessionDuration, int supersessionUnits)
+        public int GetSupersessionPeriodDays(string supersessionDuration, int supersessionUnits)
         {
             // Unknown or null rates fall back to 30 days. A custom rate with units of zero or less
             // does the same.
