@@ -884,26 +884,8 @@ public partial class App : System.Windows.Application
     /// </summary>
     private static void PrintThirdPartyComponents()
     {
-        var components = new[]
-        {
-            ( "CommunityToolkit.Mvvm", "8.3.2", "MIT", "Microsoft, .NET Foundation", "United States" ),
-            ( "CommunityToolkit.WinUI.Notifications", "7.1.2", "MIT", "Microsoft, .NET Foundation", "United States" ),
-            ( "coverlet.collector", "6.0.2", "MIT", ".NET Foundation", "United States" ),
-            ( "DocumentFormat.OpenXml", "3.2.0", "MIT", "Microsoft, .NET Foundation", "United States" ),
-            ( "Google.Protobuf", "3.31.1", "BSD-3-Clause", "Google Inc.", "United States" ),
-            ( "MahApps.Metro", "2.4.10", "MIT", "Jan Karger (punker76)", "Germany" ),
-            ( "MahApps.Metro.IconPacks", "5.0.0", "MIT", "Jan Karger (punker76)", "Germany" ),
-            ( "Moq", "4.20.72", "BSD-3-Clause", "Daniel Cazzulino (kzu)", "Argentina" ),
-            ( "MSTest.TestAdapter", "3.1.1", "MIT", "Microsoft", "United States" ),
-            ( "MSTest.TestFramework", "3.1.1", "MIT", "Microsoft", "United States" ),
-            ( "morelinq", "4.3.0", "Apache-2.0", "Arnout Engelen (raboof)", "Netherlands" ),
-            ( "Newtonsoft.Json", "13.0.3", "MIT", "James Newton-King", "Singapore" ),
-            ( "NullFX.CRC", "1.1.10", "MIT", "Steve Whitley", "Unknown" ),
-            ( "System.ComponentModel.Annotations", "5.0.0", "MIT", "Microsoft, .NET Foundation", "United States" ),
-            ( "System.Drawing.Common", "8.0.8", "MIT", "Microsoft, .NET Foundation", "United States" ),
-            ( "xunit", "2.9.2", "Apache-2.0", "xunit, .NET Foundation", "United States" ),
-            ( "xunit.runner.visualstudio", "2.8.2", "Apache-2.0", "xunit, .NET Foundation", "United States" ),
-        };
+        // The table is the one the third-party window shows.
+        var components = new ThirdPartyViewModel().Components;
 
         Console.WriteLine("Third-Party Open-Source Components:");
         Console.WriteLine(new string('-', 100));
@@ -916,16 +898,15 @@ public partial class App : System.Windows.Application
 
         foreach ( var component in components )
         {
-            var (package, version, license, author, country) = component;
             // Values longer than their column width are not truncated and push the later columns
             // to the right.
-            Console.WriteLine($"{package,-30} {version,-10} {license,-14} {author,-30} {country,-15}");
+            Console.WriteLine($"{component.Package,-30} {component.Version,-10} {component.License,-14} {component.Author,-30} {component.Country,-15}");
         }
 
         Console.WriteLine(new string('-', 100));
-        // The total is taken from the array length, so it follows any entries added or removed
-        // above.
-        Console.WriteLine($"Total: {components.Length} packages");
+        // The total is taken from the list length, so it follows any entries added or removed
+        // there.
+        Console.WriteLine($"Total: {components.Count} packages");
     }
 
     #endregion

@@ -1,0 +1,13 @@
+using System.Windows.Controls;
+using ReceivedKeyProcessorApp.ViewModels;
+
+namespace ReceivedKeyProcessorApp.Views;
+
+public partial class LogViewerPage : Page
+{
+    public LogViewerPage(LogViewerViewModel viewModel)
+    {
+        InitializeComponent();
+        DataContext = viewModel;
+    }
+}
