@@ -76,10 +76,10 @@ namespace ReceivedKeyProcessorApp.Domain.Models
         public int IssueFillControl { get; set; }
 
         [Column("EquipType")]
-        public string EquipType { get; set; }
+        public string? EquipType { get; set; }
 
         [Column("Release")]
-        public string Release { get; set; }
+        public string? Release { get; set; }
 
         public ShortTitle ShortTitle { get; set; }
         public int ShortTitleId { get; set; }

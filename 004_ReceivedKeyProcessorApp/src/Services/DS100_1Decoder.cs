@@ -12,7 +12,7 @@ namespace ReceivedKeyProcessorApp.Services
     public class DS100_1_TagDecoder
     {
         // CRC-8 lookup table for polynomial 0x85
-        private static readonly byte[] Crc8Table = GenerateCrc8Table();
+        internal static readonly byte[] Crc8Table = GenerateCrc8Table();
 
         /// <summary>
         /// Builds a most-significant-bit-first CRC-8 table for polynomial 0x85, so one lookup per

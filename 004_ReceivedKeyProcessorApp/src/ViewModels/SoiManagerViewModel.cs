@@ -212,7 +212,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                 TskRows.Clear();
                 // Only the record is used for the rows. The metadata is read from the first tuple
                 // only.
-                foreach (var (record, _, _, _, _, _, _, _, _) in loaded)
+                foreach (var (record, _, _, _, _, _, _, _) in loaded)
                 {
                     var row = ToRow(record);
                     row.InDatabase = true;
@@ -225,7 +225,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                     // back to "Unclassified".
                     var cls = TskClassificationIds.FirstOrDefault(kvp => kvp.Value == meta.Item7).Key;
                     TskClassification = string.IsNullOrEmpty(cls) ? "Unclassified" : cls;
-                    TskCryptoPeriod = CryptoPeriodMath.PeriodFromEncoding(meta.Item8, meta.Item9);
+                    TskCryptoPeriod = CryptoPeriodMath.PeriodFromEncoding(meta.EditionData.CryptoDuration, meta.EditionData.CryptoUnits);
                     // Item5 is parsed with the current culture. If it fails, the effective date is
                     // left unchanged.
                     if (DateTime.TryParse(meta.Item5, out var eff)) TskEffectiveDate = eff;

@@ -216,7 +216,7 @@ namespace ReceivedKeyProcessorApp.Views
                 // The file bytes are built before anything is written. If key name parsing or net
                 // definition building throws, nothing reaches the database.
                 byte[] lstBytes = SincgarsLoadsetService.BuildLstFile(
-                    headerText, keynames, netDefinitions, validWindow: null);
+                    headerText, keynames, netDefinitions, commonLockouts: null);
 
                 await _databaseService.SaveLoadsetAsync(nameDialog.Value, lstBytes);
                 _viewModel.StatusText = $"Loadset '{nameDialog.Value}' stored in the database.";

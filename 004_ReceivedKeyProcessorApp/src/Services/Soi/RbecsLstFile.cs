@@ -84,7 +84,7 @@ public sealed class RbecsLstFile
         output.Add((byte)(length & 0xFF));
     }
 
-    private static void AppendPadded(List<byte> output, string text, int length)
+    internal static void AppendPadded(List<byte> output, string text, int length)
     {
         // Fields are space-padded and cut to the given length; characters outside ASCII become '?'
         // under the ASCII encoder, so a name round-trips only if it is ASCII and has no trailing
@@ -333,7 +333,7 @@ public sealed class RbecsLstFile
         return result;
     }
 
-    private static string ReadName(byte[] data, int offset, int length)
+    internal static string ReadName(byte[] data, int offset, int length)
     {
         var builder = new StringBuilder(length);
         for (int i = 0; i < length; i++)

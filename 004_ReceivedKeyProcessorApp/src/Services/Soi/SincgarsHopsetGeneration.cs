@@ -649,8 +649,8 @@ public static class SincgarsHopsetGeneration
 				}
 
 				WordCount += group.Cost;
-				// FindSlotIndex returns slots.Count when the advanced slot is past the row's last
-				// slot (offset 15), ending the scan of this row's slots.
+				// FindSlotIndex gives the first slot at or after the advanced one, so a row filled
+				// to its end (offset 15) goes on with the next row's slots.
 				si = FindSlotIndex(slots, slot);
 				gi++;
 			}
@@ -702,7 +702,7 @@ public static class SincgarsHopsetGeneration
 		{
 			for (int i = 0; i < slots.Count; i++)
 			{
-				if (slots[i].RowBase == slot.RowBase && slots[i].Offset == slot.Offset)
+				if (slots[i].RowBase > slot.RowBase || (slots[i].RowBase == slot.RowBase && slots[i].Offset >= slot.Offset))
 				{
 					return i;
 				}

@@ -245,9 +245,10 @@ public sealed class SoiEditionData
 			Expanders = image.ExpanderDescriptions.ToList(),
 			Nets = image.Nets.Select(n => new SoiNetEntry { NetId = n.NetId, Name = n.Name, NetClass = n.NetClass }).ToList(),
 			Groups = image.Groups.Select(g => new SoiGroupEntry { Name = g.Name, NetPointers = g.NetPointers.ToList() }).ToList(),
-			TimePeriods = image.TimePeriods.Select(tp => new SoiTimePeriodEntry
+			// The image holds no period numbers: its blocks run from tpStart on.
+			TimePeriods = image.TimePeriods.Select((tp, i) => new SoiTimePeriodEntry
 			{
-				TimePeriod = tp.TimePeriod,
+				TimePeriod = tpStart + i,
 				Sign = tp.Sign,
 				Countersign = tp.Countersign,
 				SuffixIds = tp.SuffixIds.ToList(),
