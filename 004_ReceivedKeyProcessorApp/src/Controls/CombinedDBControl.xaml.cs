@@ -1,4 +1,5 @@
 using ReceivedKeyProcessorApp.Models;
+using ReceivedKeyProcessorApp.Infrastructure.Data;
 using System.Linq;
 using System.Windows.Controls;
 

@@ -83,7 +83,7 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
             // F2 opens Edit Dates for the first selected (non-header) row.
             RowsList.PreviewKeyDown += (s, e) =>
             {
-                if (e.Key == Key.F2)
+                if (e.Key == System.Windows.Input.Key.F2)
                 {
                     var row = RowsList.SelectedItems.OfType<FastViewRowModel>()
                         .Where(r => r.Type != ItemType.Header).OrderBy(r => _rows.IndexOf(r)).FirstOrDefault();

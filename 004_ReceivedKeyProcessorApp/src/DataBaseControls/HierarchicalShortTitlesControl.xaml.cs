@@ -187,30 +187,9 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
                         {
                             foreach (var segment in edition.Segment)
                             {
-                                var segmentDisplayModel = new SegmentDisplayModel
-                                {
-                                    SegmentId = segment.SegmentId,
-                                    UID = segment.UID,
-                                    SegmentName = $"Segment {segment.Number}",
-                                    SegmentType = segment.KeyTypeNavigation?.Name ?? "Unknown",
-                                    KeySource = segment.KeySource,
-                                    KeyStatus = segment.KeyStatus,
-                                    KeyType = segment.KeyType,
-                                    KeyTypeString = segment.KeyTypeNavigation?.Name ?? "Unknown",
-                                    Number = segment.Number,
-                                    SegmentEffectiveDate = segment.SegmentEffectiveDate,
-                                    SegmentExpirationDate = segment.SegmentExpirationDate,
-                                    TextID = segment.TextID,
-                                    EncryptorSegment = segment.EncryptorSegment,
-                                    EncryptedKeySize = segment.EncryptedKeySize,
-                                    EncryptedKey = segment.EncryptedKey,
-                                    ContentEncoding = segment.ContentEncoding,
-                                    EncryptionType = segment.EncryptionType,
-                                    StartPage = 1,
-                                    EndPage = 10,
-                                    EditionId = segment.EditionId,
-                                    SegmentHash = segment.SegmentHash
-                                };
+                                var segmentDisplayModel = segment.ToDisplayModel();
+                                segmentDisplayModel.StartPage = 1;
+                                segmentDisplayModel.EndPage = 10;
                                 segmentDisplayModels.Add(segmentDisplayModel);
                             }
                         }

@@ -160,10 +160,14 @@ namespace ReceivedKeyProcessorApp.Services
         }
 
         /// <summary>
-        /// Get the database path in the local application data folder
+        /// Get the database path KeyContext uses: its override, else the local application data folder
         /// </summary>
         protected virtual string GetDatabasePath()
         {
+            // The file KeyContext opens: its override when set (a moved database), else the default.
+            if (!string.IsNullOrEmpty(KeyContext.CustomDatabasePath))
+                return KeyContext.CustomDatabasePath;
+
             // If LocalApplicationData cannot be used, this falls back to a relative path, so the
             // database then lives in the current working directory.
             try
@@ -833,9 +837,8 @@ Warnings:
                     Directory.CreateDirectory(backupDir);
                 }
                 
-                // The overwrite flag replaces an existing backup. Copying a live database can miss
-                // changes still held in a -wal file.
-                File.Copy(dbPath, backupPath, true);
+                // An existing backup is replaced.
+                Infrastructure.Services.DatabaseDedupService.CopyDatabaseFile(dbPath, backupPath);
                 return true;
             }
             catch
@@ -873,7 +876,7 @@ Warnings:
                 var backupPath = Path.Combine(targetDir, backupFileName);
                 
                 // Copy the database to backup location
-                File.Copy(dbPath, backupPath, true);
+                Infrastructure.Services.DatabaseDedupService.CopyDatabaseFile(dbPath, backupPath);
                 
                 return backupPath;
             }
@@ -1317,9 +1320,9 @@ Warnings:
                 if (!File.Exists(backupPath))
                     return false;
                 
-                // The copy replaces keys.db while leaving any existing -wal and -shm files in
-                // place. It fails if a connection still holds the file.
-                File.Copy(backupPath, dbPath, true);
+                // The backup's pages replace the database's through SQLite, so open connections
+                // and the -wal file see the restored data.
+                Infrastructure.Services.DatabaseDedupService.CopyDatabaseFile(backupPath, dbPath);
                 return true;
             }
             catch

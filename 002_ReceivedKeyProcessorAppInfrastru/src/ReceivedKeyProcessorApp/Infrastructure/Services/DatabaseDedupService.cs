@@ -1,3 +1,4 @@
+using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using ReceivedKeyProcessorApp.Domain.Models;
 using ReceivedKeyProcessorApp.Infrastructure.Data;
@@ -157,6 +158,19 @@ namespace ReceivedKeyProcessorApp.Infrastructure.Services
                 "ReceivedKeyProcessorApp", "keys.db");
         }
 
+        /// <summary>
+        /// Copies a database through SQLite's backup API, so the changes still held in its -wal
+        /// file are copied too, which a plain file copy misses. An existing target is overwritten.
+        /// </summary>
+        public static void CopyDatabaseFile(string sourcePath, string targetPath)
+        {
+            using var source = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = sourcePath, Pooling = false }.ToString());
+            using var target = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = targetPath, Pooling = false }.ToString());
+            source.Open();
+            target.Open();
+            source.BackupDatabase(target);
+        }
+
         private static string? BackupDatabaseFile(string dbPath, List<string> report)
         {
             try
@@ -167,7 +181,7 @@ namespace ReceivedKeyProcessorApp.Infrastructure.Services
                 // The file name has one-second resolution, so two runs within the same second
                 // overwrite the same backup.
                 var backupPath = Path.Combine(backupDir, $"keys_backup_{DateTime.Now:yyyyMMdd_HHmmss}.db");
-                File.Copy(dbPath, backupPath, overwrite: true);
+                CopyDatabaseFile(dbPath, backupPath);
                 report.Add($"Backup created: {backupPath}");
                 return backupPath;
             }
