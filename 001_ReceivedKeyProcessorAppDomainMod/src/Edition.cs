@@ -75,11 +75,15 @@ namespace ReceivedKeyProcessorApp.Domain.Models
         [Column("IssueFillControl")]
         public int IssueFillControl { get; set; }
 
+        /// <summary>
+        /// The migrations create this column and Release as nullable, and importers leave both
+        /// unset, so the properties are nullable too.
+        /// </summary>
         [Column("EquipType")]
-        public string EquipType { get; set; }
+        public string? EquipType { get; set; }
 
         [Column("Release")]
-        public string Release { get; set; }
+        public string? Release { get; set; }
 
         public ShortTitle ShortTitle { get; set; }
         public int ShortTitleId { get; set; }

@@ -35,7 +35,7 @@ public class SgmpMonthlyRecord
     /// One record spans 458 bytes, including a 14-byte label, nine key packets and two signature
     /// packets.
     /// </summary>
-    public const int RecordSize = 458;
+    public const int RecordLength = 458;
     public const int LabelSize = 14;
     public const int KeyPacketCount = 9;
     public const int SignaturePacketCount = 2;

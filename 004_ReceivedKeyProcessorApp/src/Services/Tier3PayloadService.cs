@@ -322,11 +322,10 @@ namespace ReceivedKeyProcessorApp.Services
             {
                 XSystem.Console.WriteLine($"❌ TIER3 XML DATABASE IMPORT FAILED");
                 LogTier3XmlError("Failed to insert Tier3 payload into database", filePath: filePath);
+                return null;
             }
             
             XSystem.Console.WriteLine($"=== TIER3 XML DATABASE IMPORT COMPLETE ===");
-            // The payload is returned even when the database insert fails, so a non-null result
-            // does not prove that it was stored.
             return tier3Payload;
         }
 

@@ -347,3 +347,58 @@ public class XmlKMIDCaveatInCUAS
     [XmlAttribute("Caveat")]
     public string Caveat { get; set; } = "";
 }
+
+// ==================== CUAS message ====================
+/// <summary>
+/// A Tier2 (CUAS) file: one Tier3 payload whose short titles and everything below them are CUAS
+/// primitives.
+/// </summary>
+[XmlRoot("CUASMessage", Namespace = "CUAS-Messages")]
+public class XmlCUASMessage
+{
+    [XmlElement("Tier3Payload")]
+    public XmlTier3PayloadInCUAS? Tier3Payload { get; set; }
+}
+
+public class XmlTier3PayloadInCUAS
+{
+    [XmlAttribute("version")] public double Version { get; set; }
+    [XmlAttribute("timestamp")] public string Timestamp { get; set; } = "";
+    [XmlAttribute("origin")] public string Origin { get; set; } = "";
+    [XmlAttribute("destination")] public string Destination { get; set; } = "";
+
+    [XmlElement("Key")]
+    public XmlKeyInCUAS? KeyElement { get; set; }
+
+    [XmlElement("BenignFillMessage")]
+    public List<XmlBenignFillMessage> BenignFillMessage { get; set; } = new();
+}
+
+public class XmlKeyInCUAS
+{
+    [XmlAttribute("IssueDate")] public string IssueDate { get; set; } = "";
+
+    [XmlElement("ShortTitle", Namespace = "CUAS-Primitives")]
+    public List<XmlShortTitleInCUAS> ShortTitle { get; set; } = new();
+}
+
+public class XmlShortTitleInCUAS
+{
+    [XmlAttribute("MaterialType")] public int MaterialType { get; set; }
+    [XmlAttribute("NationalShortTitle")] public string NationalShortTitle { get; set; } = "";
+
+    [XmlElement("KMID", Namespace = "CUAS-Primitives")]
+    public XmlKMIDInCUAS? KMID { get; set; }
+
+    [XmlElement("Edition", Namespace = "CUAS-Primitives")]
+    public List<XmlEditionInCUAS> Edition { get; set; } = new();
+}
+
+public class XmlEditionInCUAS : XmlEditionBase
+{
+    [XmlElement("Segment", Namespace = "CUAS-Primitives")]
+    public List<XmlSegmentInCUAS> Segment { get; set; } = new();
+
+    [XmlElement("EditionCaveat", Namespace = "CUAS-Primitives")]
+    public List<XmlEditionCaveatInCUAS> EditionCaveats { get; set; } = new();
+}

@@ -1,0 +1,6 @@
+namespace ReceivedKeyProcessorApp.Application.Contracts.Services;
+
+public interface IFileService
+{
+    bool FileExists(string filePath);
+}

@@ -1,0 +1,7 @@
+using ReceivedKeyProcessorApp.Application.Contracts.Services;
+
+namespace ReceivedKeyProcessorApp.Application.Services;
+
+public class ListboxResultService : IListboxResultService
+{
+}
