@@ -75,6 +75,10 @@ namespace ReceivedKeyProcessorApp.Domain.Models
         [Column("IssueFillControl")]
         public int IssueFillControl { get; set; }
 
+        /// <summary>
+        /// The migrations create this column and Release as nullable, and importers leave both
+        /// unset, so the properties are nullable too.
+        /// </summary>
         [Column("EquipType")]
         public string? EquipType { get; set; }
 
