@@ -14,7 +14,7 @@ namespace ReceivedKeyProcessorApp.Core.Services
         public List<ITaskItem> GetTasks()
         {
             List<ITaskItem> tasks = new();
-            TaskItem temp = new() { Name = "Receive Key", Id = TasksEnum.ReceiveKey, Alias = "receivekey"};
+            TaskItem temp = new() { Name = "Receive Key", Id = TasksEnum.TEST_RECEIVE, Alias = "receivekey"};
             tasks.Add(temp);
             temp = new() { Name = "Read FDUs From File", Id = TasksEnum.ReadFdusFromFile, Alias = "readfdusfromfile"};
             tasks.Add(temp);
