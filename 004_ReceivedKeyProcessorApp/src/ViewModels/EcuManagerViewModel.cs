@@ -400,7 +400,7 @@ public partial class EcuManagerViewModel : ObservableObject
                 .FirstOrDefault(s => s.Assignment.AssignmentId == row.AssignmentId);
             var current = state?.Selection;
 
-            var picker = new EcuKeyPickerDialog(SharedKeys.List.ToList(), current, isKekPicker: false)
+            var picker = new EcuKeyPickerDialog(SharedKeys.List.ToList(), current, kekMode: false)
             {
                 Owner = System.Windows.Application.Current.Windows.OfType<Window>().FirstOrDefault()
             };
@@ -443,7 +443,7 @@ public partial class EcuManagerViewModel : ObservableObject
 
             var state = _ecuService.GetKeyStates(SelectedInstance?.EcuInstanceId ?? 0)
                 .FirstOrDefault(s => s.Assignment.AssignmentId == row.AssignmentId);
-            var picker = new EcuKeyPickerDialog(SharedKeys.List.ToList(), state?.KekSelection, isKekPicker: true)
+            var picker = new EcuKeyPickerDialog(SharedKeys.List.ToList(), state?.KekSelection, kekMode: true)
             {
                 Owner = System.Windows.Application.Current.Windows.OfType<Window>().FirstOrDefault()
             };
