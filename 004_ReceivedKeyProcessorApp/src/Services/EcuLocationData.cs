@@ -20,8 +20,10 @@ public static class EcuLocationData
             rows.Add([equipment, location, (rows.Count(r => r[0] == equipment) + 1).ToString(),
                       keyTypeId.ToString(), string.Empty, tagType.ToString()]);
 
+        // A template location may name several locations ("KS0/WBKY"); each is a row of its own.
         foreach (var spec in MidsJtrsTemplateCatalog.BuildSpecs())
-            Add(spec.Equipment, spec.Location, KeyTypeId(spec.KeyFunction), 2);
+            foreach (var location in spec.Location.Split('/'))
+                Add(spec.Equipment, location, KeyTypeId(spec.KeyFunction), 2);
         foreach (var spec in TrTagTemplateCatalog.BuildSpecs())
             Add(spec.Equipment, spec.KeyFunctionName, KeyTypeId(spec.KeyFunction), 1);
 
