@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging.Abstractions;
 using ReceivedKeyProcessorApp.Domain.Models;
 using ReceivedKeyProcessorApp.Infrastructure.Data;
+using ReceivedKeyProcessorApp.Models;
 
 namespace ReceivedKeyProcessorApp.Services;
 
@@ -13,18 +14,19 @@ public static class DatabaseSeedService
     /// <summary>
     /// The AN/PRC-161 templates the mission plan looks up by name ("AN/PRC-161 BTEK" and so on).
     /// Key functions follow the mission plan's tag layout: BTEK a TEK carrying the group's WII and
-    /// CVLL, EKEK the ECU KEK, MKEK a KEK, EFEK key function 35. All are unclassified AES keys.
+    /// CVLL, EKEK the ECU KEK, MKEK a KEK, EFEK key function 35. All are unclassified AES keys; the
+    /// BTEK and EFEK carry the SDN waveform as the mission plan's own BTEK and EFEK tags do.
     /// </summary>
     private static readonly MidsJtrsTemplateSpec[] AnPrc161Specs =
     {
-        AnPrc161("BTEK", 0x0C, MidsJtrsTemplateSpec.PlaceholderMarker, true, 0x01),
-        AnPrc161("EKEK", 0x11, "", false, 0x07),
-        AnPrc161("MKEK", 0x05, "", false, 0x07),
-        AnPrc161("EFEK", 0x23, "", false, 0x07),
+        AnPrc161("BTEK", 0x0C, MidsJtrsTemplateSpec.PlaceholderMarker, true, 0x01, (byte)WaveFormAfil.SDN),
+        AnPrc161("EKEK", 0x11, "", false, 0x07, 0xFF),
+        AnPrc161("MKEK", 0x05, "", false, 0x07, 0xFF),
+        AnPrc161("EFEK", 0x23, "", false, 0x07, (byte)WaveFormAfil.SDN),
     };
 
-    private static MidsJtrsTemplateSpec AnPrc161(string location, byte keyFunction, string wiiAndSlot, bool editable, byte cryptoPeriod) =>
-        new("AN/PRC-161", location, keyFunction, 0x0A, 0xFF, 0xE4, 0xFF,
+    private static MidsJtrsTemplateSpec AnPrc161(string location, byte keyFunction, string wiiAndSlot, bool editable, byte cryptoPeriod, byte waveform) =>
+        new("AN/PRC-161", location, keyFunction, 0x0A, 0xFF, 0xE4, waveform,
             wiiAndSlot, editable, wiiAndSlot, editable, cryptoPeriod, 0x02, 0x00,
             "The AN/PRC-161 path of the mission plan's tag generation.");
 

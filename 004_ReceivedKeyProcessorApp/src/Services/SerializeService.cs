@@ -2,6 +2,8 @@ using System.Xml.Serialization;
 using Microsoft.EntityFrameworkCore;
 using ReceivedKeyProcessorApp.Domain.Models;
 using ReceivedKeyProcessorApp.Infrastructure.Data;
+using ReceivedKeyProcessorApp.ViewModels;
+using System.Collections.ObjectModel;
 
 namespace ReceivedKeyProcessorApp.Services;
 
@@ -78,6 +80,9 @@ public static class SerializeService
     /// page's group view models give (GetMissionPlanGroup); only their own columns are written,
     /// so the short titles and editions they point at are never inserted again.
     /// </summary>
+    public static void InsertMissionIntoDatabase(string missionName, string description, ObservableCollection<MissionGroupViewModel> groups, string equipmentProfile)
+        => InsertMissionIntoDatabase(missionName, description, groups.Select(g => g.GetMissionPlanGroup()), equipmentProfile);
+
     public static void InsertMissionIntoDatabase(string missionName, string description, IEnumerable<MissionPlanGroup> groups, string equipmentProfile)
     {
         using var db = new KeyContext();

@@ -30,7 +30,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
         /// </summary>
         /// <param name="wiiOverride">Optional WII value override for manual tag creation</param>
         /// <param name="cvllOverride">Optional CVLL value override for manual tag creation</param>
-        byte[] StructTransfer(DateTime currentDate, Core.Models.Edition edition, int KekSegID, Domain.Models.Segment segment, int keySelect, MissionGroupViewModel group, string encryptionType = "ACC", string? wiiOverride = null, string? cvllOverride = null)
+        byte[] StructTransfer(DateTime currentDate, Domain.Models.Edition edition, int KekSegID, Domain.Models.Segment segment, int keySelect, MissionGroupViewModel group, string encryptionType = "ACC", string? wiiOverride = null, string? cvllOverride = null)
         {
             // With no edition there is no tag; the caller gets an empty array, and MidsJtrsTag is
             // left untouched.
@@ -152,7 +152,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                             MidsJtrsTag.CryptoControlMethod = BitMoving.ShiftLeft(1, 2); // AES128/256
                             MidsJtrsTag.Classification = 10; // === UNCLASSIFIED ===
                             MidsJtrsTag.Compartment = 255; // No Compartments
-                            MidsJtrsTag.CEAAffiliation = (int)CEAAffiliation.AES; // === AES ===
+                            MidsJtrsTag.CEAAffiliation = (int)MidsJTRSCAffEnum.enMidsJTRSCEAAffAES; // === AES ===
                             MidsJtrsTag.WaveFormInstance = ascii.GetBytes(BitMoving.NullJustification('\0', wiiOverride ?? group.WIIValue ?? "", "left", 16));
                             // Override first, then the group's CVLL, then empty. Empty yields an
                             // all-null slot reference.
@@ -217,7 +217,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                         case 2: // Traffic Protection Key / EKEK
                             MidsJtrsTag.KeyFunction = 17; // KekOrKeyEncryptionKey
                             MidsJtrsTag.CryptoControlMethod = BitMoving.ShiftLeft(3, 2); // AES256
-                            MidsJtrsTag.CEAAffiliation = (int)CEAAffiliation.AES; // === AES ===
+                            MidsJtrsTag.CEAAffiliation = (int)MidsJTRSCAffEnum.enMidsJTRSCEAAffAES; // === AES ===
                             MidsJtrsTag.WaveFormInstance = ascii.GetBytes(BitMoving.NullJustification('\0', string.Empty, "left", 16));
                             MidsJtrsTag.KeySlotReferenceId = ascii.GetBytes(BitMoving.NullJustification('\0', string.Empty, "left", 4));
                             MidsJtrsTag.WaveFormAffiliation = (int)WaveFormAfil.SDN; // === SDN ===
@@ -258,7 +258,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                             MidsJtrsTag.KeyFunction = 35; // KEY-EFEK
                             MidsJtrsTag.Classification = 10;            // === UNCLASSIFIED ===
                             MidsJtrsTag.Compartment = 255;              // No Compartments
-                            MidsJtrsTag.CEAAffiliation = (int)CEAAffiliation.AES; // === AES ===
+                            MidsJtrsTag.CEAAffiliation = (int)MidsJTRSCAffEnum.enMidsJTRSCEAAffAES; // === AES ===
                             MidsJtrsTag.CryptoControlMethod = BitMoving.ShiftLeft(3, 2); // AES256
                             MidsJtrsTag.WaveFormInstance = ascii.GetBytes(BitMoving.NullJustification('\0', string.Empty, "left", 16));
                             MidsJtrsTag.KeySlotReferenceId = ascii.GetBytes(BitMoving.NullJustification('\0', string.Empty, "left", 4));
@@ -382,7 +382,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                             MidsJtrsTag.CryptoControlMethod = BitMoving.ShiftLeft(1, 2); // AES128/256
                             MidsJtrsTag.Classification = 10; // === UNCLASSIFIED ===
                             MidsJtrsTag.Compartment = 255; // No Compartments
-                            MidsJtrsTag.CEAAffiliation = (int)CEAAffiliation.AES; // === AES ===
+                            MidsJtrsTag.CEAAffiliation = (int)MidsJTRSCAffEnum.enMidsJTRSCEAAffAES; // === AES ===
                             MidsJtrsTag.WaveFormInstance = ascii.GetBytes(BitMoving.NullJustification('\0', wiiOverride ?? group.WIIValue ?? "", "left", 16));
                             MidsJtrsTag.KeySlotReferenceId = ascii.GetBytes(BitMoving.NullJustification('\0', cvllOverride ?? group.MissionCVLL ?? "", "left", 4));
                             MidsJtrsTag.WaveFormAffiliation = (int)ReceivedKeyProcessorApp.Models.WaveFormAfil.SDN; // === SDN ===
@@ -455,7 +455,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                             MidsJtrsTag.KeyFunction = 35; // KEY-EFEK
                             MidsJtrsTag.Classification = 10; // === UNCLASSIFIED ===
                             MidsJtrsTag.Compartment = 255; // No Compartments
-                            MidsJtrsTag.CEAAffiliation = (int)CEAAffiliation.AES;
+                            MidsJtrsTag.CEAAffiliation = (int)MidsJTRSCAffEnum.enMidsJTRSCEAAffAES;
                             MidsJtrsTag.CryptoControlMethod = BitMoving.ShiftLeft(3, 2); // AES256
                             MidsJtrsTag.WaveFormInstance = ascii.GetBytes(BitMoving.NullJustification('\0', string.Empty, "left", 16));
                             MidsJtrsTag.KeySlotReferenceId = ascii.GetBytes(BitMoving.NullJustification('\0', string.Empty, "left", 4));

@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using SegmentData = ReceivedKeyProcessorApp.Domain.Models.SegmentData;
 
 namespace ReceivedKeyProcessorApp.ViewModels
 {

@@ -23,8 +23,8 @@ using ContextMenu = System.Windows.Controls.ContextMenu;
 using ListBox = System.Windows.Controls.ListBox;
 using MenuItem = System.Windows.Controls.MenuItem;
 using Segment = ReceivedKeyProcessorApp.Domain.Models.Segment;
-using Edition = ReceivedKeyProcessorApp.Core.Models.Edition;
-using ShortTitle = ReceivedKeyProcessorApp.Core.Models.ShortTitle;
+using Edition = ReceivedKeyProcessorApp.Domain.Models.Edition;
+using ShortTitle = ReceivedKeyProcessorApp.Domain.Models.ShortTitle;
 
 namespace ReceivedKeyProcessorApp.ViewModels
 {

@@ -325,9 +325,9 @@ namespace ReceivedKeyProcessorApp.ViewModels
         /// there is no next edition. Used by Duplicate Group so the new group
         /// advances through the catalog (UG1 → UG1A → UG1B → null).
         /// </summary>
-        private static ReceivedKeyProcessorApp.Core.Models.Edition? NextEditionOrNull(
-            System.Collections.ObjectModel.ObservableCollection<ReceivedKeyProcessorApp.Core.Models.Edition> editions,
-            ReceivedKeyProcessorApp.Core.Models.Edition? current)
+        private static ReceivedKeyProcessorApp.Domain.Models.Edition? NextEditionOrNull(
+            System.Collections.ObjectModel.ObservableCollection<ReceivedKeyProcessorApp.Domain.Models.Edition> editions,
+            ReceivedKeyProcessorApp.Domain.Models.Edition? current)
         {
             // With no current edition, the duplicate gets none as well, rather than the first
             // edition in the catalog.
@@ -378,14 +378,14 @@ namespace ReceivedKeyProcessorApp.ViewModels
             newGroup.BTEKSegmentStartDay = groupToDuplicate.BTEKSegmentStartDay;
 
             // Copy the available editions lists
-            newGroup.BTEKEditions = new ObservableCollection<Core.Models.Edition>(groupToDuplicate.BTEKEditions);
+            newGroup.BTEKEditions = new ObservableCollection<Domain.Models.Edition>(groupToDuplicate.BTEKEditions);
             // Each list is a new collection, so adding or removing editions on one group leaves
             // the other unchanged.
-            newGroup.WKEKEditions = new ObservableCollection<Core.Models.Edition>(groupToDuplicate.WKEKEditions);
-            newGroup.KS0Editions = new ObservableCollection<Core.Models.Edition>(groupToDuplicate.KS0Editions);
-            newGroup.MKEKEditions = new ObservableCollection<Core.Models.Edition>(groupToDuplicate.MKEKEditions);
-            newGroup.EFEKEditions = new ObservableCollection<Core.Models.Edition>(groupToDuplicate.EFEKEditions);
-            newGroup.GPSEditions = new ObservableCollection<Core.Models.Edition>(groupToDuplicate.GPSEditions);
+            newGroup.WKEKEditions = new ObservableCollection<Domain.Models.Edition>(groupToDuplicate.WKEKEditions);
+            newGroup.KS0Editions = new ObservableCollection<Domain.Models.Edition>(groupToDuplicate.KS0Editions);
+            newGroup.MKEKEditions = new ObservableCollection<Domain.Models.Edition>(groupToDuplicate.MKEKEditions);
+            newGroup.EFEKEditions = new ObservableCollection<Domain.Models.Edition>(groupToDuplicate.EFEKEditions);
+            newGroup.GPSEditions = new ObservableCollection<Domain.Models.Edition>(groupToDuplicate.GPSEditions);
 
             // Update dates (advance by 1 month from original)
             if (DateTime.TryParse(groupToDuplicate.StartDate, out var startDate))

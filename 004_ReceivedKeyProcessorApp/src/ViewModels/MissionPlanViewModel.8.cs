@@ -127,7 +127,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
             Global.CarrierObject.L3HRTXVisible = newValue;
         }
 
-        partial void OnZALROZAVisibleChanged(bool oldValue, bool newValue)
+        partial void OnZalroZaVisibleChanged(bool oldValue, bool newValue)
         {
             Global.CarrierObject.ZALROZAKeysVisible = newValue;
         }

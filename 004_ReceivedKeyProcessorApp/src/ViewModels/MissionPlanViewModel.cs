@@ -43,7 +43,7 @@ public partial class MissionPlanViewModel : ObservableObject
 
     private readonly IL3HKeyService _zalroZaKeyService;
 
-    [ObservableProperty] private ObservableCollection<IL3HKey> _zalroZaKey;
+    [ObservableProperty] private ObservableCollection<IL3HKey> _zALROZAKey;
 
     [ObservableProperty] private IL3HKey _selectedZALROZAKey;
 
