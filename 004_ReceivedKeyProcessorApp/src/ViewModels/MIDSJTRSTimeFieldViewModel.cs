@@ -80,7 +80,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
         public ObservableCollection<TimeOption> SecondOptions { get; } = new();
 
         public MIDSJTRSTimeFieldViewModel(string fieldName, string fieldValue, bool isEditable = true, string hexValue = "")
-            : base(fieldName, fieldValue, isEditable, isBrowseAvailable: false, hexValue, 16)
+            : base(fieldName, fieldValue, isEditable, isCRC: false, hexValue, 16)
         {
             InitializeTimeOptions();
             
