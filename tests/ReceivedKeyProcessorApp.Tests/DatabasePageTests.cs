@@ -117,4 +117,23 @@ public class DatabasePageTests
         using var read = new KeyContext();
         Assert.Equal((1, 1, 2, 3, 9), (read.Tier3Payloads.Count(), read.Keys.Count(), read.ShortTitles.Count(), read.Editions.Count(), read.Segments.Count()));
     }
+
+    [Fact]
+    public void FillToEcuTakesTheKeyMaterialOfAStoredKeyAndNothingOfAnEmptyOne()
+    {
+        using var _ = new TestDatabase();
+        var key96 = Enumerable.Range(0, 96).Select(i => (byte)i).ToArray();
+        using (var db = new KeyContext())
+        {
+            db.ShortTitles.Add(NewShortTitle("AKAT 1234", NewEdition("A", NewSegment(1, Convert.ToBase64String(key96)))));
+            db.SaveChanges();
+        }
+
+        using var read = new KeyContext();
+        string stored = read.Segments.Single().EncryptedKey;
+
+        Assert.Equal(key96.Skip(32).Take(48), ViewModels.FillKeyToEcuViewModel.ExtractKeyMaterialBytesPublic(stored));
+        Assert.Empty(ViewModels.FillKeyToEcuViewModel.ExtractKeyMaterialBytesPublic(""));
+        Assert.Empty(ViewModels.FillKeyToEcuViewModel.ExtractKeyMaterialBytesPublic("not base64!"));
+    }
 }

@@ -173,6 +173,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
             }
 
             _generatedShortTitles = shortTitles;
+            SendCommand.NotifyCanExecuteChanged();
             ShowPreview(shortTitles[0]);
             ResultsText = string.Join(Environment.NewLine, shortTitles.SelectMany(DescribeEditions));
             ShowStatus(message);
@@ -225,13 +226,42 @@ namespace ReceivedKeyProcessorApp.ViewModels
         }
 
         /// <summary>
-        /// Hands the generated keys to the fill device through LoadExeService; the page's Cancel
-        /// button is SendCancelCommand. Disabled until that fill path is joined to this page.
+        /// Hands the generated keys to the fill device through LoadExeService as an 8727 file, as
+        /// the database page's Send to SKL does; the page's Cancel button is SendCancelCommand.
         /// </summary>
         [RelayCommand(IncludeCancelCommand = true, CanExecute = nameof(CanSend))]
-        private Task SendAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+        private async Task SendAsync(CancellationToken cancellationToken)
+        {
+            var segments = _generatedShortTitles.SelectMany(st => st.Edition).SelectMany(e => e.Segment).ToList();
+            string tempFile = Path.Combine(Path.GetTempPath(),
+                $"{_generatedShortTitles[0].NationalShortTitle.Replace(' ', '_')}_{DateTime.Now:yyyyMMdd_HHmmss}.8727.bin");
+            try
+            {
+                File.WriteAllBytes(tempFile, new FDUExportService().Generate8727Content(segments, true));
+                var progress = new Progress<string>(line => ResultsText += line + Environment.NewLine);
+                var result = await new LoadExeService().ExecuteAsync(new LoadExeParameters
+                {
+                    FilePath = tempFile,
+                    PrependFdu = false,
+                    DiscreteFdu = true,
+                    ActivityDescription = "Test Key Generation"
+                }, progress, cancellationToken);
+                if (result.Success)
+                    ShowStatus($"Sent {segments.Count} segment(s) to the fill device.");
+                else
+                    ShowError($"Sending failed (exit code {result.ExitCode}): {result.Error}");
+            }
+            catch (OperationCanceledException)
+            {
+                ShowStatus("Sending cancelled.");
+            }
+            finally
+            {
+                new ReceivedKeyProcessorApp.Models.Zeroize().ZeroizeFile(tempFile);
+            }
+        }
 
-        private bool CanSend() => false;
+        private bool CanSend() => _generatedShortTitles.Count > 0;
 
         /// <summary>Resets every field and drops the generated keys and all output.</summary>
         [RelayCommand]
@@ -242,6 +272,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
             ResetDateAndPeriod();
             ResetAdditionalSettings();
             _generatedShortTitles = new();
+            SendCommand.NotifyCanExecuteChanged();
             SegmentPreview.Clear();
             PreviewText = ResultsText = StatusMessage = ErrorMessage = string.Empty;
         }
