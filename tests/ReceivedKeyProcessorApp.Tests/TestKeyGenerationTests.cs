@@ -1,4 +1,3 @@
-using System.Xml.Linq;
 using Microsoft.EntityFrameworkCore;
 using ReceivedKeyProcessorApp.Infrastructure.Data;
 using ReceivedKeyProcessorApp.Services;
@@ -58,11 +57,16 @@ public class TestKeyGenerationTests
         Assert.Equal(expected, stored.Edition.SelectMany(e => e.Segment).Select(s => s.EncryptedKey).OrderBy(k => k));
         Assert.Equal(new[] { "A", "B" }, stored.Edition.Select(e => e.EditionName).OrderBy(n => n));
 
+        // The export is key XML the app itself imports: into a new database it brings the same keys.
         var file = Path.Combine(testDb.Folder, "keys.xml");
         TestKeyGenerationService.ExportKeysToXml(generated, file);
-        var key = XDocument.Load(file).Root!.Element("Key")!;
-        Assert.Equal("TEST 000001", (string?)key.Element("ShortTitle")!.Attribute("NationalShortTitle"));
-        Assert.Equal(expected, key.Descendants("Segment").Select(s => (string)s.Attribute("EncryptedKey")!).OrderBy(k => k));
+        using (new TestDatabase())
+        {
+            SerializeService.InsertXmlIntoDatabase(file);
+            using var imported = new KeyContext();
+            Assert.Equal(expected, imported.Segments.Where(s => s.Edition.ShortTitle.NationalShortTitle == "TEST 000001")
+                .Select(s => s.EncryptedKey).AsEnumerable().OrderBy(k => k));
+        }
     }
 
     [Fact]
