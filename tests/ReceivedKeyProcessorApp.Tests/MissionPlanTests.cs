@@ -128,6 +128,40 @@ public class MissionPlanTests
     }
 
     [Fact]
+    public void SendToUPhilIsReCheckedWithThePlan()
+    {
+        using var _ = new TestDatabase();
+        SeedKeys();
+        var vm = PlanTwoGroups();
+        int raised = 0;
+        vm.SendMissionToUPhilCommand.CanExecuteChanged += (_, _) => raised++;
+
+        vm.RevalidateExecuteEnabled();
+
+        Assert.Equal(1, raised);
+        Assert.True(vm.SendMissionToUPhilCommand.CanExecute(null));
+    }
+
+    [Fact]
+    public void TheDs100TagOfASegmentWithoutItsEditionIsReadFromTheDatabase()
+    {
+        using var _ = new TestDatabase();
+        var edition = NewEdition("B7", KeySegment(3, 6));
+        edition.Register = 77;
+        using (var db = new KeyContext())
+        {
+            db.ShortTitles.Add(NewShortTitle("AKAT 1001", edition));
+            db.SaveChanges();
+        }
+        // As the GPS export takes it: the segment row with its EditionId, no Edition navigation.
+        var segment = SerializeService.RetrieveSelectSegmentsFromDatabase(edition.EditionId).Single();
+
+        var tag = new DS100_1_TagDecoder().Decode(new FDUExportService().CreateDS100Tag(segment));
+
+        Assert.Equal(("AKAT 1001", "B7", 77L, 3), (tag.ShortTitle, tag.Edition, tag.RegisterNumber, tag.SegmentNumber));
+    }
+
+    [Fact]
     public async Task AMidsJtrsTagFromABuiltInTemplateDecodesToTheKey()
     {
         using var _ = new TestDatabase();

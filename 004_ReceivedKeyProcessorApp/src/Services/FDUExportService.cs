@@ -1,6 +1,8 @@
 using System.Globalization;
 using System.Text;
+using Microsoft.EntityFrameworkCore;
 using ReceivedKeyProcessorApp.Domain.Models;
+using ReceivedKeyProcessorApp.Infrastructure.Data;
 using ReceivedKeyProcessorApp.ViewModels;
 
 namespace ReceivedKeyProcessorApp.Services;
@@ -54,8 +56,16 @@ public class FDUExportService
     /// </summary>
     public byte[] CreateDS100Tag(Segment segment)
     {
+        // A segment copied without its Edition navigation (the GPS export) has its edition, with
+        // its short title, read by EditionId.
+        Edition? segmentEdition = segment.Edition;
+        if (segmentEdition == null)
+        {
+            using var db = new KeyContext();
+            segmentEdition = db.Editions.Include(e => e.ShortTitle).FirstOrDefault(e => e.EditionId == segment.EditionId);
+        }
         var bits = new bool[256];
-        var title = (segment.Edition?.ShortTitle?.NationalShortTitle ?? "UNKNOWN").PadRight(24, '\0')[..24];
+        var title = (segmentEdition?.ShortTitle?.NationalShortTitle ?? "UNKNOWN").PadRight(24, '\0')[..24];
         // 19 title characters fill bits 0-113; the last 5 follow the flag bits, at 120-149.
         for (int i = 0; i < 24; i++)
             SetBits(bits, i < 19 ? i * 6 : 120 + (i - 19) * 6, 6, SixBit(title[i]));
@@ -63,11 +73,11 @@ public class FDUExportService
         SetBits(bits, 117, 1, 1);                                       // ownership 4
         SetBits(bits, 118, 1, string.IsNullOrEmpty(segment.TextID) ? 0 : 1);
         SetBits(bits, 119, 1, 1);
-        var edition = (segment.Edition?.EditionName ?? "UNKNOWN").PadRight(6, '\0')[..6];
+        var edition = (segmentEdition?.EditionName ?? "UNKNOWN").PadRight(6, '\0')[..6];
         for (int i = 0; i < 6; i++)
             SetBits(bits, 150 + i * 6, 6, SixBit(edition[i]));
         SetBits(bits, 187, 1, 1);                                       // caveat 2
-        SetBits(bits, 188, 36, segment.Edition?.Register ?? 0);
+        SetBits(bits, 188, 36, segmentEdition?.Register ?? 0);
         SetBits(bits, 224, 8, segment.Number & 0xFF);
         SetBits(bits, 232, 4, 6);                                       // use
         SetBits(bits, 236, 3, 1);                                       // classification

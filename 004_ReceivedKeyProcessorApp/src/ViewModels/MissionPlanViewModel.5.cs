@@ -574,6 +574,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
             ExecuteEnabled = AllowedToExecute();
             MissionPlanImportCommand.NotifyCanExecuteChanged();
             MissionPlanExportCommand.NotifyCanExecuteChanged();
+            SendMissionToUPhilCommand.NotifyCanExecuteChanged();
             // Duplicate warnings are refreshed on every revalidation, so every path that changes a
             // group and calls this also updates the blocking banner.
             UpdateDuplicateIdentityWarnings();

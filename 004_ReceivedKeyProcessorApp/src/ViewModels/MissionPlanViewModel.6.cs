@@ -192,6 +192,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                 // is then reselected by exact name match. If two plans share a name, the first one
                 // found is selected.
                 MissionPlanNames = new ObservableCollection<MissionPlan>(ReceivedKeyProcessorApp.Services.SerializeService.RetrieveMissionsFromDatabase());
+                OnPropertyChanged(nameof(MissionPlanNames));
 
 
                 // Select the newly saved mission by name
