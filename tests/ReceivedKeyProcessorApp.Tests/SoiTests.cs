@@ -1,6 +1,8 @@
+using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using ReceivedKeyProcessorApp.Services.Soi;
+using ReceivedKeyProcessorApp.ViewModels;
 using Xunit;
 
 namespace ReceivedKeyProcessorApp.Tests;
@@ -111,6 +113,78 @@ public class SoiTests
         imported.Edition = transfer.Edition;
         imported.Classification = transfer.Classification;
         Assert.Equal(JsonSerializer.Serialize(edition), JsonSerializer.Serialize(imported));
+    }
+
+    private static SoiManagerViewModel NewSoiPage()
+    {
+        var tsk = new TskService();
+        return new(tsk, new FrequencyResourceService(), new EpShareGroupService(tsk), new SoiDatabaseService(), new MwodService());
+    }
+
+    [Fact]
+    public void SoiPageSavesAnEditionThatOpensBackTheSame()
+    {
+        var page = NewSoiPage();
+        (page.Edition, page.TpStart, page.TpEnd) = ("BC", 3, 4);
+        foreach (var text in new[] { "ALPHA", "BRAVO", "CHARLIE" })
+        {
+            page.AddSuffixCommand.Execute(null);
+            page.Suffixes[^1].Text = text;
+        }
+        page.AddExpanderCommand.Execute(null);
+        page.Expanders[^1].Text = "EXP ONE";
+        // Nets in No Callword, Fixed, Random order; each added net gets its time-period row.
+        foreach (var (id, name, netClass) in new[] { ("101", "COMMAND", "No Callword"), ("102", "RECON", "Fixed"), ("103", "FIRES", "Random"), ("104", "ADMIN", "Random") })
+        {
+            page.AddNetCommand.Execute(null);
+            (page.Nets[^1].NetId, page.Nets[^1].Name, page.Nets[^1].NetClass) = (id, name, netClass);
+        }
+        string[] callwords = { "", "FIXEDONE", "DELTA1", "DELTA2" };
+        for (int n = 0; n < 4; n++)
+        {
+            var row = page.TimePeriodRows[n];
+            (row.Callword, row.Callsign, row.ManualFrequency, row.CueFrequency) = (callwords[n], "A" + n, "31.02500", n == 0 ? "" : "45.50000");
+        }
+        for (int a = 0; a < page.AssignmentRows.Count; a++)
+            page.AssignmentRows[a].TpValue = (a + 3).ToString();
+
+        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".soi");
+        var opened = NewSoiPage();
+        try
+        {
+            page.CurrentFilePath = path;
+            page.SaveFileCommand.Execute(null);
+            Assert.StartsWith("Saved", page.StatusText);
+            // Open File reads a .SOI file with SoiFileService.Load and hands it to LoadFromData.
+            typeof(SoiManagerViewModel).GetMethod("LoadFromData", BindingFlags.NonPublic | BindingFlags.Instance)!
+                .Invoke(opened, new object[] { SoiFileService.Load(path) });
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+
+        Assert.Equal((page.Edition, page.TpStart, page.TpEnd, page.SelectedTimePeriodText), (opened.Edition, opened.TpStart, opened.TpEnd, opened.SelectedTimePeriodText));
+        Assert.Equal(page.Nets.Select(n => (n.NetId, n.Name, n.NetClass)), opened.Nets.Select(n => (n.NetId, n.Name, n.NetClass)));
+        Assert.Equal(page.TimePeriodRows.Select(r => (r.Callword, r.Callsign, r.ManualFrequency, r.CueFrequency)),
+                     opened.TimePeriodRows.Select(r => (r.Callword, r.Callsign, r.ManualFrequency, r.CueFrequency)));
+        Assert.Equal(new[] { ("Suffix", "ALPHA", "3"), ("Suffix", "BRAVO", "4"), ("Suffix", "CHARLIE", "5"), ("Expander", "EXP ONE", "6") },
+                     opened.AssignmentRows.Select(a => (a.Kind, a.Description, a.TpValue)));
+    }
+
+    [Fact]
+    public async Task SoiPageStoresTsksThatLoadBackWithTheirParities()
+    {
+        using var _ = new TestDatabase();
+        var page = NewSoiPage();
+        page.TskCount = 3;
+        page.GenerateTskCommand.Execute(null);
+        await page.SaveTskToDatabaseCommand.ExecuteAsync(null);
+        var loaded = NewSoiPage();
+        await loaded.LoadTskFromDatabaseCommand.ExecuteAsync(null);
+
+        Assert.Equal(page.TskRows.Select(r => (r.Name, r.VariableHex, r.NormalParity, r.InverseParity)),
+                     loaded.TskRows.Select(r => (r.Name, r.VariableHex, r.NormalParity, r.InverseParity)));
     }
 
     [Fact]

@@ -261,6 +261,8 @@ namespace ReceivedKeyProcessorApp.ViewModels
         {
             Name = row.Name,
             Variable = Convert.FromHexString(row.VariableHex.Length == 30 ? row.VariableHex : row.VariableHex.PadRight(30, '0').Substring(0, 30)),
+            NormalParity = Convert.ToByte(row.NormalParity, 16),
+            InverseParity = Convert.ToByte(row.InverseParity, 16),
         };
 
         [RelayCommand]
@@ -1112,6 +1114,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
         private void AddNet()
         {
             Nets.Add(new SoiNetRow());
+            RebuildTimePeriodRows();
         }
 
         [RelayCommand]
@@ -1119,6 +1122,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
         {
             if (row == null) return;
             Nets.Remove(row);
+            RebuildTimePeriodRows();
         }
 
         [RelayCommand]
@@ -1353,9 +1357,15 @@ namespace ReceivedKeyProcessorApp.ViewModels
                 NetPointers = ParsePointerList(g.NetPointers),
             }).ToList();
 
+            // The grid's callwords of the nets of one class, in net order.
+            List<string> CallwordsOf(SoiNetClass netClass) => TimePeriodRows
+                .Where((r, idx) => idx < data.Nets.Count && data.Nets[idx].NetClass == netClass)
+                .Select(r => r.Callword ?? string.Empty).ToList();
+
             // Build per-time-period payloads from the shared net grid. Callsigns and
             // per-TP frequencies are captured for the selected TP only; other TPs
-            // carry blank values.
+            // carry blank values. Fixed callwords belong to the whole edition, so every TP
+            // carries them.
             foreach (var tpText in TimePeriodOptions)
             {
                 var entry = new SoiTimePeriodEntry
@@ -1363,6 +1373,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                     TimePeriod = int.Parse(tpText),
                     Sign = string.Empty,
                     Countersign = string.Empty,
+                    FixedCallwords = CallwordsOf(SoiNetClass.Fixed),
                 };
                 data.TimePeriods.Add(entry);
             }
@@ -1380,20 +1391,19 @@ namespace ReceivedKeyProcessorApp.ViewModels
                 {
                     var row = TimePeriodRows[n];
                     current.Sign ??= string.Empty;
-                    // Callsigns and frequencies are taken from every grid row, while callwords are
-                    // taken per net index and filled only for Random nets.
+                    // Callsigns and frequencies are taken from every grid row.
                     current.Callsigns = TimePeriodRows.Select(r => r.Callsign ?? string.Empty).ToList();
                     current.Frequencies = TimePeriodRows.Select(r => new SoiFrequencyEntry
                     {
                         Manual = ParseFrequency(r.ManualFrequency),
                         Cue = ParseFrequency(r.CueFrequency),
                     }).ToList();
-                    // Random callwords are only meaningful for Random-class nets; blank for the rest.
-                    current.RandomCallwords = data.Nets.Select((n2, idx) =>
-                        data.Nets[idx].NetClass == SoiNetClass.Random
-                            ? (TimePeriodRows[idx].Callword ?? string.Empty)
-                            : string.Empty).ToList();
+                    // One random callword per Random net, in net order.
+                    current.RandomCallwords = CallwordsOf(SoiNetClass.Random);
                 }
+                // Suffix and expander assignments, in the order the load reads them.
+                current.SuffixIds = AssignmentRows.Where(a => a.Kind == "Suffix").Select(a => (byte)ParseInt(a.TpValue)).ToList();
+                current.ExpanderIds = AssignmentRows.Where(a => a.Kind == "Expander").Select(a => (byte)ParseInt(a.TpValue)).ToList();
             }
 
             return data;
@@ -1480,9 +1490,14 @@ namespace ReceivedKeyProcessorApp.ViewModels
                         row.CueFrequency = freq.Cue == 0 ? string.Empty : FormatFrequency(freq.Cue);
                         row.ManualFrequency = freq.Manual == 0 ? string.Empty : FormatFrequency(freq.Manual);
                     }
-                    // Callwords are loaded only for nets of class Random.
-                    if (data.Nets.Count > n && data.Nets[n].NetClass == SoiNetClass.Random && n < current.RandomCallwords.Count)
-                        row.Callword = current.RandomCallwords[n];
+                    // The k-th Fixed or Random net takes the k-th fixed or random callword.
+                    if (data.Nets.Count > n && data.Nets[n].NetClass != SoiNetClass.NoCallword)
+                    {
+                        var callwords = data.Nets[n].NetClass == SoiNetClass.Fixed ? current.FixedCallwords : current.RandomCallwords;
+                        int k = data.Nets.Take(n).Count(x => x.NetClass == data.Nets[n].NetClass);
+                        if (k < callwords.Count)
+                            row.Callword = callwords[k];
+                    }
                 }
             }
 

@@ -402,9 +402,10 @@ public sealed class RdsSoiImage
             stream.Write(ptrs);
         }
 
-        // Fixed callwords
-        foreach (string callword in FixedCallwords)
+        // Fixed callwords, one per fixed net as Parse reads them; a short list is padded with blanks.
+        for (int c = 0; c < fixedNets; c++)
         {
+            string callword = c < FixedCallwords.Length ? FixedCallwords[c] : string.Empty;
             stream.Write(Base40Codec.Pack(callword, SizeOfFixedCallword));
         }
 
