@@ -1,14 +1,77 @@
 using System.Text;
+using Microsoft.Extensions.DependencyInjection;
+using ReceivedKeyProcessorApp.Application.Contracts.Services;
 using ReceivedKeyProcessorApp.Application.Services;
+using ReceivedKeyProcessorApp.Contracts.Services;
 using ReceivedKeyProcessorApp.Infrastructure.Data;
 using ReceivedKeyProcessorApp.Services;
+using ReceivedKeyProcessorApp.ViewModels;
 using Xunit;
 
 namespace ReceivedKeyProcessorApp.Tests;
 
 /// <summary>The main page's jobs: key XML, 8727 files and SGMP folders into the database.</summary>
-public class MainPageTests
+public sealed class MainPageTests : IDisposable
 {
+    private readonly string _folder = Directory.CreateTempSubdirectory("rkpa-main-").FullName;
+    private readonly string? _oldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+
+    public MainPageTests() => Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _folder);
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _oldConfigHome);
+        Directory.Delete(_folder, true);
+    }
+
+    /// <summary>MainViewModel built by DI from the services App.ConfigureServices registers for it.</summary>
+    private static MainViewModel NewMainViewModel() => new ServiceCollection()
+        .AddSingleton<Core.Contracts.Services.IProtocolService, Core.Services.ProtocolService>()
+        .AddSingleton<Core.Contracts.Services.ITaskService, Core.Services.TaskService>()
+        .AddSingleton<Core.Contracts.Services.IBaudRateService, Core.Services.BaudRateService>()
+        .AddSingleton<IFileService, FileService>()
+        .AddSingleton<IEKMS2Service, EKMS2Service>()
+        .AddSingleton<I8727ParsingService, Parsing8727Service>()
+        .AddSingleton<IHardwareLockService, HardwareLockService>()
+        .AddSingleton<ICommsActivityService, CommsActivityService>()
+        .AddSingleton<IMainOutputLogService, MainOutputLogService>()
+        .AddSingleton<IThemeService, ThemeService>()
+        .AddSingleton<ISettingsService, SettingsService>()
+        .AddTransient<MainViewModel>()
+        .BuildServiceProvider().GetRequiredService<MainViewModel>();
+
+    [Fact]
+    public void AStoredDs102ChoiceSurvivesAStartOnTheMainPage()
+    {
+        var service = new SettingsService(new ThemeService());
+        var settings = service.LoadSettings();
+        settings.DefaultProtocol = "DS-102";
+        service.SaveSettings(settings);
+
+        NewMainViewModel();
+
+        Assert.Equal("DS-102", new SettingsService(new ThemeService()).LoadSettings().DefaultProtocol);
+    }
+
+    [Fact]
+    public void ChoosingTheOutputFolderAfterTheFileEnablesFileRead()
+    {
+        var page = NewMainViewModel();
+        string file = Path.Combine(_folder, "FILL1.8727");
+        File.WriteAllBytes(file, new byte[] { 0x01, 0xB0, 0x00, 0x01, 1 });
+        page.FileOutput = Path.Combine(_folder, "not chosen");
+        page.FilePath8727 = file;
+        page.FilePath8727Short = "FILL1.8727";
+        Assert.False(page.ExecuteFileReadCommand.CanExecute(null));
+        int raised = 0;
+        page.ExecuteFileReadCommand.CanExecuteChanged += (_, _) => raised++;
+
+        page.FileOutput = _folder;
+
+        Assert.True(page.ExecuteFileReadCommand.CanExecute(null));
+        Assert.NotEqual(0, raised);
+    }
+
     private static string Tier3Xml(int keyType) => $"""
         <?xml version="1.0" encoding="utf-8"?>
         <Tier3Payload version="1.0" timestamp="2026-03-01T08:00:00" origin="TIER3" destination="RKPA">

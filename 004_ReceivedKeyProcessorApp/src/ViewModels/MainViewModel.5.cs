@@ -41,8 +41,9 @@ public partial class MainViewModel : ObservableObject
         try
         {
             // Settings are only written when both a protocol name and a settings service exist; a
-            // null protocol leaves the stored default unchanged.
-            if (newValue?.Name is not null && _settingsService is not null)
+            // null protocol leaves the stored default unchanged. While _isInitializing is set the
+            // selection (or its DS-101 fallback) comes from the settings and is not written back.
+            if (newValue?.Name is not null && _settingsService is not null && !_isInitializing)
             {
                 var settings = _settingsService.LoadSettings();
                 // A null settings object from LoadSettings skips saving rather than creating new
@@ -107,6 +108,8 @@ public partial class MainViewModel : ObservableObject
         // Runs after the value is mirrored and EnableExecute has run, so validation sees the new
         // output path.
         ValidateFileOutput();
+        // The file-read command needs an existing output folder, so it is re-queried too.
+        ExecuteFileReadCommand.NotifyCanExecuteChanged();
     }
 
     partial void OnCtsDirectoryChanged(string? oldValue, string? newValue)
