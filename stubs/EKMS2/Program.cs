@@ -66,8 +66,9 @@ var xml = new XElement("Tier3Payload",
                 new XAttribute("KeyUse", 0),
                 segments))));
 
-string output = Path.Combine(options.GetValueOrDefault("files.outputpath", "."),
-    options.GetValueOrDefault("files.outputtier3xml", "~keys.xml"));
+string outputPath = options.GetValueOrDefault("files.outputpath", ".");
+Directory.CreateDirectory(outputPath);
+string output = Path.Combine(outputPath, options.GetValueOrDefault("files.outputtier3xml", "~keys.xml"));
 xml.Save(output);
 Console.WriteLine($"Read {segments.Count} FDU(s) from {input}");
 Console.WriteLine($"Wrote {output}");
