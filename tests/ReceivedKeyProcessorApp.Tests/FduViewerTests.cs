@@ -99,11 +99,18 @@ public class FduViewerTests : IDisposable
     public async Task ATruncatedFduCarriesAnErrorInsteadOfThrowing()
     {
         var bytes = Build8727(0xAB);
-        var fdus = await _service.Parse8727FileAsync(Write("cut.8727", bytes[..^20]));
+        var cut = Write("cut.8727", bytes[..^20]);
+        var fdus = await _service.Parse8727FileAsync(cut);
 
         Assert.Equal(2, fdus.Count);
         Assert.Contains("Truncated", Assert.Single(fdus[1].Errors));
         Assert.Empty(fdus[0].Errors);
+
+        // The page and the compare take it for an 8727 file, not a raw tag.
+        Assert.True(await _service.HasClean8727StructureAsync(cut));
+        var pairs = await _service.CompareFilesWithAlignmentAsync(cut, Write("a.8727", bytes));
+        Assert.Equal(ComparisonStatus.Match, pairs[0].Status);
+        Assert.Contains("Truncated", Assert.Single(pairs[1].FDU1!.Errors));
     }
 
     private static CommandFDUInfo Ct3(byte msgId, params byte[][] parts)

@@ -89,7 +89,8 @@ namespace ReceivedKeyProcessorApp.Services
         {
             var data = await File.ReadAllBytesAsync(filePath);
             int offset = 0;
-            // Every FDU has a known FCI and the last one ends exactly at the end of the file.
+            // Every FDU has a known FCI and the last one ends at the end of the file or runs past
+            // it (a truncated FDU, which Parse8727FileAsync reports).
             while (offset + 4 <= data.Length)
             {
                 ushort fci = (ushort)((data[offset] << 8) | data[offset + 1]);
@@ -97,7 +98,7 @@ namespace ReceivedKeyProcessorApp.Services
                     return false;
                 offset += 4 + ((data[offset + 2] << 8) | data[offset + 3]);
             }
-            return data.Length > 0 && offset == data.Length;
+            return data.Length > 0 && offset >= data.Length;
         }
 
         public async Task<List<FDU>> ParseRawBinaryTagFileAsync(string filePath)
