@@ -108,10 +108,11 @@ public partial class EcuManagerViewModel : ObservableObject
         // written back to the database.
         if (_suppressWiiSave || SelectedInstance == null) return;
 
+        var instance = SelectedInstance;
         var instanceId = SelectedInstance.EcuInstanceId;
         var equipmentType = SelectedInstance.EquipmentType;
-        // The save runs off the UI thread. The id and equipment type are captured first because
-        // SelectedInstance may change before the save completes.
+        // The save runs off the UI thread. The instance, id and equipment type are captured first
+        // because SelectedInstance may change before the save completes.
         Task.Run(() =>
         {
             var error = _ecuService.SetInstanceWii(instanceId, value);
@@ -127,6 +128,8 @@ public partial class EcuManagerViewModel : ObservableObject
                     _suppressWiiSave = false;
                     return;
                 }
+                // Fill Entire ECU and the exports read the WII from the instance (stored trimmed).
+                instance.WiiValue = value.Trim();
                 StatusMessage = $"WII '{value}' set for '{equipmentType}' R-locations.";
                 foreach (var row in Locations)
                     row.SetInheritedWii(EcuManagerService.IsWiiLocation(row.Location) && value.Length > 0
