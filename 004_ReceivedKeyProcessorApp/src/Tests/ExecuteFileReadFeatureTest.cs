@@ -109,18 +109,16 @@ namespace ReceivedKeyProcessorApp.Tests
                 var baudRateService = serviceProvider.GetService<IBaudRateService>() ?? throw new InvalidOperationException("IBaudRateService not registered");
                 var settingsService = serviceProvider.GetService<ISettingsService>() ?? throw new InvalidOperationException("ISettingsService not registered");
 
-                // navigationService, connectAndSampleCog and serviceProvider are passed as null.
+                // parsingService is passed as null and the optional services are left out.
                 // If the constructor dereferences any of them, the catch turns that into a failed
                 // check instead of a crash.
                 var viewModel = new MainViewModel(
                     protocolService, 
                     taskService, 
                     baudRateService, 
-                    navigationService: null!, 
+                    parsingService: null!, 
                     settingsService,
-                    hardwareLockService: new MockHardwareLockService(),
-                    connectAndSampleCog: null!, // Not needed for this test
-                    serviceProvider: null!); // Not needed for this test
+                    hardwareLockService: new MockHardwareLockService());
 
                 // Test that OutputToDatabase defaults to true
                 var defaultValue = viewModel.OutputToDatabase;
@@ -157,16 +155,14 @@ namespace ReceivedKeyProcessorApp.Tests
                 var baudRateService = serviceProvider.GetService<IBaudRateService>() ?? throw new InvalidOperationException("IBaudRateService not registered");
                 var settingsService = serviceProvider.GetService<ISettingsService>() ?? throw new InvalidOperationException("ISettingsService not registered");
 
-                // The same wiring as the other checks, with three dependencies passed as null.
+                // The same wiring as the other checks, with the parsing service passed as null.
                 var viewModel = new MainViewModel(
                     protocolService, 
                     taskService, 
                     baudRateService, 
-                    navigationService: null!, 
+                    parsingService: null!, 
                     settingsService,
-                    hardwareLockService: new MockHardwareLockService(),
-                    connectAndSampleCog: null!, // Not needed for this test
-                    serviceProvider: null!); // Not needed for this test
+                    hardwareLockService: new MockHardwareLockService());
 
                 // Ensure no file is selected
                 // FilePath8727 should be empty by default
@@ -210,11 +206,9 @@ namespace ReceivedKeyProcessorApp.Tests
                     protocolService, 
                     taskService, 
                     baudRateService, 
-                    navigationService: null!, 
+                    parsingService: null!, 
                     settingsService,
-                    hardwareLockService: new MockHardwareLockService(),
-                    connectAndSampleCog: null!, // Not needed for this test
-                    serviceProvider: null!); // Not needed for this test
+                    hardwareLockService: new MockHardwareLockService());
 
                 // Set a file path and short name
                 var testFilePath = Path.GetTempFileName();
@@ -279,11 +273,9 @@ namespace ReceivedKeyProcessorApp.Tests
                     protocolService, 
                     taskService, 
                     baudRateService, 
-                    navigationService: null!, 
+                    parsingService: null!, 
                     settingsService,
-                    hardwareLockService: new MockHardwareLockService(),
-                    connectAndSampleCog: null!, // Not needed for this test
-                    serviceProvider: null!); // Not needed for this test
+                    hardwareLockService: new MockHardwareLockService());
 
                 // Clear any existing results
                 viewModel.ListboxResults.Clear();
