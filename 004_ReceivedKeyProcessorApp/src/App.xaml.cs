@@ -243,6 +243,12 @@ public partial class App : System.Windows.Application
 
         try
         {
+            // A database moved on the Database page is saved in the settings and opened from the
+            // next start on, so KeyContext points at it before anything below opens the file.
+            var savedDatabasePath = GetService<ISettingsService>()?.LoadSettings().DatabasePath;
+            if (!string.IsNullOrEmpty(savedDatabasePath))
+                KeyContext.CustomDatabasePath = savedDatabasePath;
+
             // This is built outside the container with a null argument and runs before
             // CheckForDatabase, so a pending deletion happens before the file is opened or
             // migrated. It is a separate instance from the singleton registered in
