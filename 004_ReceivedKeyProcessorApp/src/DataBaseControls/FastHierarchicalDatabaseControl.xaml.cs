@@ -886,15 +886,8 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
         /// </summary>
         private void DeleteRow_Click(object sender, RoutedEventArgs e)
         {
-            // The row is resolved from the DataContext of the element that raised the click. When
-            // no row is found there, nothing is selected or deleted.
-            var row = (e.OriginalSource as FrameworkElement)?.DataContext as FastViewRowModel;
-            if (row == null)
-            {
-                return;
-            }
-
-            SelectRowsContaining(row);
+            // BuildContextMenu has already selected the clicked row and everything under it, so
+            // the selection is deleted as the Delete Selected button does.
             DeleteSelected_Click(sender, e);
         }
 
