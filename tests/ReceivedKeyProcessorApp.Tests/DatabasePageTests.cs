@@ -51,16 +51,21 @@ public class DatabasePageTests
     {
         using var _ = new TestDatabase();
         StoreKeys();
+        // The key browser loads the short titles alone; the filter loads their editions and segments.
         using var db = new KeyContext();
-        var shortTitles = db.ShortTitles.Include(s => s.Edition).ThenInclude(e => e.Segment).AsNoTracking().ToList();
+        var browsed = db.ShortTitles.AsNoTracking().Select(s => new Domain.Models.ShortTitle { ShortTitleId = s.ShortTitleId, NationalShortTitle = s.NationalShortTitle, MaterialType = s.MaterialType }).ToList();
+        var shortTitles = FilterHelper.LoadEditionsAndSegments(browsed);
 
         var engine = new FilterEngine();
         var kept = await engine.ApplyFilterAsync(FilterHelper.BuildHierarchicalRecords(shortTitles), engine.ParseFilter("@shorttitle ^akat"));
-        var shown = FilterHelper.ToShortTitles(kept, shortTitles);
-
-        var akat = Assert.Single(shown);
+        var akat = Assert.Single(FilterHelper.ToShortTitles(kept, shortTitles));
         Assert.Equal("AKAT 1234", akat.NationalShortTitle);
         Assert.Equal(new[] { "A", "B" }, akat.Edition.Select(e => e.EditionName).OrderBy(n => n));
+
+        kept = await engine.ApplyFilterAsync(FilterHelper.BuildHierarchicalRecords(shortTitles), engine.ParseFilter("@edition ^B$"));
+        akat = Assert.Single(FilterHelper.ToShortTitles(kept, shortTitles));
+        Assert.Equal("AKAT 1234", akat.NationalShortTitle);
+        Assert.Equal("B", Assert.Single(akat.Edition).EditionName);
     }
 
     [Fact]

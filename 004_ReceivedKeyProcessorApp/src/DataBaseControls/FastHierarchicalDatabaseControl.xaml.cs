@@ -42,7 +42,8 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
 
         // Enhanced filtering
         private static readonly FilterEngine _filterEngine = new FilterEngine();
-        private List<ReceivedKeyProcessorApp.Domain.Models.ShortTitle> _filteredShortTitles = new();
+        // Null while no filter is applied; a filter that matches nothing leaves it empty.
+        private List<ReceivedKeyProcessorApp.Domain.Models.ShortTitle>? _filteredShortTitles;
 
         private bool _loadedOnce;
         private bool _sortShortTitlesAscending = false;
@@ -358,7 +359,7 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
                 _materialTypeNames = materialTypes;
                 // Any active filter is dropped on reload, so the full list is shown after a
                 // refresh or a delete.
-                _filteredShortTitles.Clear();
+                _filteredShortTitles = null;
 
                 RebuildRows();
 
@@ -425,9 +426,8 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
 
         private void RebuildRows()
         {
-            // An empty filter result list is treated as "no filter". A filter that matches nothing
-            // therefore shows every short title instead of none.
-            var sourceList = _filteredShortTitles.Any() ? _filteredShortTitles : _shortTitles;
+            // An applied filter shows its matches only, none when nothing matched.
+            var sourceList = _filteredShortTitles ?? _shortTitles;
 
             // Apply case-insensitive alphabetical sort when toggle is on, otherwise preserve DB order
             var displayList = _sortShortTitlesAscending
@@ -733,7 +733,7 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
             {
                 // Expand All uses the filtered list when one exists, but always in loaded order;
                 // the A-to-Z sort toggle is not applied here.
-                var shortTitles = _filteredShortTitles.Any() ? _filteredShortTitles : _shortTitles;
+                var shortTitles = _filteredShortTitles ?? _shortTitles;
                 if (shortTitles.Count == 0)
                     return;
 
@@ -1610,22 +1610,25 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
                     StatusText.Text = "Applying filter...";
 
                     // Apply the enhanced filter
-                    var sourceTitles = _filteredShortTitles.Any() ? _filteredShortTitles : _shortTitles;
+                    var sourceTitles = _filteredShortTitles ?? _shortTitles;
                     // A new filter is applied to the current filtered list when one exists, so
-                    // successive filters narrow the results rather than replacing them.
-                    var hierarchicalRecords = FilterHelper.BuildHierarchicalRecords(sourceTitles);
+                    // successive filters narrow the results rather than replacing them. The
+                    // browser loads short titles alone, so their editions and segments are loaded
+                    // here for the filter to match.
+                    var loadedTitles = await Task.Run(() => FilterHelper.LoadEditionsAndSegments(sourceTitles));
+                    var hierarchicalRecords = FilterHelper.BuildHierarchicalRecords(loadedTitles);
 
                     var filteredShortTitles = await _filterEngine.ApplyFilterAsync(hierarchicalRecords, e.FilterResult);
 
                     // Convert back to short titles for display
-                    _filteredShortTitles = FilterHelper.ToShortTitles(filteredShortTitles, sourceTitles);
+                    _filteredShortTitles = FilterHelper.ToShortTitles(filteredShortTitles, loadedTitles);
 
                     _lastStatusMessage = $"Filter applied: {_filteredShortTitles.Count} of {sourceTitles.Count} records match. The Filter was {e.FilterText}";
                 }
                 else
                 {
                     // Clear filter - show all records
-                    _filteredShortTitles.Clear();
+                    _filteredShortTitles = null;
                     // An empty token list clears the filter, and the full list is shown.
                     _lastStatusMessage = $"All {_shortTitles.Count} records displayed";
                 }

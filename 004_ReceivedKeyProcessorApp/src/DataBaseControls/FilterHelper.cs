@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Microsoft.EntityFrameworkCore;
 using ReceivedKeyProcessorApp.Domain.Models;
+using ReceivedKeyProcessorApp.Infrastructure.Data;
 using ReceivedKeyProcessorApp.Services;
 
 namespace ReceivedKeyProcessorApp.DataBaseControls
@@ -12,6 +14,34 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
     /// </summary>
     public static class FilterHelper
     {
+        /// <summary>
+        /// Copies the given short titles with their editions and segments loaded from the
+        /// database (names and text ids only, no key material), so a filter can match them.
+        /// </summary>
+        public static List<ShortTitle> LoadEditionsAndSegments(List<ShortTitle> shortTitles)
+        {
+            var ids = shortTitles.Select(st => st.ShortTitleId).ToList();
+            using var db = new KeyContext();
+            var editions = db.Editions.AsNoTracking()
+                .Where(e => ids.Contains(e.ShortTitleId))
+                .Select(e => new Edition
+                {
+                    EditionId = e.EditionId,
+                    EditionName = e.EditionName,
+                    ShortTitleId = e.ShortTitleId,
+                    Segment = e.Segment.Select(s => new Segment { SegmentId = s.SegmentId, TextID = s.TextID }).ToList()
+                })
+                .ToLookup(e => e.ShortTitleId);
+
+            return shortTitles.Select(st => new ShortTitle
+            {
+                ShortTitleId = st.ShortTitleId,
+                NationalShortTitle = st.NationalShortTitle,
+                MaterialType = st.MaterialType,
+                Edition = editions[st.ShortTitleId].ToList()
+            }).ToList();
+        }
+
         /// <summary>
         /// Emits rows depth-first, so each title row comes before its editions and each edition
         /// before its segments. Null names become empty strings, and ToShortTitles relies on which
