@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Reflection;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
@@ -66,6 +67,29 @@ public class DatabasePageTests
         akat = Assert.Single(FilterHelper.ToShortTitles(kept, shortTitles));
         Assert.Equal("AKAT 1234", akat.NationalShortTitle);
         Assert.Equal("B", Assert.Single(akat.Edition).EditionName);
+    }
+
+    [Fact]
+    public void CleanupWatcherWipesTheDatabaseWithItsWalAndShmOnceTheAppHasEnded()
+    {
+        using var test = new TestDatabase();
+        StoreKeys();
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        File.WriteAllText(test.DbPath + "-wal", "wal");
+        File.WriteAllText(test.DbPath + "-shm", "shm");
+
+        // The app starts the watcher with the database path and its own process id, then exits. A
+        // first watcher, waiting on this test run, stands in for the app until it is killed.
+        var watcherExe = Path.Combine(AppContext.BaseDirectory, "DatabaseCleanupWatcher.exe");
+        using var app = Process.Start(watcherExe, new[] { Path.Combine(test.Folder, "none.db"), Environment.ProcessId.ToString() });
+        using var watcher = Process.Start(watcherExe, new[] { test.DbPath, app.Id.ToString() });
+        Assert.False(watcher.WaitForExit(1000));
+        Assert.True(File.Exists(test.DbPath));
+
+        app.Kill();
+        Assert.True(watcher.WaitForExit(10000));
+        Assert.Equal(0, watcher.ExitCode);
+        Assert.Empty(Directory.GetFiles(test.Folder));
     }
 
     [Fact]

@@ -443,9 +443,9 @@ namespace ReceivedKeyProcessorApp.ViewModels
                 IsOperationInProgress = true;
                 BackupStatusMessage = "Securely deleting database... Please wait...";
 
-                // The open database cannot be wiped while this process holds it, so deletion is
-                // only marked here. The service is expected to shut the app down, and the wipe
-                // happens on the next start.
+                // The open database cannot be wiped while this process holds it, so the service
+                // starts DatabaseCleanupWatcher.exe and shuts the app down; the watcher wipes the
+                // file once the app has ended.
                 if (isCurrentDatabase)
                 {
                     BackupStatusMessage = "Database marked for secure deletion";
