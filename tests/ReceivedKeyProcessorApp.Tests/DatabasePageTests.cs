@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Reflection;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
@@ -51,16 +52,44 @@ public class DatabasePageTests
     {
         using var _ = new TestDatabase();
         StoreKeys();
+        // The key browser loads the short titles alone; the filter loads their editions and segments.
         using var db = new KeyContext();
-        var shortTitles = db.ShortTitles.Include(s => s.Edition).ThenInclude(e => e.Segment).AsNoTracking().ToList();
+        var browsed = db.ShortTitles.AsNoTracking().Select(s => new Domain.Models.ShortTitle { ShortTitleId = s.ShortTitleId, NationalShortTitle = s.NationalShortTitle, MaterialType = s.MaterialType }).ToList();
+        var shortTitles = FilterHelper.LoadEditionsAndSegments(browsed);
 
         var engine = new FilterEngine();
         var kept = await engine.ApplyFilterAsync(FilterHelper.BuildHierarchicalRecords(shortTitles), engine.ParseFilter("@shorttitle ^akat"));
-        var shown = FilterHelper.ToShortTitles(kept, shortTitles);
-
-        var akat = Assert.Single(shown);
+        var akat = Assert.Single(FilterHelper.ToShortTitles(kept, shortTitles));
         Assert.Equal("AKAT 1234", akat.NationalShortTitle);
         Assert.Equal(new[] { "A", "B" }, akat.Edition.Select(e => e.EditionName).OrderBy(n => n));
+
+        kept = await engine.ApplyFilterAsync(FilterHelper.BuildHierarchicalRecords(shortTitles), engine.ParseFilter("@edition ^B$"));
+        akat = Assert.Single(FilterHelper.ToShortTitles(kept, shortTitles));
+        Assert.Equal("AKAT 1234", akat.NationalShortTitle);
+        Assert.Equal("B", Assert.Single(akat.Edition).EditionName);
+    }
+
+    [Fact]
+    public void CleanupWatcherWipesTheDatabaseWithItsWalAndShmOnceTheAppHasEnded()
+    {
+        using var test = new TestDatabase();
+        StoreKeys();
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        File.WriteAllText(test.DbPath + "-wal", "wal");
+        File.WriteAllText(test.DbPath + "-shm", "shm");
+
+        // The app starts the watcher with the database path and its own process id, then exits. A
+        // first watcher, waiting on this test run, stands in for the app until it is killed.
+        var watcherExe = Path.Combine(AppContext.BaseDirectory, "DatabaseCleanupWatcher.exe");
+        using var app = Process.Start(watcherExe, new[] { Path.Combine(test.Folder, "none.db"), Environment.ProcessId.ToString() });
+        using var watcher = Process.Start(watcherExe, new[] { test.DbPath, app.Id.ToString() });
+        Assert.False(watcher.WaitForExit(1000));
+        Assert.True(File.Exists(test.DbPath));
+
+        app.Kill();
+        Assert.True(watcher.WaitForExit(10000));
+        Assert.Equal(0, watcher.ExitCode);
+        Assert.Empty(Directory.GetFiles(test.Folder));
     }
 
     [Fact]
