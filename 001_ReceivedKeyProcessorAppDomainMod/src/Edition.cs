@@ -93,15 +93,19 @@ namespace ReceivedKeyProcessorApp.Domain.Models
         /// NATOOwnership and ALC below.
         /// </summary>
         [ForeignKey("Classification")]
+        [XmlIgnore]
         public virtual Classification ClassificationNavigation { get; set; }
 
         [ForeignKey("KeyUse")]
+        [XmlIgnore]
         public virtual KeyUse KeyUseNavigation { get; set; }
 
         [ForeignKey("NATOOwnership")]
+        [XmlIgnore]
         public virtual Ownership OwnershipNavigation { get; set; }
 
         [ForeignKey("ALC")]
+        [XmlIgnore]
         public virtual AccountingLegendCode AccountingLegendCodeNavigation { get; set; }
 
         /// <summary>

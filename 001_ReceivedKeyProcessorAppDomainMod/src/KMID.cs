@@ -166,12 +166,15 @@ namespace ReceivedKeyProcessorApp.Domain.Models
         public int ShortTitleId { get; set; }
 
         [ForeignKey("ALC")]
+        [XmlIgnore]
         public virtual AccountingLegendCode AccountingLegendCodeNavigation { get; set; }
 
         [ForeignKey("KeyUse")]
+        [XmlIgnore]
         public virtual KeyUse KeyUseNavigation { get; set; }
 
         [ForeignKey("OperationalClass")]
+        [XmlIgnore]
         public virtual Classification ClassificationNavigation { get; set; }
     }
 }

@@ -72,8 +72,10 @@ public class Segment
     /// changes the mapping.
     /// </summary>
     [ForeignKey(nameof(KeyType))]
+    [XmlIgnore]
     public virtual KeyType? KeyTypeNavigation { get; set; }
     [ForeignKey(nameof(KeyStatus))]
+    [XmlIgnore]
     public virtual KeyStatus? KeyStatusNavigation { get; set; }
     public byte[]? SegmentHash { get; set; }
 

@@ -29,6 +29,7 @@ public class ShortTitle
     [XmlAttribute(AttributeName = "MaterialType")]
     public int MaterialType { get; set; }
 
+    [XmlIgnore]
     public virtual MaterialType MaterialTypeNavigation { get; set; }
 
     [XmlElement(ElementName = "KMID")]
