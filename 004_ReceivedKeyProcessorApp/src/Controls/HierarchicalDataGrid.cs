@@ -135,14 +135,37 @@ public class HierarchicalDataGrid : TreeView
         }
         else if (e.NewValue is EditionDisplayModel edition)
         {
-            // SelectedShortTitle keeps whatever value it had before.
+            // SelectedShortTitle follows the short title that owns this edition.
+            SelectedShortTitle = ShortTitleItemsSource?.FirstOrDefault(st => st.Editions.Contains(edition));
             SelectedEdition = edition;
             SelectedSegment = null;
         }
         else if (e.NewValue is SegmentDisplayModel segment)
         {
-            // SelectedShortTitle and SelectedEdition keep whatever values they had before.
+            // SelectedShortTitle and SelectedEdition follow the branch that owns this segment.
             SelectedSegment = segment;
+            SelectParentsOfSegment(segment);
+        }
+    }
+
+    private void SelectParentsOfSegment(SegmentDisplayModel segment)
+    {
+        if (ShortTitleItemsSource == null)
+        {
+            return;
+        }
+
+        foreach (var shortTitle in ShortTitleItemsSource)
+        {
+            foreach (var edition in shortTitle.Editions)
+            {
+                if (edition.Segments.Contains(segment))
+                {
+                    SelectedShortTitle = shortTitle;
+                    SelectedEdition = edition;
+                    return;
+                }
+            }
         }
     }
 
