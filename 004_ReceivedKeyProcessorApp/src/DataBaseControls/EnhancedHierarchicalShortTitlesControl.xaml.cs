@@ -46,6 +46,7 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
             try
             {
                 await _viewModel.LoadHierarchicalDataAsync();
+                FilterData();
             }
             catch (Exception ex)
             {
@@ -62,7 +63,7 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
         {
             try
             {
-                ExpandAllItems(HierarchicalShortTitlesTreeView.Items);
+                ExpandAllItems(HierarchicalShortTitlesTreeView);
                 _viewModel.StatusMessage = "All items expanded";
             }
             catch (Exception ex)
@@ -75,7 +76,7 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
         {
             try
             {
-                CollapseAllItems(HierarchicalShortTitlesTreeView.Items);
+                CollapseAllItems(HierarchicalShortTitlesTreeView);
                 _viewModel.StatusMessage = "All items collapsed";
             }
             catch (Exception ex)
@@ -85,29 +86,30 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
         }
 
         /// <summary>
-        /// Only TreeViewItem entries are expanded and descended into; any other item is skipped
-        /// together with its children. CollapseAllItems follows the same rule.
+        /// Data items are reached through their generated TreeViewItem containers; an item with no
+        /// container yet is skipped together with its children. CollapseAllItems follows the same rule.
         /// </summary>
-        private void ExpandAllItems(ItemCollection items)
+        private void ExpandAllItems(ItemsControl parent)
         {
-            foreach (var item in items)
+            foreach (var item in parent.Items)
             {
-                if (item is TreeViewItem treeViewItem)
+                if (parent.ItemContainerGenerator.ContainerFromItem(item) is TreeViewItem treeViewItem)
                 {
                     treeViewItem.IsExpanded = true;
-                    ExpandAllItems(treeViewItem.Items);
+                    treeViewItem.UpdateLayout();
+                    ExpandAllItems(treeViewItem);
                 }
             }
         }
 
-        private void CollapseAllItems(ItemCollection items)
+        private void CollapseAllItems(ItemsControl parent)
         {
-            foreach (var item in items)
+            foreach (var item in parent.Items)
             {
-                if (item is TreeViewItem treeViewItem)
+                if (parent.ItemContainerGenerator.ContainerFromItem(item) is TreeViewItem treeViewItem)
                 {
                     treeViewItem.IsExpanded = false;
-                    CollapseAllItems(treeViewItem.Items);
+                    CollapseAllItems(treeViewItem);
                 }
             }
         }
@@ -121,6 +123,7 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
             try
             {
                 await _viewModel.RefreshDataAsync();
+                FilterData();
             }
             catch (Exception ex)
             {
