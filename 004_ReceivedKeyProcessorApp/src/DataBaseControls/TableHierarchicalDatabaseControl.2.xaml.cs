@@ -208,15 +208,15 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
             byte[] keyBytes;
             if (!string.IsNullOrEmpty(segment.EncryptedKey))
             {
-                // Invalid Base64 is swallowed and replaced by an all-zero key of keySize. The
-                // export never fails on a bad key.
+                // Invalid Base64 stops the export with an error naming the segment, so no
+                // substitute key is written.
                 try
                 {
                     keyBytes = Convert.FromBase64String(segment.EncryptedKey);
                 }
-                catch
+                catch (FormatException ex)
                 {
-                    keyBytes = new byte[keySize];
+                    throw new InvalidOperationException($"Segment {segment.Number} has an encrypted key that is not valid Base64.", ex);
                 }
             }
             else
