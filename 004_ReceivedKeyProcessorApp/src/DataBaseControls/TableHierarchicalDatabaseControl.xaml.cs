@@ -441,23 +441,24 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
             }
             else if (_selectedItemType == SelectedItemType.Segment && _selectedItem is Segment singleSegment)
             {
+                var segmentEdition = singleSegment.Edition ?? FindParentEdition(singleSegment);
                 sb.AppendLine("        {");
-                sb.AppendLine($"          \"nationalShortTitle\": \"{EscapeJson(singleSegment.Edition?.ShortTitle?.NationalShortTitle)}\",");
-                sb.AppendLine($"          \"materialType\": {singleSegment.Edition?.ShortTitle?.MaterialType},");
+                sb.AppendLine($"          \"nationalShortTitle\": \"{EscapeJson(segmentEdition?.ShortTitle?.NationalShortTitle)}\",");
+                sb.AppendLine($"          \"materialType\": {segmentEdition?.ShortTitle?.MaterialType},");
                 sb.AppendLine("          \"editions\": [");
                 sb.AppendLine("            {");
-                sb.AppendLine($"              \"edition\": \"{EscapeJson(singleSegment.Edition?.EditionName)}\",");
-                sb.AppendLine($"              \"alc\": {singleSegment.Edition?.ALC},");
-                sb.AppendLine($"              \"classification\": {singleSegment.Edition?.Classification},");
-                sb.AppendLine($"              \"natoOwnership\": {singleSegment.Edition?.NATOOwnership},");
-                sb.AppendLine($"              \"keyUse\": {singleSegment.Edition?.KeyUse},");
-                sb.AppendLine($"              \"effectiveDate\": \"{FormatJsonDate(singleSegment.Edition?.EffectiveDate)}\",");
-                sb.AppendLine($"              \"supersessionDate\": \"{FormatJsonDate(singleSegment.Edition?.SupersessionDate)}\",");
-                sb.AppendLine($"              \"supersessionDuration\": {singleSegment.Edition?.SupersessionDuration},");
+                sb.AppendLine($"              \"edition\": \"{EscapeJson(segmentEdition?.EditionName)}\",");
+                sb.AppendLine($"              \"alc\": {segmentEdition?.ALC},");
+                sb.AppendLine($"              \"classification\": {segmentEdition?.Classification},");
+                sb.AppendLine($"              \"natoOwnership\": {segmentEdition?.NATOOwnership},");
+                sb.AppendLine($"              \"keyUse\": {segmentEdition?.KeyUse},");
+                sb.AppendLine($"              \"effectiveDate\": \"{FormatJsonDate(segmentEdition?.EffectiveDate)}\",");
+                sb.AppendLine($"              \"supersessionDate\": \"{FormatJsonDate(segmentEdition?.SupersessionDate)}\",");
+                sb.AppendLine($"              \"supersessionDuration\": {segmentEdition?.SupersessionDuration},");
                 sb.AppendLine($"              \"supersessionUnits\": 0,");
-                sb.AppendLine($"              \"cryptoDuration\": {singleSegment.Edition?.CryptoDuration},");
+                sb.AppendLine($"              \"cryptoDuration\": {segmentEdition?.CryptoDuration},");
                 sb.AppendLine($"              \"cryptoUnits\": 0,");
-                sb.AppendLine($"              \"register\": \"{singleSegment.Edition?.Register}\",");
+                sb.AppendLine($"              \"register\": \"{segmentEdition?.Register}\",");
                 sb.AppendLine($"              \"segments\": [");
                 sb.AppendLine($"                {{");
                 sb.AppendLine($"                  \"uid\": {singleSegment.UID},");
