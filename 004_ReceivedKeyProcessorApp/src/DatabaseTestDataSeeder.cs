@@ -47,10 +47,6 @@ namespace ReceivedKeyProcessorApp
                 LogToFile(logFile, "Creating sample ShortTitle, Edition, and Segment data...");
 
                 // Create sample Keys FIRST (before anything else)
-                var maxKeyId = await context.Keys.AnyAsync() 
-                    ? await context.Keys.MaxAsync(k => k.KeyId) 
-                    : 0;
-
                 // Keys are saved first because the ShortTitles below point at them by KeyId.
                 var keys = new List<Key>
                 {
@@ -59,9 +55,8 @@ namespace ReceivedKeyProcessorApp
                     new Key { IssueDate = DateTime.Now.AddDays(-7).ToString("yyyy-MM-dd") }
                 };
                 
-                // The ShortTitle KeyIds assume the database numbers these three Keys as maxKeyId +
-                // 1, + 2 and + 3 in list order. For example, with existing Keys up to 10, the new
-                // ones are expected to be 11, 12 and 13.
+                // The ShortTitle KeyIds are taken from these three Keys once SaveChangesAsync has
+                // filled in their generated ids.
                 context.Keys.AddRange(keys);
                 await context.SaveChangesAsync();
                 LogToFile(logFile, $"Created {keys.Count} sample Keys");
@@ -75,19 +70,19 @@ namespace ReceivedKeyProcessorApp
                         // looks for, so it must be kept.
                         NationalShortTitle = "SAMPLE COMSEC KEY - NATO",
                         MaterialType = 0,
-                        KeyId = maxKeyId + 1
+                        KeyId = keys[0].KeyId
                     },
                     new ShortTitle 
                     { 
                         NationalShortTitle = "SAMPLE TRANSEC KEY - US FORCES",
                         MaterialType = 1,
-                        KeyId = maxKeyId + 2
+                        KeyId = keys[1].KeyId
                     },
                     new ShortTitle 
                     { 
                         NationalShortTitle = "SAMPLE CRYPTO KEY - CLASSIFIED",
                         MaterialType = 2,
-                        KeyId = maxKeyId + 3
+                        KeyId = keys[2].KeyId
                     }
                 };
                 
@@ -100,11 +95,10 @@ namespace ReceivedKeyProcessorApp
                 {
                     new Edition
                     {
-                        // ShortTitleId, and EditionId further down, are fixed at 1 and 2 rather
-                        // than taken from the rows just saved. They match the new rows only when
-                        // those tables start empty.
+                        // ShortTitleId, and EditionId further down, are taken from the rows just
+                        // saved, whose generated ids are filled in by SaveChangesAsync.
                         EditionName = "EDITION 1 - DAILY",
-                        ShortTitleId = 1, // References the first ShortTitle
+                        ShortTitleId = shortTitles[0].ShortTitleId, // References the first ShortTitle
                         Classification = 0,
                         KeyUse = 0,
                         NATOOwnership = 0
@@ -112,7 +106,7 @@ namespace ReceivedKeyProcessorApp
                     new Edition
                     {
                         EditionName = "EDITION 2 - WEEKLY",
-                        ShortTitleId = 1, // Same ShortTitle, different edition
+                        ShortTitleId = shortTitles[0].ShortTitleId, // Same ShortTitle, different edition
                         Classification = 1,
                         KeyUse = 1,
                         NATOOwnership = 0
@@ -120,7 +114,7 @@ namespace ReceivedKeyProcessorApp
                     new Edition
                     {
                         EditionName = "EDITION 1 - MONTHLY",
-                        ShortTitleId = 2, // References second ShortTitle
+                        ShortTitleId = shortTitles[1].ShortTitleId, // References second ShortTitle
                         Classification = 0,
                         KeyUse = 2,
                         NATOOwnership = 1
@@ -138,7 +132,7 @@ namespace ReceivedKeyProcessorApp
                     {
                         // Dates are stored as "yyyy-MM-dd" strings relative to now. For example,
                         // on a 10th this segment runs from the 9th to the 16th.
-                        EditionId = 1, // References first Edition
+                        EditionId = editions[0].EditionId, // References first Edition
                         Number = 1,
                         SegmentEffectiveDate = DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd"),
                         SegmentExpirationDate = DateTime.Now.AddDays(6).ToString("yyyy-MM-dd"),
@@ -149,7 +143,7 @@ namespace ReceivedKeyProcessorApp
                     },
                     new Segment
                     {
-                        EditionId = 1, // Same Edition, different segment
+                        EditionId = editions[0].EditionId, // Same Edition, different segment
                         Number = 2,
                         SegmentEffectiveDate = DateTime.Now.ToString("yyyy-MM-dd"),
                         SegmentExpirationDate = DateTime.Now.AddDays(6).ToString("yyyy-MM-dd"),
@@ -160,7 +154,7 @@ namespace ReceivedKeyProcessorApp
                     },
                     new Segment
                     {
-                        EditionId = 2, // References second Edition
+                        EditionId = editions[1].EditionId, // References second Edition
                         Number = 1,
                         SegmentEffectiveDate = DateTime.Now.AddDays(-7).ToString("yyyy-MM-dd"),
                         SegmentExpirationDate = DateTime.Now.AddDays(7).ToString("yyyy-MM-dd"),
