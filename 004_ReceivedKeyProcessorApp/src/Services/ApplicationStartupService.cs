@@ -175,8 +175,13 @@ namespace ReceivedKeyProcessorApp.Services
                     // Test connection
                     if (!await context.Database.CanConnectAsync())
                     {
-                        _logger.LogError("Cannot connect to database");
-                        return false;
+                        // Migrating creates the database when it does not exist yet
+                        await context.Database.MigrateAsync();
+                        if (!await context.Database.CanConnectAsync())
+                        {
+                            _logger.LogError("Cannot connect to database");
+                            return false;
+                        }
                     }
 
                     // Ensure migrations are applied
