@@ -714,7 +714,7 @@ namespace ReceivedKeyProcessorApp.Services
             else breakdown.Add("[0%] No key data (or DU length exceeds buffer)");
 
             // Text follows the key bytes and is read only when all 16 bytes are present.
-            if (model.DS100_1Tag.TextPresent && data.Length >= 42 + keyLen + 16)
+            if (model.DS100_1Tag.TextPresent && keyLen >= 0 && data.Length >= 42 + keyLen + 16)
                 model.TextField = Encoding.ASCII.GetString(data.Slice(42 + keyLen, 16)).TrimEnd('\0');
 
             if (!string.IsNullOrWhiteSpace(model.TextField) && model.TextField.All(char.IsLetterOrDigit))
