@@ -188,7 +188,7 @@ namespace ReceivedKeyProcessorApp.Services
                 {
                     // HasExited can throw for a process that was never started or was disposed;
                     // that case reads as no active process.
-                    return process.HasExited ? default : process.Id;
+                    return process.HasExited ? (int?)null : process.Id;
                 }
                 catch
                 {
