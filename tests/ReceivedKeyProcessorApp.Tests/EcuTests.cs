@@ -34,6 +34,8 @@ public class EcuTests
 
         // One location only (AN/PRC-161 GPS): refused while any other location holds a key.
         var gps = EcuCatalog.GetLocations("AN/PRC-161")!.Single(l => l.Location == "GPS");
+        // GPS carries the BTEK template name but takes no file tag.
+        Assert.Equal("None", EcuCatalog.TagTypeOf("AN/PRC-161", "GPS"));
         states = new[] { Held(1, "R001", Segment(1, 10, 100)), Held(2, "GPS", new EcuKeySelection()) };
         (ok, message) = EcuAssignmentRules.ValidateAssignment(gps, states, Segment(2, 20, 200), states[1].Assignment);
         Assert.False(ok);

@@ -270,9 +270,11 @@ public static class EcuCatalog
             return HarvestTagType(equipmentType, location) == 0 ? "None" : "TR";
         }
 
-        // "None" here covers both a location with no covering template and an unknown equipment
-        // type, because GetDefaultTemplateName returns null for both.
-        return GetDefaultTemplateName(equipmentType, location) == null ? "None" : "MIDS JTRS";
+        // "None" here covers a location with no covering template, a location declared untagged,
+        // and an unknown equipment type or location, because no spec or its tag type says so.
+        return GetLocations(equipmentType)?
+            .FirstOrDefault(l => string.Equals(l.Location, location, StringComparison.OrdinalIgnoreCase))
+            ?.TagType ?? "None";
     }
 
     public static string GetLocationDescription(string equipmentType, string location)
