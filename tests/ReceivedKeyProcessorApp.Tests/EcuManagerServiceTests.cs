@@ -47,5 +47,16 @@ public class EcuManagerServiceTests
         var expected = service.GetKeyStates(first.EcuInstanceId).Select(State).ToList();
         Assert.Contains(("Rxxx", defaults[0].TemplateId, "AKAT 1234 A seg 1", "KEKT 1 A seg 1"), expected);
         Assert.Equal(expected, service.GetKeyStates(second.EcuInstanceId).Select(State));
+
+        // A template deleted and seeded again gets a new id; the configuration finds it by name.
+        using (var db = new KeyContext())
+        {
+            db.MIDSJTRSTagTemplates.Remove(db.MIDSJTRSTagTemplates.Single(t => t.TemplateName == "LINK16-CM Rxxx"));
+            db.SaveChanges();
+            MidsJtrsTemplateCatalog.SeedMissingTemplates(db);
+        }
+        service.ApplyConfiguration(second.EcuInstanceId, configuration.ConfigurationId);
+        using (var db = new KeyContext())
+            Assert.Equal("LINK16-CM Rxxx", db.MIDSJTRSTagTemplates.Single(t => t.TemplateId == service.GetAssignments(second.EcuInstanceId)[0].TemplateId).TemplateName);
     }
 }

@@ -564,9 +564,12 @@ namespace ReceivedKeyProcessorApp.Services
             foreach (var entry in entries)
             {
                 if (!byLocation.TryGetValue(entry.Location, out var assignment)) continue;
-                // A stored TemplateId wins even if that template was deleted; the name lookup only
-                // runs when the entry has no id.
-                assignment.TemplateId = entry.TemplateId ?? GetTemplateId(db, entry.TemplateName);
+                // A stored TemplateId wins while that template still exists; otherwise the
+                // template is looked up by its stored name.
+                assignment.TemplateId = entry.TemplateId.HasValue
+                                        && db.MIDSJTRSTagTemplates.Any(t => t.TemplateId == entry.TemplateId)
+                    ? entry.TemplateId
+                    : GetTemplateId(db, entry.TemplateName);
                 assignment.WiiOverride = entry.WiiOverride;
                 assignment.DecryptLocation = entry.DecryptLocation;
                 // The stored key and KEK are re-resolved against the current database, so
@@ -732,9 +735,9 @@ namespace ReceivedKeyProcessorApp.Services
                 return selection.ToJson();
             }
 
-            // Without a short title name there is nothing to rebuild from, so the location ends up
-            // with no key.
-            if (string.IsNullOrEmpty(entry.ShortTitle)) return null;
+            // Without a short title name on the entry, the stored selection is rebuilt from its own
+            // short title, edition names and segment numbers.
+            if (string.IsNullOrEmpty(entry.ShortTitle)) return ResolveSelectionJson(db, entry.KeyJson);
             int? stId = db.ShortTitles.Where(s => s.NationalShortTitle == entry.ShortTitle)
                 .Select(s => (int?)s.ShortTitleId).FirstOrDefault();
             if (!stId.HasValue) return null;
