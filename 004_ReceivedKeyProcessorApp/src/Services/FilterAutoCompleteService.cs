@@ -69,8 +69,8 @@ public class FilterAutoCompleteService
             if (!string.IsNullOrEmpty(lastToken))
             {
                 // "@" is checked before "!@". A token that starts with "!" goes to the next
-                // branch, which also catches "!@Edition:..." before the ':' branch can see it.
-                if (lastToken.StartsWith("@"))
+                // branch. Tokens containing ':' skip both and reach the ':' branch.
+                if (lastToken.StartsWith("@") && !lastToken.Contains(":"))
                 {
                     if (lastToken == "@")
                     {
@@ -91,7 +91,7 @@ public class FilterAutoCompleteService
                         suggestions.AddRange(matchingAttributes);
                     }
                 }
-                else if (lastToken.StartsWith("!@"))
+                else if (lastToken.StartsWith("!@") && !lastToken.Contains(":"))
                 {
                     if (lastToken == "!@")
                     {
@@ -141,9 +141,8 @@ public class FilterAutoCompleteService
                         }
                         suggestions.AddRange(patternSuggestions);
                         
-                        // The attribute is passed on with its '@', but GetDatabaseSuggestions
-                        // compares against names without '@', so none of its branches match.
-                        var databaseSuggestions = GetDatabaseSuggestions(attribute, pattern, isNegative);
+                        // GetDatabaseSuggestions compares against names without '@'.
+                        var databaseSuggestions = GetDatabaseSuggestions(attribute.TrimStart('@'), pattern, isNegative);
                         suggestions.AddRange(databaseSuggestions);
                     }
                 }
@@ -310,7 +309,7 @@ public class FilterAutoCompleteService
             if (attribute.Equals("ShortTitle", StringComparison.OrdinalIgnoreCase))
             {
                 var shortTitles = context.ShortTitles
-                    .Where(st => st.NationalShortTitle.StartsWith(pattern, StringComparison.OrdinalIgnoreCase))
+                    .Where(st => st.NationalShortTitle.StartsWith(pattern))
                     .Select(st => st.NationalShortTitle)
                     .Distinct()
                     .Take(10)
@@ -325,7 +324,7 @@ public class FilterAutoCompleteService
             else if (attribute.Equals("Edition", StringComparison.OrdinalIgnoreCase))
             {
                 var editions = context.Editions
-                    .Where(e => e.EditionName.StartsWith(pattern, StringComparison.OrdinalIgnoreCase))
+                    .Where(e => e.EditionName.StartsWith(pattern))
                     .Select(e => e.EditionName)
                     .Distinct()
                     .Take(10)
@@ -340,7 +339,7 @@ public class FilterAutoCompleteService
             else if (attribute.Equals("SegmentTextID", StringComparison.OrdinalIgnoreCase))
             {
                 var segments = context.Segments
-                    .Where(s => s.TextID.StartsWith(pattern, StringComparison.OrdinalIgnoreCase))
+                    .Where(s => s.TextID.StartsWith(pattern))
                     .Select(s => s.TextID)
                     .Distinct()
                     .Take(10)
