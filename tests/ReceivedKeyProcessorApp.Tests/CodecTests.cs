@@ -110,6 +110,9 @@ public class CodecTests
 
         Assert.False(filter.HasErrors);
         Assert.Equal("T1", Assert.Single(kept).SegmentTextId);
+        // A negated attribute takes the next word as its pattern, as a plain one does.
+        kept = await engine.ApplyFilterAsync(records, engine.ParseFilter("!@edition B"));
+        Assert.Equal(new[] { "T1", "T3" }, kept.Select(r => r.SegmentTextId));
 
         var malformed = engine.ParseFilter("@shorttitle ([ @colour red");
         Assert.Equal(2, malformed.Errors.Count);

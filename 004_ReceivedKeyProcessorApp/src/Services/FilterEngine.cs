@@ -67,17 +67,15 @@ namespace ReceivedKeyProcessorApp.Services
         private string[] TokenizeFilterString(string filterString)
         {
             var tokensList = new List<string>();
-            // StringSplitOptions.None keeps empty entries for repeated spaces or tabs so the
-            // pairing above sees them. Unpaired empty entries are dropped in the else branch.
-            var tokens = filterString.Split(new[] { ' ', '\t' }, StringSplitOptions.None);
+            // StringSplitOptions.RemoveEmptyEntries drops empty entries from repeated spaces or
+            // tabs, so the pairing below never sees them.
+            var tokens = filterString.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < tokens.Length; i++)
             {
                 string current = tokens[i];
-                // An "@" word takes the next word as its pattern unless that word also starts with
-                // "@". A trailing "@" word stands alone. Because empty words are still present
-                // here, "@edition" followed by two spaces pairs with an empty word and becomes
-                // "@edition ", whose pattern then defaults to ".*".
-                if (current.StartsWith("@") && i < tokens.Length - 1 && !tokens[i + 1].StartsWith("@"))
+                // An "@" or "!@" word takes the next word as its pattern unless that word also
+                // starts with "@". A trailing "@" word stands alone.
+                if ((current.StartsWith("@") || current.StartsWith("!@")) && i < tokens.Length - 1 && !tokens[i + 1].StartsWith("@"))
                 {
                     tokensList.Add(current + " " + tokens[i + 1]);
                     i++; // skip the next token since it's part of the attribute filter
