@@ -431,7 +431,7 @@ namespace ReceivedKeyProcessorApp.Services
             // Seconds since 2000-01-01 UTC. For example, 86400 gives "2000-01-02 00:00:00.000
             // GMT".
             var epoch2000 = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            return (epoch2000 + TimeSpan.FromSeconds(startTime)).ToString("yyyy-MM-dd HH:mm:ss.fff") + " GMT";
+            return (epoch2000 + TimeSpan.FromSeconds(startTime)).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " GMT";
         }
 
         #endregion

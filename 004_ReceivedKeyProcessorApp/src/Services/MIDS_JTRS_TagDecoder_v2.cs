@@ -157,7 +157,7 @@ namespace ReceivedKeyProcessorApp.Services
                 // DateTime.
                 var timeSpan = TimeSpan.FromSeconds(StartTime);
                 var dateTime = epoch + timeSpan;
-                return dateTime.ToString("yyyy-MM-dd HH:mm:ss.fff") + " GMT";
+                return dateTime.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " GMT";
             }
         }
         /// <summary>

@@ -158,7 +158,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
             return StartTimeMode switch
             {
                 StartTimeMode.DateTime => SelectedDateTime.HasValue 
-                    ? $"{SelectedDateTime.Value:yyyy-MM-dd HH:mm:ss.fff} GMT" 
+                    ? SelectedDateTime.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " GMT" 
                     : string.Empty,
                 StartTimeMode.OperatorControlled => "Operator Controlled (0x00000000)",
                 StartTimeMode.Immediate => "Immediate (0xFFFFFFFF)",
@@ -169,7 +169,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
         private string GetFormattedCurrentTime()
         {
             return SelectedDateTime.HasValue 
-                ? $"{SelectedDateTime.Value:yyyy-MM-dd HH:mm:ss} GMT"
+                ? SelectedDateTime.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + " GMT"
                 : string.Empty;
         }
 
