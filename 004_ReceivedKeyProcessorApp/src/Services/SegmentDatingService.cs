@@ -412,7 +412,10 @@ namespace ReceivedKeyProcessorApp.Services
                 var segment = segmentList[i];
                 
                 // Calculate the segment's effective date based on the base date and crypto period
-                var segmentEffectiveDate = baseDate.AddDays(cryptoPeriodDays);
+                // Monthly periods start on the first day of the month after the base date
+                var segmentEffectiveDate = cryptoPeriod?.ToLowerInvariant() == "monthly"
+                    ? new DateTime(baseDate.Year, baseDate.Month, 1).AddMonths(1)
+                    : baseDate.AddDays(cryptoPeriodDays);
                 DateTime segmentExpirationDate;
                 
                 // Special handling for monthly crypto periods
@@ -477,16 +480,15 @@ namespace ReceivedKeyProcessorApp.Services
                 nextEditionName = GetNextEditionName(nextEditionName);
                 
                 // Calculate the future edition effective date
-                // For monthly supersession, use the days in the current month
+                // For monthly supersession, step whole calendar months
                 // For other supersession types, add the supersession period
                 DateTime futureEditionEffectiveDate;
                 if (supersessionRate?.ToLowerInvariant() == "monthly")
                 {
-                    // For monthly supersession, add the number of days in the current month
-                    var daysInCurrentMonth = DateTime.DaysInMonth(currentBaseDate.Year, currentBaseDate.Month);
-                    // The step for monthly is the length of the base date's month. For example, a
-                    // base of March 10 adds 31 days and gives April 10.
-                    futureEditionEffectiveDate = currentBaseDate.AddDays(daysInCurrentMonth);
+                    // For monthly supersession, count calendar months from the edited segment's
+                    // date. For example, a base of March 10 gives April 10, then May 10.
+                    var monthsAhead = currentEditionNumber - currentEditionIndex;
+                    futureEditionEffectiveDate = newEffectiveDate.AddMonths(monthsAhead);
                 }
                 else if (supersessionRate?.ToLowerInvariant() == "yearly")
                 {
@@ -509,15 +511,19 @@ namespace ReceivedKeyProcessorApp.Services
                 futureEdition.EffectiveDate = futureEditionEffectiveDate.ToString("yyyy-MM-dd");
                 
                 // Calculate future edition end date
-                var futureEditionEndDate = CalculateSupersessionEndDate(futureEditionEffectiveDate, supersessionRate ?? "monthly");
+                var futureEditionEndDate = supersessionRate == "custom" && customSupersessionStartDate.HasValue && customSupersessionEndDate.HasValue && supersessionPeriodDays > 0
+                    ? futureEditionEffectiveDate.AddDays(supersessionPeriodDays - 1)
+                    : CalculateSupersessionEndDate(futureEditionEffectiveDate, supersessionRate ?? "monthly");
                 futureEdition.SupersessionDate = futureEditionEndDate.ToString("yyyy-MM-dd");
                 
                 // Update future edition segments using new dating method
                 // Calculate how many segments fit within the future edition
-                var daysInMonth = DateTime.DaysInMonth(futureEditionEffectiveDate.Year, futureEditionEffectiveDate.Month);
+                var daysInMonth = (supersessionRate ?? "monthly").ToLowerInvariant() == "monthly"
+                    ? DateTime.DaysInMonth(futureEditionEffectiveDate.Year, futureEditionEffectiveDate.Month)
+                    : (futureEditionEndDate - futureEditionEffectiveDate).Days + 1;
                 // Segments per edition are counted against the calendar month of the edition
-                // start, whatever the supersession rate. With a 31-day month and a 7-day crypto
-                // period this gives 31 / 7 = 4, rounded up to 5.
+                // start for monthly rates, and against the edition span otherwise. With a 31-day
+                // month and a 7-day crypto period this gives 31 / 7 = 4, rounded up to 5.
                 var segmentsInMonth = daysInMonth / cryptoPeriodDays;
                 if (daysInMonth % cryptoPeriodDays != 0)
                 {
@@ -533,7 +539,7 @@ namespace ReceivedKeyProcessorApp.Services
                     // where segmentIndex = segmentNumber - 1 (0-based)
                     var segmentIndex = futureSegment.Number - 1;
                     // Future segments are placed by Number counted from the new edition start.
-                    // Irregular checks use the same calendar-month segment count from above.
+                    // Irregular checks use the same segment count from above.
                     var segmentEffectiveDate = futureEditionEffectiveDate.AddDays(segmentIndex * cryptoPeriodDays);
                     
                     // Calculate expiration date
