@@ -308,12 +308,28 @@ public class ShortTitleDataService
         var classifications = editions.Select(e => e.Classification).ToList();
         if (classifications.Any())
         {
-            // The largest numeric ID is taken. That matches the most restrictive level only under
-            // the ordering in GetClassificationString, where 5 is Restricted.
-            return GetClassificationDisplay(classifications.Max());
+            // The most restrictive level is taken by rank, not by numeric ID, since 5 is Restricted.
+            return GetClassificationDisplay(classifications.OrderByDescending(ClassificationRank).First());
         }
 
         return "N/A";
+    }
+
+    /// <summary>
+    /// Ranks a classification ID from least to most restrictive
+    /// </summary>
+    private static int ClassificationRank(int classification)
+    {
+        return classification switch
+        {
+            0 => 0,
+            1 => 1,
+            5 => 2,
+            2 => 3,
+            3 => 4,
+            4 => 5,
+            _ => -1
+        };
     }
 
     /// <summary>
