@@ -68,7 +68,7 @@ public class FrequencyResourceService
         // Rounding rather than truncating matters: 0.625 / 0.025 can come out as 24.999..., which
         // truncation would turn into channel 24 instead of 25.
         int steps = (int)Math.Round(offset / StepMhz);
-        if (mhz < MinMhz - 1e-9 || mhz > MaxMhz + 1e-9 || Math.Abs(offset - steps * StepMhz) > 1e-6)
+        if (double.IsNaN(mhz) || mhz < MinMhz - 1e-9 || mhz > MaxMhz + 1e-9 || Math.Abs(offset - steps * StepMhz) > 1e-6)
             throw new ArgumentOutOfRangeException(nameof(mhz), mhz.ToString("0.000", CultureInfo.InvariantCulture) + " is not a valid SINCGARS frequency (30.000-87.975 MHz in 25 kHz steps).");
         return steps;
     }
