@@ -159,7 +159,7 @@ public sealed class RbecsLstFile
                 // Any 1023 DU of 152 bytes or more is treated as a net lockout, and shorter ones
                 // as common lockouts. A common lockout with enough cells to reach that length
                 // would be flipped with the net layout.
-                if (length >= 156 && length >= 152) // net lockout with tag+cells+name+two TSK records
+                if (length >= 152) // net lockout with tag+cells+name+two TSK records
                 {
                     // tag
                     for (int i = 0; i < 16; i++)
