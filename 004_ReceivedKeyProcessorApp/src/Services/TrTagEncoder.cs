@@ -204,13 +204,13 @@ namespace ReceivedKeyProcessorApp.Services
 
             if (!DateTime.TryParse(effectiveDate,
                                    System.Globalization.CultureInfo.InvariantCulture,
-                                   System.Globalization.DateTimeStyles.None,
+                                   System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal,
                                    out DateTime parsed))
                 return 0xFFFFFFFF;
 
             DateTime epoch = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            // The parsed time is relabelled as UTC without being converted, so a local or offset
-            // time keeps its wall-clock value. For example, 2000-01-01T00:01:00 gives 60.
+            // A time without a zone is taken as UTC, and a time with a zone or offset is
+            // converted to UTC. For example, 2000-01-01T00:01:00 gives 60.
             double seconds = (DateTime.SpecifyKind(parsed, DateTimeKind.Utc) - epoch).TotalSeconds;
 
             // Dates before 2000 or too large for the field give the same 0xFFFFFFFF sentinel as a
