@@ -100,6 +100,7 @@ public partial class EcuManagerViewModel : ObservableObject
         OnPropertyChanged(nameof(HasInstance));
         FillToLnksCommand.NotifyCanExecuteChanged();
         _ = LoadLocationsAsync();
+        _ = ReloadSavedConfigurationsAsync();
     }
 
     partial void OnInstanceWiiChanged(string value)
@@ -1585,7 +1586,9 @@ public partial class EcuManagerViewModel : ObservableObject
                     IsTr = isTr,
                     Selection = selection,
                     Segments = segments,
-                    ControlFields = fields
+                    ControlFields = fields,
+                    Wii = EcuManagerService.GetEffectiveWii(SelectedInstance.EquipmentType, assignment.Location,
+                        SelectedInstance.WiiValue, assignment.WiiOverride)
                 });
             }
 
@@ -1764,7 +1767,7 @@ public partial class EcuManagerViewModel : ObservableObject
             new XAttribute("UpdateMethod", ParseHex(V("Update Method"))),
             new XAttribute("UpdateRule", ParseHex(V("Update Rule"))),
             new XAttribute("UpdateCount", ParseHex(V("Update Count"))),
-            new XAttribute("WaveformInstanceID", V("Waveform Instance ID")),
+            new XAttribute("WaveformInstanceID", location.Wii.Length > 0 ? location.Wii : V("Waveform Instance ID")),
             new XAttribute("ECUKEKID", ParseHex(V("ECU KEK ID"))),
             new XAttribute("KeyEffStartTimeRule", "Operator"),
             new XAttribute("KeyEffStartTime", MIDSJTRSTagGenerationService.ConvertEffectiveDatePublic(segment.Edition?.EffectiveDate ?? "")),
@@ -1961,6 +1964,7 @@ public partial class EcuManagerViewModel : ObservableObject
         public int InstanceId;
         public int? TemplateId;
         public bool IsTr;
+        public string Wii = string.Empty;
         public List<MIDSJTRSTemplateField>? ControlFields;
         public string Location = string.Empty;
         public EcuKeySelection Selection = new EcuKeySelection();
