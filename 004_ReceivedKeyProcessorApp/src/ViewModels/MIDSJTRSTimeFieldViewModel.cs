@@ -98,9 +98,11 @@ namespace ReceivedKeyProcessorApp.ViewModels
                 SelectedDateTime = ParseDateTimeFromDisplay(fieldValue);
                 if (SelectedDateTime.HasValue)
                 {
-                    SelectedHour = SelectedDateTime.Value.Hour;
-                    SelectedMinute = SelectedDateTime.Value.Minute;
-                    SelectedSecond = SelectedDateTime.Value.Second;
+                    var parsed = SelectedDateTime.Value;
+                    SelectedHour = parsed.Hour;
+                    SelectedMinute = parsed.Minute;
+                    SelectedSecond = parsed.Second;
+                    SelectedDateTime = parsed;
                 }
             }
         }
@@ -245,9 +247,11 @@ namespace ReceivedKeyProcessorApp.ViewModels
                     SelectedDateTime = ParseDateTimeFromDisplay(_originalFieldValue);
                     if (SelectedDateTime.HasValue)
                     {
-                        SelectedHour = SelectedDateTime.Value.Hour;
-                        SelectedMinute = SelectedDateTime.Value.Minute;
-                        SelectedSecond = SelectedDateTime.Value.Second;
+                        var restored = SelectedDateTime.Value;
+                        SelectedHour = restored.Hour;
+                        SelectedMinute = restored.Minute;
+                        SelectedSecond = restored.Second;
+                        SelectedDateTime = restored;
                     }
                 }
             }
