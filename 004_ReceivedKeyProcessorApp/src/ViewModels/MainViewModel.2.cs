@@ -754,7 +754,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                     CompletedCallback = OnCommsActivityCompleted
                 });
 
-                processEkms.WaitForExitAsync();
+                processEkms.WaitForExit();
             }
             catch (Exception ex)
             {
