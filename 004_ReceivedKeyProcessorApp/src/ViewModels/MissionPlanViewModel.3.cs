@@ -168,9 +168,10 @@ public partial class MissionPlanViewModel : ObservableObject
         
         var baseDir = new DirectoryInfo(Path.Combine(baseDirectory, missionFolder + "\\"));
         
-        // An existing folder is removed entirely after confirmation, so nothing from a previous
-        // export survives; declining or a failed delete aborts with nothing written.
-        if (baseDir.Exists)
+        // An existing mission folder is removed entirely after confirmation, so nothing from a
+        // previous export survives; declining or a failed delete aborts with nothing written.
+        // Without a mission folder name the output directory itself is never removed.
+        if (baseDir.Exists && !string.IsNullOrWhiteSpace(missionFolder))
         {
             LogDebug("[CDcreateFromMissionGroups] Mission folder already exists, prompting user...");
             var result = System.Windows.MessageBox.Show($"The mission folder '{MissionName}' already exists in the output directory. Do you want to overwrite it?", "Mission Folder Exists", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question);
