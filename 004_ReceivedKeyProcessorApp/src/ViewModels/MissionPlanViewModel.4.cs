@@ -53,7 +53,8 @@ namespace ReceivedKeyProcessorApp.ViewModels
                             Number = s.Number,
                             TextID = s.TextID,
                             EncryptedKey = s.EncryptedKey,
-                            EditionId = s.EditionId
+                            EditionId = s.EditionId,
+                            SegmentExpirationDate = s.SegmentExpirationDate
                         }).ToList()
                     );
 
@@ -157,7 +158,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                                 }
 
                                 // Write BTEK segment files for each day in this WII/CVLL range
-                                for (int seg = startSegment; seg < startSegment + segCount && seg <= btekSegments.Count; seg++)
+                                for (int seg = startSegment; seg < startSegment + segCount && seg <= btekSegments.Max(s => s.Number); seg++)
                                 {
                                     var segment = btekSegments.FirstOrDefault(s => s.Number == seg);
                                     if (segment != null)
