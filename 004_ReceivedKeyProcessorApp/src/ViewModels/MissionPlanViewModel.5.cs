@@ -311,10 +311,9 @@ namespace ReceivedKeyProcessorApp.ViewModels
                 // start date, and later comparisons on these strings are textual.
                 EndDate = parsedStartDate.ToString("MM/dd/yyyy");
 
-                // The two dates are equal only when adding EditionMonth months and subtracting a
-                // day comes back to the start; with EditionMonth 0 the end is the day before the
-                // start and this test does not catch it.
-                if (inputStartDate == parsedStartDate)
+                // The end falls on or before the start when adding EditionMonth months and
+                // subtracting a day does not move past the start, as with EditionMonth 0.
+                if (parsedStartDate <= inputStartDate)
                 {
                     System.Windows
               .MessageBox.Show("The Start Date cannot be the same date or come before the End Date",
@@ -521,11 +520,10 @@ namespace ReceivedKeyProcessorApp.ViewModels
             // Set mission-level dates
             if (MissionGroups.Count > 0)
             {
-                // Min and Max compare the date strings as text; with MM/dd/yyyy values this ranks
-                // by month before year, so groups in different years can give the wrong mission
-                // range.
-                MissionStartDate = MissionGroups.Min(g => g.StartDate) ?? "";
-                MissionEndDate = MissionGroups.Max(g => g.EndDate) ?? "";
+                // The date strings are parsed and ordered as dates, so groups in different years
+                // give the correct mission range.
+                MissionStartDate = MissionGroups.Where(g => DateTime.TryParse(g.StartDate, out _)).OrderBy(g => DateTime.Parse(g.StartDate)).Select(g => g.StartDate).FirstOrDefault() ?? "";
+                MissionEndDate = MissionGroups.Where(g => DateTime.TryParse(g.EndDate, out _)).OrderByDescending(g => DateTime.Parse(g.EndDate)).Select(g => g.EndDate).FirstOrDefault() ?? "";
             }
 
 
