@@ -164,14 +164,14 @@ namespace ReceivedKeyProcessorApp.ViewModels
                     return;
                 }
 
-                // An empty mission gives "" for both dates. Min and Max skip null dates, and
-                // all-null dates also give "".
+                // An empty mission gives "" for both dates. Dates that are null or do not parse
+                // are skipped, and if none parse the date is "".
                 var manifest = new Domain.Models.SdaManifest
                 {
                     MissionName = MissionName,
                     EquipmentProfile = EquipmentProfile?.Name ?? "",
-                    StartDate = MissionGroups.Any() ? (MissionGroups.Min(g => g.StartDate) ?? "") : "",
-                    EndDate = MissionGroups.Any() ? (MissionGroups.Max(g => g.EndDate) ?? "") : "",
+                    StartDate = MissionGroups.Any() ? (MissionGroups.Where(g => ParseGroupDate(g.StartDate) != null).OrderBy(g => ParseGroupDate(g.StartDate)).Select(g => g.StartDate).FirstOrDefault() ?? "") : "",
+                    EndDate = MissionGroups.Any() ? (MissionGroups.Where(g => ParseGroupDate(g.EndDate) != null).OrderBy(g => ParseGroupDate(g.EndDate)).Select(g => g.EndDate).LastOrDefault() ?? "") : "",
                     CreatedAt = DateTime.UtcNow.ToString("o"),
                     Version = "1.0",
                     Location = new LocationData { Aor = new List<AorData>() },
@@ -193,6 +193,11 @@ namespace ReceivedKeyProcessorApp.ViewModels
                 // On failure, ExportStatus is left unchanged and the error is only logged.
                 LogDebug($"Error generating SDA manifest", ex);
             }
+        }
+
+        private static DateTime? ParseGroupDate(string? value)
+        {
+            return DateTime.TryParse(value, out var parsed) ? parsed : (DateTime?)null;
         }
 
         /// <summary>
