@@ -297,6 +297,8 @@ public class ShellViewModel : ObservableObject   // ✅ INotifyPropertyChanged (
         {
             SelectedMenuItem = item;                                          // ✅ Updates selection
         }
+
+        GoBackCommand.NotifyCanExecuteChanged();
     }
 
     // 🔹 Go Back methods
