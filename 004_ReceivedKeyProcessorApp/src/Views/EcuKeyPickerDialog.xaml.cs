@@ -187,6 +187,10 @@ public partial class EcuKeyPickerDialog : Window
             AllSegmentsBox.IsChecked = true;    // not exactly one edition — no per-segment choice
             AllSegmentsBox.IsEnabled = false;
         }
+        else
+        {
+            AllSegmentsBox.IsEnabled = AllEditionsBox.IsChecked != true;
+        }
     }
 
     private void AllEditions_Changed(object sender, RoutedEventArgs e)
