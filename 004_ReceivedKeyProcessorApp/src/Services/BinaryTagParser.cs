@@ -431,7 +431,7 @@ namespace ReceivedKeyProcessorApp.Services
             // Seconds since 2000-01-01 UTC. For example, 86400 gives "2000-01-02 00:00:00.000
             // GMT".
             var epoch2000 = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            return (epoch2000 + TimeSpan.FromSeconds(startTime)).ToString("yyyy-MM-dd HH:mm:ss.fff") + " GMT";
+            return (epoch2000 + TimeSpan.FromSeconds(startTime)).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " GMT";
         }
 
         #endregion
@@ -714,7 +714,7 @@ namespace ReceivedKeyProcessorApp.Services
             else breakdown.Add("[0%] No key data (or DU length exceeds buffer)");
 
             // Text follows the key bytes and is read only when all 16 bytes are present.
-            if (model.DS100_1Tag.TextPresent && data.Length >= 42 + keyLen + 16)
+            if (model.DS100_1Tag.TextPresent && keyLen >= 0 && data.Length >= 42 + keyLen + 16)
                 model.TextField = Encoding.ASCII.GetString(data.Slice(42 + keyLen, 16)).TrimEnd('\0');
 
             if (!string.IsNullOrWhiteSpace(model.TextField) && model.TextField.All(char.IsLetterOrDigit))

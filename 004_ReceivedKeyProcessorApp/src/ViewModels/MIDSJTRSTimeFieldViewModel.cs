@@ -98,9 +98,11 @@ namespace ReceivedKeyProcessorApp.ViewModels
                 SelectedDateTime = ParseDateTimeFromDisplay(fieldValue);
                 if (SelectedDateTime.HasValue)
                 {
-                    SelectedHour = SelectedDateTime.Value.Hour;
-                    SelectedMinute = SelectedDateTime.Value.Minute;
-                    SelectedSecond = SelectedDateTime.Value.Second;
+                    var parsed = SelectedDateTime.Value;
+                    SelectedHour = parsed.Hour;
+                    SelectedMinute = parsed.Minute;
+                    SelectedSecond = parsed.Second;
+                    SelectedDateTime = parsed;
                 }
             }
         }
@@ -158,7 +160,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
             return StartTimeMode switch
             {
                 StartTimeMode.DateTime => SelectedDateTime.HasValue 
-                    ? $"{SelectedDateTime.Value:yyyy-MM-dd HH:mm:ss.fff} GMT" 
+                    ? SelectedDateTime.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " GMT" 
                     : string.Empty,
                 StartTimeMode.OperatorControlled => "Operator Controlled (0x00000000)",
                 StartTimeMode.Immediate => "Immediate (0xFFFFFFFF)",
@@ -169,7 +171,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
         private string GetFormattedCurrentTime()
         {
             return SelectedDateTime.HasValue 
-                ? $"{SelectedDateTime.Value:yyyy-MM-dd HH:mm:ss} GMT"
+                ? SelectedDateTime.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + " GMT"
                 : string.Empty;
         }
 
@@ -245,9 +247,11 @@ namespace ReceivedKeyProcessorApp.ViewModels
                     SelectedDateTime = ParseDateTimeFromDisplay(_originalFieldValue);
                     if (SelectedDateTime.HasValue)
                     {
-                        SelectedHour = SelectedDateTime.Value.Hour;
-                        SelectedMinute = SelectedDateTime.Value.Minute;
-                        SelectedSecond = SelectedDateTime.Value.Second;
+                        var restored = SelectedDateTime.Value;
+                        SelectedHour = restored.Hour;
+                        SelectedMinute = restored.Minute;
+                        SelectedSecond = restored.Second;
+                        SelectedDateTime = restored;
                     }
                 }
             }
