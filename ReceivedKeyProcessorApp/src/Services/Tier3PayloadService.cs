@@ -5,7 +5,6 @@ using ReceivedKeyProcessorApp.Services.XmlModels;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using XSystem = System;
 
 namespace ReceivedKeyProcessorApp.Services
 {
@@ -21,15 +20,15 @@ namespace ReceivedKeyProcessorApp.Services
         /// <returns>Tier3Payload object or null if deserialization failed</returns>
         public static Tier3Payload RetrieveTier3PayloadFromXml(string filePath)
         {
-            XSystem.Console.WriteLine($"=== TIER3 XML DESERIALIZATION STARTED ===");
-            XSystem.Console.WriteLine($"File: {filePath}");
-            XSystem.Console.WriteLine($"File exists: {System.IO.File.Exists(filePath)}");
+            System.Console.WriteLine($"=== TIER3 XML DESERIALIZATION STARTED ===");
+            System.Console.WriteLine($"File: {filePath}");
+            System.Console.WriteLine($"File exists: {System.IO.File.Exists(filePath)}");
 
             // A missing file is logged and returns null before any deserialization is tried, so
             // callers get null for both a missing and an unreadable file.
             if (!System.IO.File.Exists(filePath))
             {
-                XSystem.Console.WriteLine($"❌ File does not exist!");
+                System.Console.WriteLine($"❌ File does not exist!");
                 LogTier3XmlError("File does not exist", filePath: filePath);
                 return null;
             }
@@ -38,49 +37,49 @@ namespace ReceivedKeyProcessorApp.Services
 
             try
             {
-                XSystem.Console.WriteLine($"Attempting to deserialize XML...");
+                System.Console.WriteLine($"Attempting to deserialize XML...");
                 
                 // Deserialize XML file using SerializeService
                 var deserializedPayload = SerializeService.DeserializeFromXmlFile<XmlTier3Payload>(filePath);
-                XSystem.Console.WriteLine($"✓ XML deserialization successful. Payload: {deserializedPayload?.GetType().Name}");
+                System.Console.WriteLine($"✓ XML deserialization successful. Payload: {deserializedPayload?.GetType().Name}");
                 
                 // Convert XML model to domain model
-                XSystem.Console.WriteLine($"Mapping to domain model...");
+                System.Console.WriteLine($"Mapping to domain model...");
                 // The mapper's result is not null-checked before it is used, and a null result is
                 // treated as failure just like an exception.
                 tier3Payload = XmlToDomainMapper.MapToDomain(deserializedPayload);
                 
-                XSystem.Console.WriteLine($"✓ Domain mapping successful. Payload: {(tier3Payload != null ? "not null" : "null")}");
+                System.Console.WriteLine($"✓ Domain mapping successful. Payload: {(tier3Payload != null ? "not null" : "null")}");
                 
                 if (tier3Payload != null)
                 {
-                    XSystem.Console.WriteLine($"  Payload Format: {tier3Payload.PayloadFormat}");
-                    XSystem.Console.WriteLine($"  Origin: {tier3Payload.Origin}");
-                    XSystem.Console.WriteLine($"  Destination: {tier3Payload.Destination}");
+                    System.Console.WriteLine($"  Payload Format: {tier3Payload.PayloadFormat}");
+                    System.Console.WriteLine($"  Origin: {tier3Payload.Origin}");
+                    System.Console.WriteLine($"  Destination: {tier3Payload.Destination}");
                     
                     if (tier3Payload.Key != null)
                     {
                         var key = tier3Payload.Key;
-                        XSystem.Console.WriteLine($"  Key: not null");
-                        XSystem.Console.WriteLine($"  ShortTitles count: {key.ShortTitle?.Count ?? 0}");
+                        System.Console.WriteLine($"  Key: not null");
+                        System.Console.WriteLine($"  ShortTitles count: {key.ShortTitle?.Count ?? 0}");
                     }
                 }
             }
-            catch (XSystem.Exception ex)
+            catch (System.Exception ex)
             {
-                XSystem.Console.WriteLine($"❌ TIER3 XML DESERIALIZATION ERROR: {ex.Message}");
-                XSystem.Console.WriteLine($"Exception type: {ex.GetType().Name}");
-                XSystem.Console.WriteLine($"Stack trace: {ex.StackTrace}");
+                System.Console.WriteLine($"❌ TIER3 XML DESERIALIZATION ERROR: {ex.Message}");
+                System.Console.WriteLine($"Exception type: {ex.GetType().Name}");
+                System.Console.WriteLine($"Stack trace: {ex.StackTrace}");
                 
                 LogTier3XmlError($"Failed to deserialize Tier3 XML: {ex.Message}", ex, filePath);
 
                 if (ex.InnerException != null)
                 {
-                    XSystem.Console.WriteLine($"Inner Exception: {ex.InnerException.Message}");
-                    XSystem.Console.WriteLine($"Inner exception type: {ex.InnerException.GetType().Name}");
+                    System.Console.WriteLine($"Inner Exception: {ex.InnerException.Message}");
+                    System.Console.WriteLine($"Inner exception type: {ex.InnerException.GetType().Name}");
                     if (ex.InnerException.InnerException != null)
                     {
-                        XSystem.Console.WriteLine($"Inner inner exception: {ex.InnerException.InnerException.Message}");
+                        System.Console.WriteLine($"Inner inner exception: {ex.InnerException.InnerException.Message}");
                     }
                 }
 
@@ -89,7 +88,7 @@ namespace ReceivedKeyProcessorApp.Services
                 tier3Payload = null;
             }
 
-            XSystem.Console.WriteLine($"=== TIER3 XML DESERIALIZATION COMPLETE: {(tier3Payload != null ? "SUCCESS" : "FAILED")} ===");
+            System.Console.WriteLine($"=== TIER3 XML DESERIALIZATION COMPLETE: {(tier3Payload != null ? "SUCCESS" : "FAILED")} ===");
             return tier3Payload;
         }
 
@@ -110,39 +109,39 @@ namespace ReceivedKeyProcessorApp.Services
                     Global.Tier3XmlPayload = tier3Payload;
 
                     // Debug: Log payload details
-                    XSystem.Console.WriteLine($"=== Tier3 Payload Database Insertion ===");
-                    XSystem.Console.WriteLine($"Payload ID: {tier3Payload.Tier3PayloadId}");
-                    XSystem.Console.WriteLine($"Payload Format: {tier3Payload.PayloadFormat}");
-                    XSystem.Console.WriteLine($"Origin: {tier3Payload.Origin}");
-                    XSystem.Console.WriteLine($"Destination: {tier3Payload.Destination}");
-                    XSystem.Console.WriteLine($"Version: {tier3Payload.Version}");
-                    XSystem.Console.WriteLine($"Timestamp: {tier3Payload.Timestamp}");
+                    System.Console.WriteLine($"=== Tier3 Payload Database Insertion ===");
+                    System.Console.WriteLine($"Payload ID: {tier3Payload.Tier3PayloadId}");
+                    System.Console.WriteLine($"Payload Format: {tier3Payload.PayloadFormat}");
+                    System.Console.WriteLine($"Origin: {tier3Payload.Origin}");
+                    System.Console.WriteLine($"Destination: {tier3Payload.Destination}");
+                    System.Console.WriteLine($"Version: {tier3Payload.Version}");
+                    System.Console.WriteLine($"Timestamp: {tier3Payload.Timestamp}");
                     
                     if (tier3Payload.Key != null)
                     {
-                        XSystem.Console.WriteLine($"Key ID: {tier3Payload.Key.KeyId}");
-                        XSystem.Console.WriteLine($"Key EkmsUID: {tier3Payload.Key.EkmsUID}");
-                        XSystem.Console.WriteLine($"Key IssueDate: {tier3Payload.Key.IssueDate}");
-                        XSystem.Console.WriteLine($"ShortTitles count: {tier3Payload.Key.ShortTitle?.Count ?? 0}");
+                        System.Console.WriteLine($"Key ID: {tier3Payload.Key.KeyId}");
+                        System.Console.WriteLine($"Key EkmsUID: {tier3Payload.Key.EkmsUID}");
+                        System.Console.WriteLine($"Key IssueDate: {tier3Payload.Key.IssueDate}");
+                        System.Console.WriteLine($"ShortTitles count: {tier3Payload.Key.ShortTitle?.Count ?? 0}");
                         
                         if (tier3Payload.Key.ShortTitle != null)
                         {
                             foreach (var shortTitle in tier3Payload.Key.ShortTitle)
                             {
-                                XSystem.Console.WriteLine($"  ShortTitle ID: {shortTitle.ShortTitleId}, Name: {shortTitle.NationalShortTitle}, MaterialType: {shortTitle.MaterialType}");
-                                XSystem.Console.WriteLine($"    KMID: {(shortTitle.KMID != null ? shortTitle.KMID.KMIDValue : "null")}");
-                                XSystem.Console.WriteLine($"    Editions count: {shortTitle.Edition?.Count ?? 0}");
+                                System.Console.WriteLine($"  ShortTitle ID: {shortTitle.ShortTitleId}, Name: {shortTitle.NationalShortTitle}, MaterialType: {shortTitle.MaterialType}");
+                                System.Console.WriteLine($"    KMID: {(shortTitle.KMID != null ? shortTitle.KMID.KMIDValue : "null")}");
+                                System.Console.WriteLine($"    Editions count: {shortTitle.Edition?.Count ?? 0}");
                                 if (shortTitle.Edition != null)
                                 {
                                     foreach (var edition in shortTitle.Edition)
                                     {
-                                        XSystem.Console.WriteLine($"      Edition ID: {edition.EditionId}, Name: {edition.EditionName}");
-                                        XSystem.Console.WriteLine($"        Segments count: {edition.Segment?.Count ?? 0}");
+                                        System.Console.WriteLine($"      Edition ID: {edition.EditionId}, Name: {edition.EditionName}");
+                                        System.Console.WriteLine($"        Segments count: {edition.Segment?.Count ?? 0}");
                                         if (edition.Segment != null)
                                         {
                                             foreach (var segment in edition.Segment)
                                             {
-                                                XSystem.Console.WriteLine($"          Segment ID: {segment.SegmentId}, Number: {segment.Number}, Size: {segment.Size}");
+                                                System.Console.WriteLine($"          Segment ID: {segment.SegmentId}, Number: {segment.Number}, Size: {segment.Size}");
                                             }
                                         }
                                     }
@@ -153,10 +152,10 @@ namespace ReceivedKeyProcessorApp.Services
                     
                     if (tier3Payload.BenignFillMessage != null && tier3Payload.BenignFillMessage.Count > 0)
                     {
-                        XSystem.Console.WriteLine($"BenignFillMessages count: {tier3Payload.BenignFillMessage.Count}");
+                        System.Console.WriteLine($"BenignFillMessages count: {tier3Payload.BenignFillMessage.Count}");
                         foreach (var benignFill in tier3Payload.BenignFillMessage)
                         {
-                            XSystem.Console.WriteLine($"  BenignFillMessage ID: {benignFill.BenignFillMessageId}, UID: {benignFill.UID}");
+                            System.Console.WriteLine($"  BenignFillMessage ID: {benignFill.BenignFillMessageId}, UID: {benignFill.UID}");
                         }
                     }
 
@@ -164,7 +163,7 @@ namespace ReceivedKeyProcessorApp.Services
                     // insert is refused rather than saving a payload with no key tree.
                     if (tier3Payload.Key?.ShortTitle == null)
                     {
-                        XSystem.Console.WriteLine("No Key or ShortTitle collection found; skipping link fix-up.");
+                        System.Console.WriteLine("No Key or ShortTitle collection found; skipping link fix-up.");
                         return false;
                     }
 
@@ -198,12 +197,12 @@ namespace ReceivedKeyProcessorApp.Services
                     // Insert Tier3 payload into database
                     using (KeyContext db = new KeyContext())
                     {
-                        XSystem.Console.WriteLine($"Database path: {KeyContext.CustomDatabasePath ?? "Default"}");
-                        XSystem.Console.WriteLine($"Calling db.Add(tier3Payload)...");
+                        System.Console.WriteLine($"Database path: {KeyContext.CustomDatabasePath ?? "Default"}");
+                        System.Console.WriteLine($"Calling db.Add(tier3Payload)...");
                         
                         // Log database connection string
                         string connectionString = db.Database.GetConnectionString();
-                        XSystem.Console.WriteLine($"Database connection string: {connectionString}");
+                        System.Console.WriteLine($"Database connection string: {connectionString}");
                         
                         // Deduplication must run on this context before Add, so that existing rows
                         // can be resolved against the database before the graph is tracked as new.
@@ -211,14 +210,14 @@ namespace ReceivedKeyProcessorApp.Services
 
                         db.Add(tier3Payload);
                         
-                        XSystem.Console.WriteLine($"Calling db.SaveChanges()...");
+                        System.Console.WriteLine($"Calling db.SaveChanges()...");
                         // SaveChanges writes the whole graph reachable from the payload in one
                         // call; any exception makes the method return false.
                         int entriesSaved = db.SaveChanges();
-                        XSystem.Console.WriteLine($"SaveChanges completed. Entries saved: {entriesSaved}");
+                        System.Console.WriteLine($"SaveChanges completed. Entries saved: {entriesSaved}");
                         
                         // Verify the data was saved
-                        XSystem.Console.WriteLine($"Verifying saved data...");
+                        System.Console.WriteLine($"Verifying saved data...");
                         // This re-query uses the ID produced by the save, but the entities are
                         // already tracked in this context, so it confirms the tracked graph rather
                         // than a fresh read from disk.
@@ -232,22 +231,22 @@ namespace ReceivedKeyProcessorApp.Services
                         
                         if (savedPayload != null)
                         {
-                            XSystem.Console.WriteLine($"✓ Payload verified in database with ID: {savedPayload.Tier3PayloadId}");
+                            System.Console.WriteLine($"✓ Payload verified in database with ID: {savedPayload.Tier3PayloadId}");
                             if (savedPayload.Key?.ShortTitle != null)
                             {
-                                XSystem.Console.WriteLine($"✓ Verified {savedPayload.Key.ShortTitle.Count} ShortTitle(s) in database");
+                                System.Console.WriteLine($"✓ Verified {savedPayload.Key.ShortTitle.Count} ShortTitle(s) in database");
                                 foreach (var st in savedPayload.Key.ShortTitle)
                                 {
-                                    XSystem.Console.WriteLine($"  - ShortTitle: {st.NationalShortTitle} (ID: {st.ShortTitleId})");
+                                    System.Console.WriteLine($"  - ShortTitle: {st.NationalShortTitle} (ID: {st.ShortTitleId})");
                                     if (st.Edition != null)
                                     {
-                                        XSystem.Console.WriteLine($"    - {st.Edition.Count} Edition(s)");
+                                        System.Console.WriteLine($"    - {st.Edition.Count} Edition(s)");
                                         foreach (var ed in st.Edition)
                                         {
-                                            XSystem.Console.WriteLine($"      - Edition: {ed.EditionName} (ID: {ed.EditionId})");
+                                            System.Console.WriteLine($"      - Edition: {ed.EditionName} (ID: {ed.EditionId})");
                                             if (ed.Segment != null)
                                             {
-                                                XSystem.Console.WriteLine($"        - {ed.Segment.Count} Segment(s)");
+                                                System.Console.WriteLine($"        - {ed.Segment.Count} Segment(s)");
                                             }
                                         }
                                     }
@@ -255,32 +254,32 @@ namespace ReceivedKeyProcessorApp.Services
                             }
                             if (savedPayload.BenignFillMessage != null && savedPayload.BenignFillMessage.Count > 0)
                             {
-                                XSystem.Console.WriteLine($"✓ Verified {savedPayload.BenignFillMessage.Count} BenignFillMessage(s) in database");
+                                System.Console.WriteLine($"✓ Verified {savedPayload.BenignFillMessage.Count} BenignFillMessage(s) in database");
                             }
                         }
                         else
                         {
                             // A missing row only logs a warning here, and the method still returns
                             // true.
-                            XSystem.Console.WriteLine($"⚠ WARNING: Payload not found in database after save!");
+                            System.Console.WriteLine($"⚠ WARNING: Payload not found in database after save!");
                         }
                     }
                     
-                    XSystem.Console.WriteLine($"=== Tier3 Payload Database Insertion Complete ===");
+                    System.Console.WriteLine($"=== Tier3 Payload Database Insertion Complete ===");
                 }
             }
-            catch (XSystem.Exception ex)
+            catch (System.Exception ex)
             {
-                XSystem.Console.WriteLine($"TIER3 XML IMPORT ERROR: Failed to insert Tier3 payload into database: {ex.Message}");
-                XSystem.Console.WriteLine($"Exception type: {ex.GetType().Name}");
-                XSystem.Console.WriteLine($"Stack trace: {ex.StackTrace}");
+                System.Console.WriteLine($"TIER3 XML IMPORT ERROR: Failed to insert Tier3 payload into database: {ex.Message}");
+                System.Console.WriteLine($"Exception type: {ex.GetType().Name}");
+                System.Console.WriteLine($"Stack trace: {ex.StackTrace}");
                 if (ex.InnerException != null)
                 {
-                    XSystem.Console.WriteLine($"Inner Exception: {ex.InnerException.Message}");
-                    XSystem.Console.WriteLine($"Inner exception type: {ex.InnerException.GetType().Name}");
+                    System.Console.WriteLine($"Inner Exception: {ex.InnerException.Message}");
+                    System.Console.WriteLine($"Inner exception type: {ex.InnerException.GetType().Name}");
                     if (ex.InnerException.InnerException != null)
                     {
-                        XSystem.Console.WriteLine($"Inner inner exception: {ex.InnerException.InnerException.Message}");
+                        System.Console.WriteLine($"Inner inner exception: {ex.InnerException.InnerException.Message}");
                     }
                 }
                 return false;
@@ -297,8 +296,8 @@ namespace ReceivedKeyProcessorApp.Services
         /// <returns>The deserialized Tier3Payload or null if operation failed</returns>
         public static Tier3Payload InsertXmlIntoDatabase(string filePath)
         {
-            XSystem.Console.WriteLine($"=== TIER3 XML DATABASE IMPORT STARTED ===");
-            XSystem.Console.WriteLine($"File: {filePath}");
+            System.Console.WriteLine($"=== TIER3 XML DATABASE IMPORT STARTED ===");
+            System.Console.WriteLine($"File: {filePath}");
             
             // First, retrieve the payload from XML
             Tier3Payload tier3Payload = RetrieveTier3PayloadFromXml(filePath);
@@ -307,25 +306,25 @@ namespace ReceivedKeyProcessorApp.Services
             // the cause has already been logged.
             if (tier3Payload == null)
             {
-                XSystem.Console.WriteLine($"❌ Failed to retrieve payload from XML - cannot import to database");
+                System.Console.WriteLine($"❌ Failed to retrieve payload from XML - cannot import to database");
                 LogTier3XmlError("Failed to retrieve payload from XML", filePath: filePath);
-                XSystem.Console.WriteLine($"=== TIER3 XML DATABASE IMPORT FAILED ===");
+                System.Console.WriteLine($"=== TIER3 XML DATABASE IMPORT FAILED ===");
                 return null;
             }
 
             // Then insert into database
             if (InsertTier3PayloadIntoDatabase(tier3Payload))
             {
-                XSystem.Console.WriteLine($"✓ TIER3 XML DATABASE IMPORT SUCCESSFUL");
+                System.Console.WriteLine($"✓ TIER3 XML DATABASE IMPORT SUCCESSFUL");
             }
             else
             {
-                XSystem.Console.WriteLine($"❌ TIER3 XML DATABASE IMPORT FAILED");
+                System.Console.WriteLine($"❌ TIER3 XML DATABASE IMPORT FAILED");
                 LogTier3XmlError("Failed to insert Tier3 payload into database", filePath: filePath);
                 return null;
             }
             
-            XSystem.Console.WriteLine($"=== TIER3 XML DATABASE IMPORT COMPLETE ===");
+            System.Console.WriteLine($"=== TIER3 XML DATABASE IMPORT COMPLETE ===");
             return tier3Payload;
         }
 
@@ -375,12 +374,12 @@ namespace ReceivedKeyProcessorApp.Services
         /// <param name="message">Error message</param>
         /// <param name="ex">Exception object (optional)</param>
         /// <param name="filePath">File path being imported (optional)</param>
-        private static void LogTier3XmlError(string message, XSystem.Exception ex = null, string filePath = null)
+        private static void LogTier3XmlError(string message, System.Exception ex = null, string filePath = null)
         {
             // The log file sits next to the executable, so the process needs write access to its
             // install folder for this file to be written.
-            string logFile = System.IO.Path.Combine(XSystem.AppDomain.CurrentDomain.BaseDirectory, "tier3_xml_import_errors.log");
-            string timestamp = XSystem.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            string logFile = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "tier3_xml_import_errors.log");
+            string timestamp = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
             string logEntry = $"[{timestamp}] TIER3 XML IMPORT ERROR: {message}";
             
             if (!string.IsNullOrEmpty(filePath))
@@ -402,13 +401,13 @@ namespace ReceivedKeyProcessorApp.Services
             {
                 // A failed file write is swallowed so that logging can never throw out of an error
                 // path; the console line below is still written.
-                System.IO.File.AppendAllText(logFile, logEntry + XSystem.Environment.NewLine);
+                System.IO.File.AppendAllText(logFile, logEntry + System.Environment.NewLine);
             }
             catch
             {
             }
 
-            XSystem.Console.WriteLine(logEntry);
+            System.Console.WriteLine(logEntry);
         }
     }
 }
