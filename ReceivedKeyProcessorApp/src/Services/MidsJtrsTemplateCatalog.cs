@@ -358,7 +358,7 @@ public static class MidsJtrsTemplateCatalog
         // Only the hand-written specs can override this through S.
         return new MidsJtrsTemplateSpec(
             equipment, loc.Label, aff.KeyFunction, 10,
-            WfNonWaveform, aff.CeaAlgorithm, aff.WaveformAffiliation,
+            CompNa, aff.CeaAlgorithm, aff.WaveformAffiliation,
             waveformInstanceId, wiiEditable,
             slot, slotEditable, cryptoPeriod, controlMethod, updateRule, source);
     }
