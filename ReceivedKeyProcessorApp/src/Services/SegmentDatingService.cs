@@ -590,19 +590,17 @@ namespace ReceivedKeyProcessorApp.Services
             // Check if the segment day exceeds the month's day count for monthly supersession
             if (supersessionRate?.ToLowerInvariant() == "monthly" && baseDate.HasValue)
             {
-                // Despite its name, this variable holds the month number of the base date, not a
-                // day of the month.
-                var baseDayOfMonth = baseDate.Value.Month;
+                var baseMonth = baseDate.Value.Month;
                 var baseYear = baseDate.Value.Year;
                 
                 // Check if segment effective date is outside the current month
-                if (segmentEffectiveDate.Month != baseDayOfMonth || segmentEffectiveDate.Year != baseYear)
+                if (segmentEffectiveDate.Month != baseMonth || segmentEffectiveDate.Year != baseYear)
                 {
                     return true;
                 }
                 
                 // Check if segment effective date is beyond month's day count
-                var monthEndDate = new DateTime(baseYear, baseDayOfMonth, 
+                var monthEndDate = new DateTime(baseYear, baseMonth, 
                     daysInMonth ?? DateTime.DaysInMonth(baseYear, baseDate.Value.Month), 23, 59, 59);
                 if (segmentEffectiveDate > monthEndDate)
                 {
