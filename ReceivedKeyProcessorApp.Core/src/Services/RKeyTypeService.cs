@@ -12,7 +12,7 @@ namespace ReceivedKeyProcessorApp.Core.Services
         /// </summary>
         public List<IRKeyType> GetRKeyType()
         {
-            List<IRKeyType> ltask = new List<IRKeyType>();
+            List<IRKeyType> keyTypes = new List<IRKeyType>();
 
             // Ids run 0 and 1 in list order, so an Id also works as its index.
             RKeyType key = new RKeyType()
@@ -20,16 +20,16 @@ namespace ReceivedKeyProcessorApp.Core.Services
                 Type = "Generic",
                 Id = 0,
             };
-            ltask.Add(key);
+            keyTypes.Add(key);
 
             key = new RKeyType()
             {
                 Type = "NEW",
                 Id = 1,
             };
-            ltask.Add(key);
+            keyTypes.Add(key);
 
-            return ltask;
+            return keyTypes;
         }
     }
 }
