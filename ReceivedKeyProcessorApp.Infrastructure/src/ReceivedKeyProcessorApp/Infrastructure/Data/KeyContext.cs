@@ -139,7 +139,7 @@ namespace ReceivedKeyProcessorApp.Infrastructure.Data
                       .HasForeignKey(s => s.KeyType);
             });
             
-            // 6. Classification configuration
+            // Classification configuration
             modelBuilder.Entity<Classification>(entity =>
             {
                 entity.HasKey(e => e.ClassificationId);
@@ -155,7 +155,7 @@ namespace ReceivedKeyProcessorApp.Infrastructure.Data
                       .HasForeignKey(e => e.Classification);
             });
             
-            // 7. KeyUse configuration
+            // KeyUse configuration
             modelBuilder.Entity<KeyUse>(entity =>
             {
                 entity.HasKey(e => e.KeyUseId);
@@ -171,7 +171,7 @@ namespace ReceivedKeyProcessorApp.Infrastructure.Data
                       .HasForeignKey(e => e.KeyUse);
             });
             
-            // 8. KeyStatus configuration
+            // KeyStatus configuration
             modelBuilder.Entity<KeyStatus>(entity =>
             {
                 entity.HasKey(e => e.KeyStatusId);
@@ -241,7 +241,7 @@ namespace ReceivedKeyProcessorApp.Infrastructure.Data
                       .OnDelete(DeleteBehavior.Cascade);
             });
 
-            // WII configuration (Ownership already done)
+            // WII configuration
             modelBuilder.Entity<WII>(entity =>
             {
                 entity.HasKey(e => e.WiiId);
