@@ -336,16 +336,16 @@ namespace ReceivedKeyProcessorApp.Controls
 
         private void CreateDefaultHierarchicalTemplate()
         {
-            var rowDetailsTemplate = new FrameworkElementFactory(typeof(TreeView));
+            var treeViewFactory = new FrameworkElementFactory(typeof(TreeView));
             // The binding has no source, so it resolves against the row item as DataContext. For
             // example, with ChildItemsSource "Keys" each row's TreeView lists row.Keys.
             var itemsSourceBinding = new Binding(ChildItemsSource ?? "Children");
-            rowDetailsTemplate.SetBinding(ItemsControl.ItemsSourceProperty, itemsSourceBinding);
+            treeViewFactory.SetBinding(ItemsControl.ItemsSourceProperty, itemsSourceBinding);
 
-            var treeViewTemplate = new DataTemplate();
-            treeViewTemplate.VisualTree = rowDetailsTemplate;
+            var rowDetailsTemplate = new DataTemplate();
+            rowDetailsTemplate.VisualTree = treeViewFactory;
 
-            RowDetailsTemplate = treeViewTemplate;
+            RowDetailsTemplate = rowDetailsTemplate;
         }
 
         private void UpdateRowDetailsTemplate()

@@ -46,11 +46,11 @@ public partial class EnhancedShortTitlesControl : UserControl
             using var context = new KeyContext();
 
             // Check if we have data
-            var hasData = context.ShortTitles.Count();
+            var shortTitleCount = context.ShortTitles.Count();
 
             // Samples are seeded only into an empty table. AddSampleData discards its own
             // exceptions, so if saving fails the table stays empty and the next load tries again.
-            if (hasData == 0)
+            if (shortTitleCount == 0)
             {
                 // Add sample data
                 AddSampleData(context);

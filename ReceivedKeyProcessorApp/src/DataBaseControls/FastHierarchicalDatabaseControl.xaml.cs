@@ -1618,10 +1618,10 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
                     var loadedTitles = await Task.Run(() => FilterHelper.LoadEditionsAndSegments(sourceTitles));
                     var hierarchicalRecords = FilterHelper.BuildHierarchicalRecords(loadedTitles);
 
-                    var filteredShortTitles = await _filterEngine.ApplyFilterAsync(hierarchicalRecords, e.FilterResult);
+                    var filteredRecords = await _filterEngine.ApplyFilterAsync(hierarchicalRecords, e.FilterResult);
 
                     // Convert back to short titles for display
-                    _filteredShortTitles = FilterHelper.ToShortTitles(filteredShortTitles, loadedTitles);
+                    _filteredShortTitles = FilterHelper.ToShortTitles(filteredRecords, loadedTitles);
 
                     _lastStatusMessage = $"Filter applied: {_filteredShortTitles.Count} of {sourceTitles.Count} records match. The Filter was {e.FilterText}";
                 }

@@ -121,7 +121,7 @@ namespace ReceivedKeyProcessorApp.Dialogs
 
         private string FormatHexDump(byte[] data)
         {
-            var sb = new System.Collections.Generic.List<string>();
+            var lines = new System.Collections.Generic.List<string>();
 
             // Each row holds 16 bytes. For example, 20 bytes give rows at offsets 0000 and 0010,
             // and the second row has 4 bytes.
@@ -137,10 +137,10 @@ namespace ReceivedKeyProcessorApp.Dialogs
                 // Only bytes 32 to 126 print as characters. All others appear as '.'.
                 string asciiPart = new string(rowBytes.Select(b => b >= 32 && b < 127 ? (char)b : '.').ToArray());
 
-                sb.Add(offset + hexPart + "  " + asciiPart);
+                lines.Add(offset + hexPart + "  " + asciiPart);
             }
 
-            return string.Join("\n", sb);
+            return string.Join("\n", lines);
         }
 
         private void CloseButton_Click(object sender, RoutedEventArgs e)
