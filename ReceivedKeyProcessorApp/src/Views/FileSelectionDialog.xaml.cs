@@ -9,10 +9,8 @@ public partial class FileSelectionDialog : Window
     public FileSelectionDialog(FileSelectionDialogViewModel viewModel)
     {
         InitializeComponent();
-        // DataContext must be assigned before this point, because SetDialog is reached through a
-        // cast of it.
         DataContext = viewModel;
-        ((FileSelectionDialogViewModel)DataContext).SetDialog(this);
+        viewModel.SetDialog(this);
     }
 
     /// <summary>
