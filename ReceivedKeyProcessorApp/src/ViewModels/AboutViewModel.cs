@@ -161,12 +161,12 @@ public partial class AboutViewModel : ObservableObject
 	{
 		// If no AboutWindow is open, Owner is null and the dialog is shown unowned.
 		var aboutWin = System.Windows.Application.Current.Windows.OfType<AboutWindow>().FirstOrDefault();
-		var getThirdParty = new ThirdPartyComponentsWindow
+		var thirdPartyWindow = new ThirdPartyComponentsWindow
 		{
 			Owner = aboutWin
 		};
 
-		getThirdParty.ShowDialog();
+		thirdPartyWindow.ShowDialog();
 	}
 
 	[RelayCommand]

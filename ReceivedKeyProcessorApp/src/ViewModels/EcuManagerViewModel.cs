@@ -853,9 +853,9 @@ public partial class EcuManagerViewModel : ObservableObject
             var computed = new List<int>();
             foreach (var segment in segments)
             {
-                var held = FDUExportService.ParseSegmentDate(segment.SegmentEffectiveDate)
+                var segmentDate = FDUExportService.ParseSegmentDate(segment.SegmentEffectiveDate)
                     ?? FDUExportService.ParseSegmentDate(segment.Edition?.EffectiveDate);
-                var result = IffDecryptLocationResolver.Resolve(held, kekSlots, null);
+                var result = IffDecryptLocationResolver.Resolve(segmentDate, kekSlots, null);
                 computed.Add(result.Location);
                 if (result.Warning != null)
                     warnings.Add($"[{row.Location}] {segment.Edition?.ShortTitle?.NationalShortTitle} {segment.Edition?.EditionName} seg {segment.Number}: {result.Warning}");
@@ -1111,9 +1111,9 @@ public partial class EcuManagerViewModel : ObservableObject
                         + "this segment is not encrypted with an ECU-held KEK.", warnings);
                 // The segment's own effective date is used first. The edition date is the
                 // fallback, and null is passed to the resolver when neither parses.
-                var held = FDUExportService.ParseSegmentDate(segment.SegmentEffectiveDate)
+                var segmentDate = FDUExportService.ParseSegmentDate(segment.SegmentEffectiveDate)
                     ?? FDUExportService.ParseSegmentDate(segment.Edition?.EffectiveDate);
-                var result = IffDecryptLocationResolver.Resolve(held, kekSlots, decryptLocOverride);
+                var result = IffDecryptLocationResolver.Resolve(segmentDate, kekSlots, decryptLocOverride);
                 if (result.Warning != null)
                     warnings.Add($"[{location}] {label}: {result.Warning}");
 
@@ -1373,7 +1373,7 @@ public partial class EcuManagerViewModel : ObservableObject
                         AddOutput($"[{assignment.Location}] WARNING: no equipment type ID is known for " +
                                   $"'{SelectedInstance.EquipmentType}' - using 198 (CM-SDB2); verify against the EKMS database.");
                     }
-                    var instanceWii = EcuManagerService.GetEffectiveWii(
+                    var effectiveWii = EcuManagerService.GetEffectiveWii(
                         SelectedInstance.EquipmentType, assignment.Location, SelectedInstance.WiiValue, assignment.WiiOverride);
                     foreach (var segment in segments)
                     {
@@ -1393,7 +1393,7 @@ public partial class EcuManagerViewModel : ObservableObject
                         // classification in place.
                         var (tagBytes, tagError) = await _generationService.GenerateMIDSJTRSTagAsync(
                             assignment.TemplateId.Value, segment.Edition?.ShortTitle, segment.Edition, segment,
-                            instanceWii.Length > 0 ? instanceWii : null,
+                            effectiveWii.Length > 0 ? effectiveWii : null,
                             JmpsTagEncoder.ForcesSecretClassification(SelectedInstance.EquipmentType, assignment.Location)
                                 ? 10 : (int?)null);
                         // A single tag failure returns before anything is sent, so a partial file
@@ -1408,14 +1408,14 @@ public partial class EcuManagerViewModel : ObservableObject
                 }
                 if (tagType == "MIDS JTRS" && assignment.TemplateId != null)
                 {
-                    var instanceWii = EcuManagerService.GetEffectiveWii(
+                    var effectiveWii = EcuManagerService.GetEffectiveWii(
                         SelectedInstance.EquipmentType, assignment.Location,
                         SelectedInstance.WiiValue, assignment.WiiOverride);
                     foreach (var segment in segments)
                     {
                         var (tagBytes, tagError) = await _generationService.GenerateMIDSJTRSTagAsync(
                             assignment.TemplateId.Value, segment.Edition?.ShortTitle, segment.Edition, segment,
-                            instanceWii.Length > 0 ? instanceWii : null);
+                            effectiveWii.Length > 0 ? effectiveWii : null);
                         if (tagBytes == null)
                         {
                             AddOutput($"[{assignment.Location}] ERROR generating the tag: {tagError}");

@@ -532,11 +532,11 @@ namespace ReceivedKeyProcessorApp.ViewModels
     try
     {
       // Invalid base64 throws FormatException, which counts as not an SGMP record.
-      byte[] first = Convert.FromBase64String(encryptedKey);
+      byte[] decoded = Convert.FromBase64String(encryptedKey);
       // Only a decoded length of exactly 458 counts, so the 14-byte read below always has enough
       // bytes.
-      if (first.Length != 458) return false;
-      string head = System.Text.Encoding.ASCII.GetString(first, 0, 14);
+      if (decoded.Length != 458) return false;
+      string head = System.Text.Encoding.ASCII.GetString(decoded, 0, 14);
       // The head is 14 ASCII bytes: "SGMP " (5) + five digits (5) + a space (1) + "M" and one
       // digit (2) + a space (1), for example "SGMP 00123 M4 ". Non-ASCII bytes decode as '?' and
       // fail the match.
@@ -563,9 +563,9 @@ namespace ReceivedKeyProcessorApp.ViewModels
 
 			// Only a space triggers quoting. Tabs or quote characters in the value pass through
 			// unchanged. Example: C:\My Keys becomes "C:\My Keys", while C:\Keys stays as it is.
-			var containsNonAlphanumeric = modifiedValue.Contains(" ");
+			var containsSpace = modifiedValue.Contains(" ");
 
-			if (containsNonAlphanumeric)
+			if (containsSpace)
 			{
 				modifiedValue = string.Format("\"{0}\"", value);
 			}
@@ -825,11 +825,11 @@ namespace ReceivedKeyProcessorApp.ViewModels
 			var answer = openFileDialog.ShowDialog();
 			if (answer == true)
 			{
-				var z = new FileInfo(openFileDialog.FileName);
+				var firstFile = new FileInfo(openFileDialog.FileName);
 				// FileName is the first selected file. All selections come from one folder, which
 				// is stored for the next dialog. A cancelled dialog leaves ZeroizeDirectory
 				// unchanged.
-				ZeroizeDirectory = z.DirectoryName ?? "";
+				ZeroizeDirectory = firstFile.DirectoryName ?? "";
         ReceivedKeyProcessorApp.Models.Zeroize zeroize = new ReceivedKeyProcessorApp.Models.Zeroize();
 
         zeroize.ZeroizeDoneEvent += Zeroize_DoneEvent;

@@ -305,8 +305,8 @@ namespace ReceivedKeyProcessorApp.ViewModels
                                             // File.ReadLines reads lazily, so only the first line
                                             // is loaded. For an empty file FirstOrDefault gives
                                             // null, and the entry ends after the label.
-                                            var firstLines = File.ReadLines(FilePath8727).FirstOrDefault();
-                                            AddListboxResult("   📄 First line: " + firstLines);
+                                            var firstLine = File.ReadLines(FilePath8727).FirstOrDefault();
+                                            AddListboxResult("   📄 First line: " + firstLine);
                                         }
                                         catch
                                         {

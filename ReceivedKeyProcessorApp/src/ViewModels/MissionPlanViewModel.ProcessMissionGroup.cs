@@ -22,7 +22,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
         /// </summary>
         private int ProcessMissionGroup(MissionGroupViewModel group, DirectoryInfo baseDir, ref KeysManifest groupManifest)
         {
-            int classification = 0;
+            int keySelect = 0;
             int btekFilesCreated = 0;
             int wkekFilesCreated = 0;
             int ks0FilesCreated = 0;
@@ -74,10 +74,10 @@ namespace ReceivedKeyProcessorApp.ViewModels
                         );
                     }
 
-                    // classification is one shared variable that each key type sets just before
+                    // keySelect is one shared variable that each key type sets just before
                     // its StructTransfer call. The order of the blocks therefore does not carry a
                     // value from one type into the next.
-                    classification = 1; // UNCLASSIFIED
+                    keySelect = 1; // BTEK
 
                     LogDebug($"[ProcessMissionGroup] Processing BTEK: Edition={group.BTEKEdition.EditionName}, SegmentsCount={btekSegments.Count}, StartDay={group.BTEKSegmentStartDay}, SegmentCount={group.BTEKSegmentCount}");
                     
@@ -188,7 +188,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                                             // BTEK passes the group's encryption type, with "ACC"
                                             // when none is set, and the current WII/CVLL. WKEK and
                                             // KS0 pass a fixed type and null for both.
-                                            byte[] midsjtrs = StructTransfer(effectiveDate, group.BTEKEdition, 1, segment, classification, group, group.EncryptionType?.Name ?? "ACC", wii, cvll);
+                                            byte[] midsjtrs = StructTransfer(effectiveDate, group.BTEKEdition, 1, segment, keySelect, group, group.EncryptionType?.Name ?? "ACC", wii, cvll);
 
                                             LogDebug($"[ProcessMissionGroup] MIDSJTRS tag length: {midsjtrs.Length}");
                                             LogDebug($"[ProcessMissionGroup] EncryptedKey length: {segment.EncryptedKey?.Length ?? 0}");
@@ -331,7 +331,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                     shortTitleDir.CreateSubdirectory(group.WKEKEdition.EditionName);
                     DirectoryInfo editionDir = new DirectoryInfo(System.IO.Path.Combine(shortTitleDir.ToString(), group.WKEKEdition.EditionName));
 
-                    classification = 2; // CONFIDENTIAL
+                    keySelect = 2; // WKEK
 
                     // Retrieve segments from database using the C# SerializeService
                     LogDebug($"[ProcessMissionGroup] Retrieving WKEK segments from database...");
@@ -370,7 +370,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                             else
                             {
                                 LogDebug($"[ProcessMissionGroup] Calling StructTransfer for WKEK...");
-                                byte[] midsjtrs = StructTransfer(effectiveDate, group.WKEKEdition, 1, segment, classification, group, "AES", null, null);
+                                byte[] midsjtrs = StructTransfer(effectiveDate, group.WKEKEdition, 1, segment, keySelect, group, "AES", null, null);
 
                                 LogDebug($"[ProcessMissionGroup] MIDSJTRS tag length: {midsjtrs.Length}");
                                 LogDebug($"[ProcessMissionGroup] EncryptedKey length: {segment.EncryptedKey?.Length ?? 0}");
@@ -502,8 +502,8 @@ namespace ReceivedKeyProcessorApp.ViewModels
                     DirectoryInfo editionDir = new DirectoryInfo(System.IO.Path.Combine(shortTitleDir.ToString(), group.KS0Edition.EditionName));
 
                     // KS0 uses the same single-file layout as WKEK. It differs in its folder root,
-                    // its classification value and the "ACC" type passed to StructTransfer.
-                    classification = 3; // SECRET
+                    // its keySelect value and the "ACC" type passed to StructTransfer.
+                    keySelect = 3; // KS0
 
                     // Retrieve segments from database using the C# SerializeService
                     LogDebug($"[ProcessMissionGroup] Retrieving KS0 segments from database...");
@@ -539,7 +539,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                             else
                             {
                                 LogDebug($"[ProcessMissionGroup] Calling StructTransfer for KS0...");
-                                byte[] midsjtrs = StructTransfer(effectiveDate, group.KS0Edition, 1, segment, classification, group, "ACC", null, null);
+                                byte[] midsjtrs = StructTransfer(effectiveDate, group.KS0Edition, 1, segment, keySelect, group, "ACC", null, null);
                                 LogDebug($"[ProcessMissionGroup] MIDSJTRS tag length: {midsjtrs.Length}");
                                 LogDebug($"[ProcessMissionGroup] EncryptedKey length: {segment.EncryptedKey?.Length ?? 0}");
                                 var encryptKey = ExtractKeyMaterialBytes(segment.EncryptedKey);

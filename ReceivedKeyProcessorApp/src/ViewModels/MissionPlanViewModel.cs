@@ -23,7 +23,6 @@ using ReceivedKeyProcessorApp.Contracts.Services;
 using ReceivedKeyProcessorApp.Helpers;
 using ReceivedKeyProcessorApp.Models;
 using ReceivedKeyProcessorApp.Services;
-using MDM = ReceivedKeyProcessorApp.Models;
 
 namespace ReceivedKeyProcessorApp.ViewModels;
 
@@ -109,7 +108,7 @@ public partial class MissionPlanViewModel : ObservableObject
     private readonly MIDSJTRSTagGenerationService _midsJtrsTagGenerationService;
     private readonly MIDS_JTRS_TagDecoder _tagDecoder;
     private readonly PlaceholderResolutionService _placeholderService;
-    public MDM.MIDSJTRSTag MidsJtrsTag = new();
+    public MIDSJTRSTag MidsJtrsTag = new();
 
     [ObservableProperty] private int _editionMonth;
     [ObservableProperty] private string? _startDate = "";

@@ -177,7 +177,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                 var effective = TskEffectiveDate ?? CryptoPeriodMath.ComputeDefaultEffectiveDate(DateTime.Today);
                 // An indefinite crypto period is stored with the fixed IndefiniteExpirationDate.
                 var expiration = CryptoPeriodMath.ComputeExpiration(effective, TskCryptoPeriod) ?? CryptoPeriodMath.IndefiniteExpirationDate;
-                var (aaa, summerfallId) = CryptoPeriodMath.GetEncoding(TskCryptoPeriod);
+                var (cryptoDuration, cryptoUnits) = CryptoPeriodMath.GetEncoding(TskCryptoPeriod);
                 // A classification name that is not in the table is stored as 1.
                 var classificationId = TskClassificationIds.TryGetValue(TskClassification, out var ci) ? ci : 1;
                 var count = await _tskService.StoreInDatabaseAsync(
@@ -188,8 +188,8 @@ namespace ReceivedKeyProcessorApp.ViewModels
                     effective.ToString("dd MMM yyyy"),
                     expiration.ToString("dd MMM yyyy"),
                     classificationId,
-                    aaa,
-                    summerfallId);
+                    cryptoDuration,
+                    cryptoUnits);
                 // Rows are marked as stored only after StoreInDatabaseAsync has returned without
                 // throwing.
                 foreach (var row in TskRows)
