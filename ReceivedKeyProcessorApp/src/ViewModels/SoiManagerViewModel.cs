@@ -244,9 +244,9 @@ namespace ReceivedKeyProcessorApp.ViewModels
         /// </summary>
         private int ParseTskKeyTypeId() => TskKeyType switch
         {
-            "ICOM TSK" => 11,
-            "NON ICOM TSK" => 12,
-            _ => 7,
+            "ICOM TSK" => TskService.KeyTypeIcomTsk,
+            "NON ICOM TSK" => TskService.KeyTypeNonIcomTsk,
+            _ => TskService.KeyTypeTsk,
         };
 
         private static TskRow ToRow(TskRecord record) => new()
@@ -569,7 +569,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
             // DefaultIfEmpty(1) + 1 = 2. Non-numeric ids count as 0.
             var nextId = EpGroups.Select(g => ParseInt(g.EpId)).DefaultIfEmpty(1).Max() + 1;
             // Ids are capped at 99, so once 99 exists every further added row also gets 99.
-            if (nextId > 99) nextId = 99;
+            if (nextId > EpShareGroupService.MaxEpId) nextId = EpShareGroupService.MaxEpId;
             var row = new EpShareGroupRow { EpId = nextId.ToString() };
             EpGroups.Add(row);
         }
@@ -881,7 +881,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                     NetId = ParseInt(row.NetId),
                     NetName = row.NetName ?? string.Empty,
                     TskName = row.TskName ?? string.Empty,
-                    EpId = ParseInt(row.EpId) is >= 2 and <= 99 ? ParseInt(row.EpId) : 1,
+                    EpId = ParseInt(row.EpId) is >= 2 and <= EpShareGroupService.MaxEpId ? ParseInt(row.EpId) : EpShareGroupService.NullGroupId,
                     TekDesignator = row.TekDesignator ?? string.Empty,
                     KekDesignator = row.KekDesignator ?? string.Empty,
                 };
@@ -1062,7 +1062,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
             Nets.Clear();
             Groups.Clear();
             Signals.Clear();
-            for (int i = 1; i <= 17; i++)
+            for (int i = 1; i <= RdsSoiImage.MaxPyroRows; i++)
                 Signals.Add(new SoiSignalRow { Index = i });
             RebuildTimePeriodRows();
             StatusText = "New SOI edition created.";
@@ -1073,9 +1073,9 @@ namespace ReceivedKeyProcessorApp.ViewModels
         {
             // At most 99 suffixes and 26 expanders can be added here. Rows loaded from a file are
             // not checked against these limits.
-            if (Suffixes.Count >= 99)
+            if (Suffixes.Count >= RdsSoiImage.MaxSuffixRows)
             {
-                StatusText = $"Maximum of {99} suffixes reached.";
+                StatusText = $"Maximum of {RdsSoiImage.MaxSuffixRows} suffixes reached.";
                 return;
             }
             Suffixes.Add(new SoiTextRow());
@@ -1093,9 +1093,9 @@ namespace ReceivedKeyProcessorApp.ViewModels
         [RelayCommand]
         private void AddExpander()
         {
-            if (Expanders.Count >= 26)
+            if (Expanders.Count >= RdsSoiImage.MaxExpanderRows)
             {
-                StatusText = $"Maximum of {26} expanders reached.";
+                StatusText = $"Maximum of {RdsSoiImage.MaxExpanderRows} expanders reached.";
                 return;
             }
             Expanders.Add(new SoiTextRow());
@@ -1434,7 +1434,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
             Signals.Clear();
             // The editor always holds exactly 17 signals. SmokePyroMeanings is indexed 0 to 16
             // from them.
-            for (int i = 1; i <= 17; i++)
+            for (int i = 1; i <= RdsSoiImage.MaxPyroRows; i++)
             {
                 Signals.Add(new SoiSignalRow
                 {
