@@ -294,26 +294,18 @@ namespace ReceivedKeyProcessorApp.ViewModels
             if (StartDate != "" && StartDate != null)
             {
                 // Calculate this group's EndDate from StartDate + EditionMonth
-                int startYear = DateTime.Parse(StartDate).Year;
-                int startMonth = DateTime.Parse(StartDate).Month;
-                int startDay = DateTime.Parse(StartDate).Day;
-                int startYearParsed = DateTime.Parse(StartDate).Year;
-                int startMonthParsed = DateTime.Parse(StartDate).Month;
-                int startDayParsed = DateTime.Parse(StartDate).Day;
-                DateTime inputStartDate = new DateTime(startYear, startMonth, startDay);
-                DateTime parsedStartDate = new DateTime(startYearParsed, startMonthParsed, startDayParsed);
+                DateTime inputStartDate = DateTime.Parse(StartDate).Date;
 
                 // Add the selected edition month to StartDate to obtain the EndDate, then subtract one day.
-                parsedStartDate = parsedStartDate.AddMonths(EditionMonth);
-                parsedStartDate = parsedStartDate.AddDays(-1);
+                DateTime endDate = inputStartDate.AddMonths(EditionMonth).AddDays(-1);
 
                 // The end date is always stored as MM/dd/yyyy text whatever the culture of the
                 // start date, and later comparisons on these strings are textual.
-                EndDate = parsedStartDate.ToString("MM/dd/yyyy");
+                EndDate = endDate.ToString("MM/dd/yyyy");
 
                 // The end falls on or before the start when adding EditionMonth months and
                 // subtracting a day does not move past the start, as with EditionMonth 0.
-                if (parsedStartDate <= inputStartDate)
+                if (endDate <= inputStartDate)
                 {
                     System.Windows
               .MessageBox.Show("The Start Date cannot be the same date or come before the End Date",

@@ -145,7 +145,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                                     editionManifest = new BtekEditionManifest
                                     {
                                         Edition = group.BTEKEdition.EditionName,
-                                        Register = (int)group.BTEKEdition.Register,
+                                        Register = group.BTEKEdition.Register,
                                         Wii = wii,
                                         Cvll = cvll,
                                         EncryptionType = group.EncryptionType?.Name ?? "ACC",
@@ -446,7 +446,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                                         editionManifest = new BtekEditionManifest
                                         {
                                             Edition = group.WKEKEdition.EditionName,
-                                            Register = (int)group.WKEKEdition.Register,
+                                            Register = group.WKEKEdition.Register,
                                             Segments = new List<SegmentData>()
                                         };
                                         stManifest.Editions.Add(editionManifest);
@@ -595,7 +595,7 @@ namespace ReceivedKeyProcessorApp.ViewModels
                                     ks0EditionManifest = new BtekEditionManifest
                                     {
                                         Edition = group.KS0Edition.EditionName,
-                                        Register = (int)group.KS0Edition.Register,
+                                        Register = group.KS0Edition.Register,
                                         Segments = new List<SegmentData>()
                                     };
                                     ks0StManifest.Editions.Add(ks0EditionManifest);

@@ -290,7 +290,6 @@ public class ShellViewModel : ObservableObject   // ✅ INotifyPropertyChanged (
         // TargetPageType are skipped, and if nothing matches, the current selection stays as it
         // is.
         var item = MenuItems
-            .OfType<HamburgerMenuItem>()                                      // ✅ Must cast to HamburgerMenuItem
             .FirstOrDefault(i => viewModelName == i.TargetPageType?.FullName); // ✅ TargetPageType comparison
 
         if (item is not null)
