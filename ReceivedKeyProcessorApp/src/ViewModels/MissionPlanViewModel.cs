@@ -224,7 +224,7 @@ public partial class MissionPlanViewModel : ObservableObject
         // Execution starts disabled for every new instance.
         ExecuteEnabled = false;
 
-        // V3 Multi-Group Array - Initialize Mission Groups
+        // Initialize Mission Groups
         MissionGroups = new ObservableCollection<MissionGroupViewModel>();
         // The handler is attached before the first group is added, so
         // MissionGroups_CollectionChanged also runs for group 1 and no group reaches the
