@@ -658,7 +658,7 @@ public partial class EcuManagerViewModel : ObservableObject
         }
 
         if (reviewed.Count > 0)
-            sb.AppendLine($"Total fill content: {reviewed.Sum(s => 104 + FillKeyToEcuViewModel.ExtractKeyMaterialBytesPublic(s.EncryptedKey).Length)} bytes.");
+            sb.AppendLine($"Total fill content: {reviewed.Sum(s => TrTagEncoder.TagLength + FillKeyToEcuViewModel.ExtractKeyMaterialBytesPublic(s.EncryptedKey).Length)} bytes.");
 
         new EcuTagReviewDialog("TR Tag - " + row.Location, sb.ToString())
         {

@@ -797,10 +797,9 @@ namespace ReceivedKeyProcessorApp.ViewModels
 
 		private void ClearInputOutput()
 		{
-			var value = "Select file";
 			// "Select file" is placeholder text, not a path. Clearing it keeps it from being
 			// passed as -files.input8727file.
-			if (this.FilePath8727.Contains(value))
+			if (this.FilePath8727.Contains(DefaultFilePath8727))
 			{
 				this.FilePath8727 = string.Empty;
 			}
