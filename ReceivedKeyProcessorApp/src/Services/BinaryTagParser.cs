@@ -293,9 +293,9 @@ namespace ReceivedKeyProcessorApp.Services
             model.KeyEffectivityStartTime = (uint)((dataArr[o++] << 24) | (dataArr[o++] << 16) | (dataArr[o++] << 8) | dataArr[o++]);
             // The raw start time is kept alongside the formatted text.
             model.KeyEffectivityStartTimeFormatted = FormatTRStartTime(model.KeyEffectivityStartTime);
-            byte mostSig = dataArr[o++];
-            model.CryptoPeriod = (byte)((mostSig >> 4) & 0x0F);
-            model.ControlMethod = (byte)(mostSig & 0x0F);
+            byte cryptoControlByte = dataArr[o++];
+            model.CryptoPeriod = (byte)((cryptoControlByte >> 4) & 0x0F);
+            model.ControlMethod = (byte)(cryptoControlByte & 0x0F);
 
             model.OverallCrc = (uint)((dataArr[o++] << 24) | (dataArr[o++] << 16) | (dataArr[o++] << 8) | dataArr[o++]);
 

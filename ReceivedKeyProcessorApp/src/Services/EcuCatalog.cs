@@ -464,10 +464,10 @@ public static class EcuCatalog
 
         // KIV-77 puts M4 locations ahead of M5 (M4RT=4, M5RT=5, M4BT=6,
         // M5BT=7); the other equipment uses the reverse.
-        var twoKey = equipmentType.Equals("KIV-77", StringComparison.OrdinalIgnoreCase);
+        var m4First = equipmentType.Equals("KIV-77", StringComparison.OrdinalIgnoreCase);
         // Numbers 4–7 stay fixed and only the names swap. A location's number therefore depends on
         // the equipment: M4RT is 4 on KIV-77 but 6 elsewhere.
-        var pairs = twoKey
+        var pairs = m4First
             ? new[] { ("M4RT", 4, "Mode 4 RT"), ("M5RT", 5, "Mode 5 RT"), ("M4BT", 6, "Mode 4 Black TEK"), ("M5BT", 7, "Mode 5 Black TEK") }
             : new[] { ("M5RT", 4, "Mode 5 RT"), ("M5BT", 5, "Mode 5 Black TEK"), ("M4RT", 6, "Mode 4 RT"), ("M4BT", 7, "Mode 4 Black TEK") };
 

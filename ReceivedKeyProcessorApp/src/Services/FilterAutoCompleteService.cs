@@ -95,11 +95,11 @@ public class FilterAutoCompleteService
                 {
                     if (lastToken == "!@")
                     {
-                        var attributeDescriptions = _suggestions
+                        var attributeSuggestions = _suggestions
                             .Where(s => s.Type == SuggestionType.Attribute)
                             .ToList();
                         
-                        var negativeAttributes = attributeDescriptions.Select(a => new AutoCompleteSuggestion("!" + a.Text, a.Type, "Negative: " + a.Description)).ToList();
+                        var negativeAttributes = attributeSuggestions.Select(a => new AutoCompleteSuggestion("!" + a.Text, a.Type, "Negative: " + a.Description)).ToList();
                         suggestions.AddRange(negativeAttributes);
                         return negativeAttributes;
                     }

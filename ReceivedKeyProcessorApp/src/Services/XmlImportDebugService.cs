@@ -324,7 +324,7 @@ namespace ReceivedKeyProcessorApp.Services
                     LogToFile($"New records - ShortTitles: {afterShortTitles - beforeShortTitles}, Editions: {afterEditions - beforeEditions}, Segments: {afterSegments - beforeSegments}");
                     
                     // Load the most recent records
-                    var unknownShortTitles = context.ShortTitles
+                    var recentShortTitles = context.ShortTitles
                         .Include(st => st.Edition)
                         .ThenInclude(e => e.Segment)
                         .Include(st => st.MaterialTypeNavigation)
@@ -333,7 +333,7 @@ namespace ReceivedKeyProcessorApp.Services
                         .ToList();
                     
                     LogToFile($"Last 10 ShortTitles in database:");
-                    foreach (var st in unknownShortTitles)
+                    foreach (var st in recentShortTitles)
                     {
                         LogToFile($"  ShortTitle ID: {st.ShortTitleId}");
                         LogToFile($"    NationalShortTitle: '{st.NationalShortTitle}'");

@@ -33,11 +33,11 @@ namespace ReceivedKeyProcessorApp.Services.Soi
             // Capacity is an upper bound: each two-byte pair yields at most three characters.
             var sb = new StringBuilder(byteCount * 3);
 
-            for (int div = 0; div < byteCount; div += 2)
+            for (int pos = 0; pos < byteCount; pos += 2)
             {
                 // Little-endian: low byte first. The largest three-character value is 39 + 39*40 +
                 // 39*1600 = 63999, which fits in 16 bits.
-                int val = data[offset + div] | (data[offset + div + 1] << 8);
+                int val = data[offset + pos] | (data[offset + pos + 1] << 8);
 
                 int val1 = val % 40;       // first char
                 val /= 40;
@@ -51,7 +51,7 @@ namespace ReceivedKeyProcessorApp.Services.Soi
 
                 // Omit trailing padding (zero) characters on the last pair so short
                 // strings are not space-padded.
-                bool isLast = div >= byteCount - 2;
+                bool isLast = pos >= byteCount - 2;
                 if (!isLast || val2 > 0 || val3 > 0)
                     sb.Append(CharacterSet[val2]);
                 if (!isLast || val3 > 0)

@@ -255,8 +255,8 @@ public sealed class RbecsLstFile
             var lockout = new RbecsCommonLockout { Tag = new RbecsTag { Bytes = Slice(data, offset + 4, 16) } };
             int cellMaskLength = length - 16;
             // Integer division drops any trailing bytes that do not fill a whole 16-byte cell.
-            int pairs = cellMaskLength / 16;  // (length - 16) / 16
-            for (int p = 0; p < pairs; p++)
+            int cellCount = cellMaskLength / 16;  // (length - 16) / 16
+            for (int p = 0; p < cellCount; p++)
             {
                 RbecsCell cell = new();
                 Array.Copy(data, offset + 4 + 16 + p * 16, cell.Bytes, 0, 16);
@@ -297,8 +297,8 @@ public sealed class RbecsLstFile
             // 136 bytes are fixed: a 16-byte tag, a 16-byte net name, and two TSK records of 4 +
             // 48 bytes each.
             int cellMaskLength = length - 136;  // tag + net name + two TSK records
-            int pairs = cellMaskLength / 16;
-            for (int p = 0; p < pairs; p++)
+            int cellCount = cellMaskLength / 16;
+            for (int p = 0; p < cellCount; p++)
             {
                 RbecsCell cell = new();
                 Array.Copy(data, offset + 4 + 16 + p * 16, cell.Bytes, 0, 16);

@@ -147,13 +147,13 @@ public static class SincgarsFrequencyCodec
         if (frequency < SinCgarsLow)
         {
             // 100–105 with 16 bits below covers LF values up to 6 × 65536 − 1 in 100 Hz units.
-            int mega = 100 + (int)(frequency / 65_536);
-            if (mega > 105)
+            int typeByte = 100 + (int)(frequency / 65_536);
+            if (typeByte > 105)
             {
                 throw new ArgumentException("LF frequency out of range.");
             }
 
-            return new byte[] { (byte)mega, (byte)(frequency & 0xFF), (byte)((frequency >> 8) & 0xFF) };
+            return new byte[] { (byte)typeByte, (byte)(frequency & 0xFF), (byte)((frequency >> 8) & 0xFF) };
         }
 
         if (frequency >= NonSincgarsBase)

@@ -96,7 +96,7 @@ namespace ReceivedKeyProcessorApp.Services.Soi
 
                 // The net section reuses the hopset record's tag and cell list rather than copying
                 // them, so both refer to the same cells.
-                var leaf = new RbecsNetLockout
+                var netLockout = new RbecsNetLockout
                 {
                     Tag         = hopsetCommon.Tag,
                     Cells       = hopsetCommon.Cells,
@@ -105,7 +105,7 @@ namespace ReceivedKeyProcessorApp.Services.Soi
                     Tsk2        = new RbecsTskRecord { Tag = RbecsTag.Generate(RbecsTagType.Transec, 1), Tsk = net.Tsk ?? new byte[16], Footer = 78, Name = net.TskName ?? string.Empty, Version2 = true },
                 };
 
-                lst.NetLockouts.Add(leaf);
+                lst.NetLockouts.Add(netLockout);
             }
 
             return lst.Build();
@@ -228,15 +228,15 @@ namespace ReceivedKeyProcessorApp.Services.Soi
             var parsed = RbecsLstFile.Parse(lst);
             var nets = new List<SincgarsNetDefinition>();
 
-            foreach (var leaf in parsed.NetLockouts)
+            foreach (var netLockout in parsed.NetLockouts)
             {
                 // Net Lockout section holds the full 64-byte cell set (4 cells x 16 bytes)
                 var cellSet = new byte[64];
                 // A section with fewer than four cells leaves the rest of the 64 bytes zero before
                 // decoding.
-                for (int i = 0; i < 4 && i < leaf.Cells.Count; i++)
+                for (int i = 0; i < 4 && i < netLockout.Cells.Count; i++)
                 {
-                    Array.Copy(leaf.Cells[i].Bytes, 0, cellSet, i * 16, 16);
+                    Array.Copy(netLockout.Cells[i].Bytes, 0, cellSet, i * 16, 16);
                 }
 
                 var decoded = SincgarsHopsetCodec.DecodeSet(cellSet, true);
@@ -247,11 +247,11 @@ namespace ReceivedKeyProcessorApp.Services.Soi
                 nets.Add(new SincgarsNetDefinition
                 {
                     NetId       = decoded.NetId,
-                    NetName     = leaf.NetName,
+                    NetName     = netLockout.NetName,
                     WindowFirst = decoded.WindowFirst,
                     WindowLast  = decoded.WindowLast,
-                    Tsk         = (byte[])leaf.Tsk1.Tsk.Clone(),
-                    TskName     = leaf.Tsk1.Name
+                    Tsk         = (byte[])netLockout.Tsk1.Tsk.Clone(),
+                    TskName     = netLockout.Tsk1.Name
                 });
             }
 
