@@ -340,10 +340,10 @@ public static class SgmpImportService
     }
 
     /// <summary>The 4-byte checksum over the IDENT record bytes (CRLFs included), big-endian on the wire.</summary>
-    public static byte[] ComputeIdentChecksum(byte[] identRecords13)
+    public static byte[] ComputeIdentChecksum(byte[] identRecords)
     {
         // The CRC is reversed into big-endian order to match how the parser reads the checkword.
-        return BitConverter.GetBytes(CrcUtilities.CalculateEkms304Crc32(identRecords13, 0, identRecords13.Length)).Reverse().ToArray();
+        return BitConverter.GetBytes(CrcUtilities.CalculateEkms304Crc32(identRecords, 0, identRecords.Length)).Reverse().ToArray();
     }
 
     /// <summary>The 4-byte checksum over the first coveredLength bytes of a monthly key record, big-endian on the wire.</summary>

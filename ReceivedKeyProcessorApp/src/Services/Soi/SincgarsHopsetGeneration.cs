@@ -198,15 +198,15 @@ public static class SincgarsHopsetGeneration
 		// Spill flags and parity are written last because parity covers byte 0, so any later
 		// change to the flags would invalidate row 0's checksum.
 		SetSpillFlags(netSet, result.L7Used, result.L8Used);
-		SincgarsHopsetCodec_SetParity(netSet);
+		SetRowParity(netSet);
 		if (l7 != null)
 		{
-			SincgarsHopsetCodec_SetParity(l7);
+			SetRowParity(l7);
 		}
 
 		if (l8 != null)
 		{
-			SincgarsHopsetCodec_SetParity(l8);
+			SetRowParity(l8);
 		}
 
 		result.NetSet = netSet;
@@ -237,7 +237,7 @@ public static class SincgarsHopsetGeneration
 					groups, locked, packer);
 			}
 
-			SincgarsHopsetCodec_SetParity(set);
+			SetRowParity(set);
 			result.CommonSets[setId - 1] = set;
 			result.ActiveCommonCount = setId;
 		}
@@ -465,7 +465,7 @@ public static class SincgarsHopsetGeneration
 		}
 	}
 
-	private static void SincgarsHopsetCodec_SetParity(byte[] set)
+	private static void SetRowParity(byte[] set)
 	{
 		for (int row = 0; row < 4; row++)
 		{
