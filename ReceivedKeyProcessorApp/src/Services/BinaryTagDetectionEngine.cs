@@ -166,10 +166,9 @@ namespace ReceivedKeyProcessorApp.Services
             payload.Slice(0, 32).CopyTo(tag32);
             var decoder = new DS100_1_TagDecoder();
             var (valid, msg) = decoder.Verify(tag32);
-            bool crcOk = valid;
             var decoded = decoder.Decode(tag32);
 
-            if (crcOk)
+            if (valid)
             {
                 // Maximum total is 25+10+10+20+20+10+5 = 100. Without a passing CRC the ceiling is
                 // 75, which can still clear the 40 threshold before the gate below.
@@ -254,7 +253,7 @@ namespace ReceivedKeyProcessorApp.Services
             var warnings = new List<string>();
             // The warning follows the full Verify result, which can differ from the CRC-8-only
             // gate.
-            if (!crcOk) warnings.Add("DS-100-1 validation failed: " + msg);
+            if (!valid) warnings.Add("DS-100-1 validation failed: " + msg);
 
             return new TagParseResult
             {
