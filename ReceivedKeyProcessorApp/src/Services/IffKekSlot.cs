@@ -10,6 +10,6 @@ namespace ReceivedKeyProcessorApp.Services
         IReadOnlyList<IffKekWindow> Windows)
     {
         // Effective of Windows[0], or null when there are no windows.
-        public DateTime? FirstEffective => Windows.Count > 0 ? Windows[0].Effective : (DateTime?)null;
+        public DateTime? FirstEffective => Windows.Count > 0 ? Windows[0].Effective : null;
     }
 }

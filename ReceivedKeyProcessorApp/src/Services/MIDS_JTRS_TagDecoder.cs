@@ -331,7 +331,7 @@ namespace ReceivedKeyProcessorApp.Services
             long storedControlCRC = GetBitValue(bits, 288, 16);
             // Both CRC checks are recorded as failures rather than returned early, so one call
             // lists every mismatch.
-            if ((ulong)(long)(uint)calculatedControlCRC != (ulong)storedControlCRC)
+            if (calculatedControlCRC != storedControlCRC)
             {
                 failures.AppendLine($"Control Tag CRC mismatch. Calculated: 0x{calculatedControlCRC:X4}, Stored: 0x{storedControlCRC:X4}");
             }
@@ -339,7 +339,7 @@ namespace ReceivedKeyProcessorApp.Services
             // Verify Overall Tag CRC
             uint calculatedOverallCRC = CalculateOverallTagCRC(bits);
             long storedOverallCRC = GetBitValue(bits, 792, 32);
-            if ((ulong)(long)calculatedOverallCRC != (ulong)storedOverallCRC)
+            if (calculatedOverallCRC != storedOverallCRC)
             {
                 failures.AppendLine($"Overall Tag CRC mismatch. Calculated: 0x{calculatedOverallCRC:X8}, Stored: 0x{storedOverallCRC:X8}");
             }

@@ -198,7 +198,7 @@ public static class SincgarsFrequencyCodec
         }
 
         // 100 Hz units, so 10000 per MHz; example: 300000 gives "30.00000".
-        double mhz = (double)frequency / 10_000d;
+        double mhz = frequency / 10_000d;
         if (mhz < 10)
         {
             return mhz.ToString("0.000000");
