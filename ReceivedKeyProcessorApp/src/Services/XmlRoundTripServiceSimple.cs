@@ -402,10 +402,7 @@ namespace ReceivedKeyProcessorApp.Services
                 var content1 = System.Text.RegularExpressions.Regex.Replace(normalized1, @"\s+", "");
                 var content2 = System.Text.RegularExpressions.Regex.Replace(normalized2, @"\s+", "");
                 
-                var content1Normalized = content1.Replace("/>", "/>");
-                var content2Normalized = content2.Replace("/>", "/>");
-                
-                return content1Normalized == content2Normalized;
+                return content1 == content2;
             }
             catch
             {
