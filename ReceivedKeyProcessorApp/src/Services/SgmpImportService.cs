@@ -134,7 +134,7 @@ public static class SgmpImportService
 
         // Record 14-byte LABEL: "SGMP", a blank, the 5-digit CNET id, a blank, the month
         // designator ("M1", "M2", "M3") and a trailing blank, e.g. "SGMP 00015 M2 ".
-        string label = System.Text.Encoding.ASCII.GetString(record.Raw, 0, 14);
+        string label = System.Text.Encoding.ASCII.GetString(record.Raw, 0, SgmpMonthlyRecord.LabelSize);
         record.Label = label;
 
         var labelMatch = Regex.Match(
@@ -152,7 +152,7 @@ public static class SgmpImportService
         {
             // Packets are 40 bytes each and start after the 14-byte label. Packet 11 (i = 10) sits
             // at 414..453, which leaves bytes 454..457 for the checksum.
-            int packetOffset = 14 + i * 40;
+            int packetOffset = SgmpMonthlyRecord.LabelSize + i * 40;
             var packet = new SgmpKeyPacket
             {
                 PacketIndex = recordNumber,
@@ -171,7 +171,7 @@ public static class SgmpImportService
 
             // The first nine packets are key packets and the last two are signature packets. Only
             // the position decides this; the type code does not.
-            if (i < 9)
+            if (i < SgmpMonthlyRecord.KeyPacketCount)
                 record.KeyPackets.Add(packet);
             else
                 record.SignaturePackets.Add(packet);
@@ -413,8 +413,8 @@ public static class SgmpImportService
 
         // A label shorter than 14 characters is blank-padded. Only the first 14 bytes are copied,
         // so a longer label is cut off.
-        byte[] label = System.Text.Encoding.ASCII.GetBytes(record.Label.PadRight(14));
-        Array.Copy(label, 0, file, 0, 14);
+        byte[] label = System.Text.Encoding.ASCII.GetBytes(record.Label.PadRight(SgmpMonthlyRecord.LabelSize));
+        Array.Copy(label, 0, file, 0, SgmpMonthlyRecord.LabelSize);
 
         var allPackets = record.KeyPackets.Concat(record.SignaturePackets).ToList();
         // If a record has fewer than eleven packets, the missing ones stay zero-filled and the
@@ -424,7 +424,7 @@ public static class SgmpImportService
             byte[] packetBytes = allPackets[i].Raw;
             if (packetBytes.Length != 40)
                 throw new InvalidOperationException($"Key packet {i + 1} is {packetBytes.Length} bytes, expected 40.");
-            Array.Copy(packetBytes, 0, file, 14 + i * 40, 40);
+            Array.Copy(packetBytes, 0, file, SgmpMonthlyRecord.LabelSize + i * 40, 40);
         }
 
         // The checksum is recomputed, so any checksum stored in the parsed record is never reused.

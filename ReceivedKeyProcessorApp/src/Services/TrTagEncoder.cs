@@ -110,7 +110,7 @@ namespace ReceivedKeyProcessorApp.Services
             bytes[17] = (byte)(miniTagCrc & 0xFF);
 
             // --- Content block (bytes 18–99): repeat data, format, text fields, times.
-            WriteUInt32Be(bytes, 18, tag.InternalTRKeyId);   // repeat of bytes 0–3
+            WriteUInt32Be(bytes, ExtensionOffset, tag.InternalTRKeyId);   // repeat of bytes 0–3
 
             // Byte 22: Source Tag Data Format in the low 2 bits, upper 6 bits left zero.
             bytes[22] = (byte)(tag.SourceTagDataFormat & 0x3);
@@ -167,7 +167,7 @@ namespace ReceivedKeyProcessorApp.Services
                 issues.Add($"Overall Tag CRC mismatch: stored 0x{storedOverallCrc:X8}, calculated 0x{actualOverallCrc:X8}");
 
             uint id = ReadUInt32Be(tagBytes, 0);
-            uint repeat = ReadUInt32Be(tagBytes, 18);
+            uint repeat = ReadUInt32Be(tagBytes, ExtensionOffset);
             if (id != repeat)
                 issues.Add($"Internal TR Key ID repeat mismatch: 0x{id:X8} vs 0x{repeat:X8}");
 

@@ -134,7 +134,7 @@ public sealed class RdsSoiImage
     // ---------------------------------------------------------------------------------------
     // DATA
     // ---------------------------------------------------------------------------------------
-    public byte[] SmokePyroMeanings { get; set; } = new byte[17];
+    public byte[] SmokePyroMeanings { get; set; } = new byte[SizeOfSmokePyro];
 
     public string[] SuffixDescriptions { get; set; } = Array.Empty<string>();
 
@@ -201,10 +201,10 @@ public sealed class RdsSoiImage
         int suffixOffsetInBlock = 0;          // suffix ids are the first sub-block
         int expanderOffsetInBlock = suffixOffsetInBlock + numSuffix;
         int signOffset = expanderOffsetInBlock + numExpanders;
-        int counterSignOffset = signOffset + 8;
-        int frequencyOffset = counterSignOffset + 8;
-        int callsignOffset = frequencyOffset + totalNets * 3;
-        int randomCallwordOffset = callsignOffset + totalNets * 2;
+        int counterSignOffset = signOffset + SizeOfSign;
+        int frequencyOffset = counterSignOffset + SizeOfCounterSign;
+        int callsignOffset = frequencyOffset + totalNets * SizeOfFrequency;
+        int randomCallwordOffset = callsignOffset + totalNets * SizeOfCallSign;
         // Example: 2 suffixes, 1 expander and nets 1+2+1 give 2 + 1 + 8 + 8 + 4×3 + 4×2 + 1×10 =
         // 49 bytes per time-period block.
         int tpBlockSize = randomCallwordOffset + randomNets * SizeOfRandomCallword;

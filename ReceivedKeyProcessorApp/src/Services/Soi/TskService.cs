@@ -190,7 +190,7 @@ public class TskService
         await using var db = new KeyContext();
         var segments = await db.Segments
             .Include(s => s.Edition).ThenInclude(e => e.ShortTitle)
-            .Where(s => s.KeyType == 7 || s.KeyType == KeyTypeIcomTsk || s.KeyType == KeyTypeNonIcomTsk)
+            .Where(s => s.KeyType == KeyTypeTsk || s.KeyType == KeyTypeIcomTsk || s.KeyType == KeyTypeNonIcomTsk)
             .OrderBy(s => s.Edition.ShortTitle.NationalShortTitle).ThenBy(s => s.Number)
             .ToListAsync();
 
