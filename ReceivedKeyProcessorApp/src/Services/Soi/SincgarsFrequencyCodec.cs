@@ -147,13 +147,13 @@ public static class SincgarsFrequencyCodec
         if (frequency < SinCgarsLow)
         {
             // 100–105 with 16 bits below covers LF values up to 6 × 65536 − 1 in 100 Hz units.
-            int mega = 100 + (int)(frequency / 65_536);
-            if (mega > 105)
+            int typeByte = 100 + (int)(frequency / 65_536);
+            if (typeByte > 105)
             {
                 throw new ArgumentException("LF frequency out of range.");
             }
 
-            return new byte[] { (byte)mega, (byte)(frequency & 0xFF), (byte)((frequency >> 8) & 0xFF) };
+            return new byte[] { (byte)typeByte, (byte)(frequency & 0xFF), (byte)((frequency >> 8) & 0xFF) };
         }
 
         if (frequency >= NonSincgarsBase)
@@ -198,7 +198,7 @@ public static class SincgarsFrequencyCodec
         }
 
         // 100 Hz units, so 10000 per MHz; example: 300000 gives "30.00000".
-        double mhz = (double)frequency / 10_000d;
+        double mhz = frequency / 10_000d;
         if (mhz < 10)
         {
             return mhz.ToString("0.000000");
