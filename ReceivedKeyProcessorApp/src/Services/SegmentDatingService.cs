@@ -449,7 +449,8 @@ namespace ReceivedKeyProcessorApp.Services
             // Calculate supersession period days
             var supersessionPeriodDays = GetSupersessionPeriodDays(supersessionRate, 0);
             // This comparison is case-sensitive, unlike the rate checks elsewhere in this class.
-            if (supersessionRate == "custom" && customSupersessionStartDate.HasValue && customSupersessionEndDate.HasValue)
+            bool customPeriod = supersessionRate == "custom" && customSupersessionStartDate.HasValue && customSupersessionEndDate.HasValue;
+            if (customPeriod)
             {
                 supersessionPeriodDays = (customSupersessionEndDate.Value - customSupersessionStartDate.Value).Days;
             }
@@ -511,7 +512,7 @@ namespace ReceivedKeyProcessorApp.Services
                 futureEdition.EffectiveDate = futureEditionEffectiveDate.ToString("yyyy-MM-dd");
                 
                 // Calculate future edition end date
-                var futureEditionEndDate = supersessionRate == "custom" && customSupersessionStartDate.HasValue && customSupersessionEndDate.HasValue && supersessionPeriodDays > 0
+                var futureEditionEndDate = customPeriod && supersessionPeriodDays > 0
                     ? futureEditionEffectiveDate.AddDays(supersessionPeriodDays - 1)
                     : CalculateSupersessionEndDate(futureEditionEffectiveDate, supersessionRate ?? "monthly");
                 futureEdition.SupersessionDate = futureEditionEndDate.ToString("yyyy-MM-dd");
