@@ -514,8 +514,8 @@ namespace ReceivedKeyProcessorApp.ViewModels
             {
                 // The date strings are parsed and ordered as dates, so groups in different years
                 // give the correct mission range.
-                MissionStartDate = MissionGroups.Where(g => DateTime.TryParse(g.StartDate, out _)).OrderBy(g => DateTime.Parse(g.StartDate)).Select(g => g.StartDate).FirstOrDefault() ?? "";
-                MissionEndDate = MissionGroups.Where(g => DateTime.TryParse(g.EndDate, out _)).OrderByDescending(g => DateTime.Parse(g.EndDate)).Select(g => g.EndDate).FirstOrDefault() ?? "";
+                MissionStartDate = MissionGroups.Where(g => ParseGroupDate(g.StartDate) != null).OrderBy(g => ParseGroupDate(g.StartDate)).Select(g => g.StartDate).FirstOrDefault() ?? "";
+                MissionEndDate = MissionGroups.Where(g => ParseGroupDate(g.EndDate) != null).OrderByDescending(g => ParseGroupDate(g.EndDate)).Select(g => g.EndDate).FirstOrDefault() ?? "";
             }
 
 
