@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Diagnostics;
 namespace ReceivedKeyProcessorApp
 {
     /// <summary>
-    /// Logs every command EF Core runs, including text and parameter values, to
+    /// Logs every command EF Core runs, with its text and parameter names, to
     /// ef_core_exceptions.log beside the executable. Despite the file name, this covers successful
     /// commands as well as failures.
     /// </summary>
@@ -151,8 +151,7 @@ namespace ReceivedKeyProcessorApp
         }
 
         /// <summary>
-        /// Parameter values are written as given, with null shown as NULL, which can include key
-        /// material.
+        /// Only the parameter names are written; their values can include key material.
         /// </summary>
         private string GetParameters(DbCommand command)
         {
@@ -162,8 +161,8 @@ namespace ReceivedKeyProcessorApp
             var parameters = "";
             foreach (DbParameter param in command.Parameters)
             {
-                // Produces text such as "@p0=5; @p1=NULL", with the trailing space trimmed below.
-                parameters += $"{param.ParameterName}={param.Value ?? "NULL"}; ";
+                // Produces text such as "@p0; @p1", with the trailing space trimmed below.
+                parameters += $"{param.ParameterName}; ";
             }
             return parameters.TrimEnd();
         }

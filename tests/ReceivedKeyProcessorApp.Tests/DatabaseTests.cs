@@ -45,6 +45,8 @@ public class DatabaseTests
     public void KeyGraphSavesAndReadsBack()
     {
         using var _ = new TestDatabase();
+        var log = Path.Combine(AppContext.BaseDirectory, "ef_core_exceptions.log");
+        int logStart = File.Exists(log) ? File.ReadAllBytes(log).Length : 0;
         using (var db = new KeyContext())
         {
             var key = new Key { IssueDate = "2026-03-01", ShortTitle = { NewShortTitle("AKAT 1234", NewEdition("A", NewSegment(1, "AAAA"), NewSegment(2, "BBBB"))) } };
@@ -58,6 +60,10 @@ public class DatabaseTests
         Assert.Equal("2026-03-01", st.Key!.IssueDate);
         Assert.Equal("Equipment", st.MaterialTypeNavigation.Name);
         Assert.Equal(new[] { "AAAA", "BBBB" }, st.Edition.Single().Segment.OrderBy(s => s.Number).Select(s => s.EncryptedKey));
+        // The command log beside the executable names the parameters but holds no key values.
+        var logged = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(log)[logStart..]);
+        Assert.Contains("INSERT INTO \"Segment\"", logged);
+        Assert.DoesNotContain("BBBB", logged);
     }
 
     [Fact]
