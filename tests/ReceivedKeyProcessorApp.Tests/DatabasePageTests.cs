@@ -45,6 +45,10 @@ public class DatabasePageTests
         using var read = new KeyContext();
         Assert.Equal(new[] { "AKAT 1234", "USKAT 99" }, read.ShortTitles.OrderBy(s => s.NationalShortTitle).Select(s => s.NationalShortTitle));
         Assert.Equal(new[] { "AAAA", "BBBB", "CCCC", "DDDD" }, read.Segments.Select(s => s.EncryptedKey).OrderBy(k => k));
+
+        // A reset reports success only when the key tables were cleared.
+        Assert.Equal(await service.ResetDatabaseAsync(), (await service.GetDatabaseStatisticsAsync())["ShortTitles"] == 0);
+        Assert.Equal(await new DatabaseInitializationService().ResetDatabaseAsync(), (await service.GetDatabaseStatisticsAsync())["ShortTitles"] == 0);
     }
 
     [Fact]

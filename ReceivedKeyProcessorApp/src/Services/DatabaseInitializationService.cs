@@ -100,12 +100,13 @@ namespace ReceivedKeyProcessorApp.Services
                 {
                     await ValidateDataIntegrityAsync(report);
                 }
+                report.Success = true;
+                // The report is written once Success and EndTime hold the run's outcome.
+                report.EndTime = DateTime.Now;
                 if (_config.GenerateReports)
                 {
                     GenerateSeedingReport(report);
                 }
-
-                report.Success = true;
             }
             catch (Exception ex)
             {
@@ -113,9 +114,6 @@ namespace ReceivedKeyProcessorApp.Services
                 report.ErrorMessage = ex.Message;
             }
 
-            // EndTime is set after GenerateSeedingReport has run, so the written report shows a
-            // default EndTime and a meaningless Duration. Only the returned object has the real
-            // value.
             report.EndTime = DateTime.Now;
             return report;
         }
@@ -233,8 +231,7 @@ namespace ReceivedKeyProcessorApp.Services
             catch (Exception ex)
             {
                 // A failed clear is only recorded as a warning, so seeding then adds to whatever
-                // rows survived. ResetDatabaseAsync therefore returns true even when nothing was
-                // deleted.
+                // rows survived.
                 report.Warnings.Add($"Database clearing failed: {ex.Message}");
             }
         }
@@ -783,11 +780,11 @@ Warnings:
         {
             try
             {
-                // Only StartTime is set; the report's warnings are dropped, so the caller learns
-                // nothing about a failed clear.
+                // Only StartTime is set; ClearDatabaseAsync records a failed clear as a warning
+                // instead of throwing.
                 var report = new SeedingReport { StartTime = DateTime.Now };
                 await ClearDatabaseAsync(report);
-                return true;
+                return report.Warnings.Count == 0;
             }
             catch
             {

@@ -75,15 +75,16 @@ namespace ReceivedKeyProcessorApp.Services
                     await ValidateDataIntegrityAsync(report);
                 }
 
+                // Failures in clearing, validation and report writing are turned into warnings or
+                // ignored, so Success can be true while Warnings is not empty.
+                report.Success = true;
+                report.EndTime = DateTime.Now;
+
                 // Step 7: Generate database report
                 if (_config.GenerateReports)
                 {
                     GenerateDatabaseReport(report);
                 }
-
-                // Failures in clearing, validation and report writing are turned into warnings or
-                // ignored, so Success can be true while Warnings is not empty.
-                report.Success = true;
             }
             catch (Exception ex)
             {
@@ -561,9 +562,6 @@ namespace ReceivedKeyProcessorApp.Services
 
         private void GenerateDatabaseReport(DatabaseReport report)
         {
-            // EndTime is still unset when this runs from InitializeDatabaseAsync, so Duration
-            // comes out as the negative of StartTime's ticks. Success has also not been set yet,
-            // so the report shows it as false.
             var reportContent = $@"
 Database Management Report
 =======================
@@ -761,7 +759,8 @@ Warnings:
             {
                 var report = new DatabaseReport { StartTime = DateTime.Now };
                 await ClearDatabaseAsync(report);
-                return true;
+                // ClearDatabaseAsync records a failed clear as a warning instead of throwing.
+                return report.Warnings.Count == 0;
             }
             catch
             {
@@ -1156,9 +1155,11 @@ Warnings:
         {
             try
             {
-                // Pooled or unreferenced SQLite connections can keep a lock on the file until
-                // their finalizers run. The second Collect reclaims objects that the finalizers
-                // released, so the file can then be opened for writing and deleted.
+                // Pooled connections keep the file open until the pool is cleared; unreferenced
+                // SQLite connections keep a lock on it until their finalizers run. The second
+                // Collect reclaims objects that the finalizers released, so the file can then be
+                // opened for writing and deleted.
+                Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
                 System.GC.Collect();
                 System.GC.WaitForPendingFinalizers();
                 System.GC.Collect(); // Second pass to clean up any connections released by the first GC
