@@ -820,7 +820,10 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
                     stRow.IsExpanded = true;
 
                     foreach (var edChild in stRow.Children)
+                    {
                         edChild.IsExpanded = true;
+                        edChild.HasLoadedChildren = true;
+                    }
                 }
 
                 StatusText.Text = $"Expanded all: {_rows.Count} rows shown";
@@ -1126,7 +1129,9 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
                     .AsNoTracking().ToList());
             }
 
-            foreach (var edition in editionsFromDb)
+            // Editions of one short title are taken together, in the order their short titles first
+            // appear.
+            foreach (var edition in editionsFromDb.GroupBy(e => e.ShortTitleId).SelectMany(g => g))
             {
                 var shortTitle = shortTitles.FirstOrDefault(st => st.ShortTitleId == edition.ShortTitleId);
                 if (shortTitle == null)
@@ -1152,10 +1157,9 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
                     ? segs.OrderBy(s => s.Number).ToList()
                     : null;
 
-                // The first edition seen for a short title opens a ShortTitle element that wraps
-                // only that edition. Later editions of the same short title are written as
-                // standalone Edition elements directly under Key, not nested inside the earlier
-                // ShortTitle element.
+                // The first edition seen for a short title opens a ShortTitle element. Later editions
+                // of the same short title come straight after it and are written inside that
+                // element, before its closing tag.
                 if (processedShortTitleIds.Add(shortTitle.ShortTitleId))
                 {
                     // First edition of this short title: wrap it in the
@@ -1165,9 +1169,11 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
                 }
                 else
                 {
-                    // A further edition of a short title already written:
-                    // write it as a standalone edition element.
-                    builder.Append(GenerateEditionXml(edition, "    ", exportType, editionSegments));
+                    // A further edition of the short title just written:
+                    // write it inside that short title's element.
+                    builder.Length -= "    </ShortTitle>\n".Length;
+                    builder.Append(GenerateEditionXml(edition, "      ", exportType, editionSegments));
+                    builder.Append("    </ShortTitle>\n");
                 }
 
                 processedEditionIds.Add(edition.EditionId);
@@ -1569,11 +1575,13 @@ namespace ReceivedKeyProcessorApp.DataBaseControls
                 ReceivedKeyProcessorApp.Domain.Models.ShortTitle shortTitle;
                 using (var db = new KeyContext())
                 {
-                    // For a segment row the segment itself is shown. For any other row, its Id is
-                    // matched against EditionId and the lowest-numbered segment is taken.
+                    // For a segment row the segment itself is shown. For an edition or short title
+                    // row, the lowest-numbered segment under it is taken.
                     segment = firstDataRow.Type == ItemType.Segment
                         ? db.Segments.AsNoTracking().FirstOrDefault(s => s.SegmentId == firstDataRow.Id)
-                        : db.Segments.AsNoTracking().Where(s => s.EditionId == firstDataRow.Id).OrderBy(s => s.Number).FirstOrDefault();
+                        : db.Segments.AsNoTracking()
+                            .Where(s => firstDataRow.Type == ItemType.ShortTitle ? s.Edition.ShortTitleId == firstDataRow.Id : s.EditionId == firstDataRow.Id)
+                            .OrderBy(s => s.Number).FirstOrDefault();
                     if (segment == null)
                     {
                         System.Windows.MessageBox.Show("Select a segment to view its properties.",

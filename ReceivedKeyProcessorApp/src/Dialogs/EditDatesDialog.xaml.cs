@@ -24,8 +24,7 @@ public partial class EditDatesDialog : Window
         Title                = $"Edit Dates - {itemName}";
         ExpirationLabel.Text = expirationLabel;
 
-        // Null inputs become "" so a blank picker compares equal on save and is reported as
-        // unchanged.
+        // Null inputs become "", which opens a blank picker.
         _originalEffective   = effectiveDate ?? "";
         _originalExpiration  = expirationDate ?? "";
 
@@ -65,12 +64,10 @@ public partial class EditDatesDialog : Window
         var newEffectiveDb  = ToDbDate(EffectiveDatePicker.SelectedDate);
         var newExpirationDb = ToDbDate(ExpirationDatePicker.SelectedDate);
 
-        // Only mark dirty if the value actually changed.
-        EffectiveDate  = string.Equals(newEffectiveDb,  _originalEffective,  StringComparison.Ordinal) ? null : newEffectiveDb;
-        // Comparison is on the stored text as passed in, untrimmed. A stored "IRREGULAR" or dashed
-        // "2024-03-05" is reformatted on save, e.g. to "" or "20240305", so it reports as changed
-        // even if the user touched nothing.
-        ExpirationDate = string.Equals(newExpirationDb, _originalExpiration, StringComparison.Ordinal) ? null : newExpirationDb;
+        // Only mark dirty if the picked date differs from the one the picker opened with, so a
+        // stored "IRREGULAR" or dashed "2024-03-05" is kept as it is when the user touched nothing.
+        EffectiveDate  = string.Equals(newEffectiveDb,  ToDbDate(ParseDbDate(_originalEffective)),  StringComparison.Ordinal) ? null : newEffectiveDb;
+        ExpirationDate = string.Equals(newExpirationDb, ToDbDate(ParseDbDate(_originalExpiration)), StringComparison.Ordinal) ? null : newExpirationDb;
 
         // Setting DialogResult closes a modal dialog, and ShowDialog then returns true.
         DialogResult = true;
