@@ -280,20 +280,14 @@ namespace ReceivedKeyProcessorApp.Tests
                 // Clear any existing results
                 viewModel.ListboxResults.Clear();
 
-                // Test that ExecuteFileRead shows error when no file is selected
-                if (viewModel.ExecuteFileReadCommand.CanExecute(null))
-                {
-                    // Execute is called only when CanExecute allows it. Otherwise nothing is run,
-                    // and the result depends only on what is already in ListboxResults.
-                    viewModel.ExecuteFileReadCommand.Execute(null);
-                }
+                // Test that ExecuteFileRead shows error when no file is selected. CanExecute is
+                // false with no file (check 2), so the command is run directly.
+                await viewModel.ExecuteFileReadCommand.ExecuteAsync(null);
 
-                // Check if the error message was added to the results
+                // Check if the error message was added to the results. The run first writes its
+                // header lines, so any entry may hold it.
                 var results = viewModel.ListboxResults;
-                // Only the first entry is inspected, and only for this substring. An empty list or
-                // a null ToString result counts as failure.
-                var hasErrorMessage = results.Count > 0 && 
-                                     results[0].ToString()?.Contains("ERROR: No file selected!") == true;
+                var hasErrorMessage = results.Any(r => r.ToString()?.Contains("ERROR: No file selected!") == true);
 
                 return hasErrorMessage; // Should show error message
             }
