@@ -183,6 +183,17 @@ public class MissionPlanTests
             (tag.ExtensionTag.ShortTitle, tag.ExtensionTag.Edition, tag.ExtensionTag.Register, tag.ExtensionTag.SegmentNumber, tag.ExtensionTag.TagDS1001TextField));
         Assert.Equal("WII000001", tag.ControlTag.WaveformInstanceID);
         Assert.Equal("2026-01-12 00:00:00.000 GMT", tag.ControlTag.StartTimeFormatted);
+
+        // A template whose fields cannot be read gives no tag, rather than a zero one written as the key's.
+        using (var db = new KeyContext())
+        {
+            db.MIDSJTRSTagTemplates.Single(t => t.TemplateName == "AN/PRC-161 EKEK").ControlTagFieldsJson = "{";
+            db.SaveChanges();
+        }
+        var vm = NewViewModel();
+        var generate = typeof(MissionPlanViewModel).GetMethod("GenerateANPRC161TagFromTemplateAsync", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+        await Assert.ThrowsAnyAsync<System.Text.Json.JsonException>(() => (Task<byte[]>)generate.Invoke(vm,
+            new object?[] { "AN/PRC-161 EKEK", edition, segment, vm.MissionGroups.Single(), "AES", new DateTime(2026, 1, 12), null, null })!);
     }
 
     private sealed class Lines : IProgress<string>

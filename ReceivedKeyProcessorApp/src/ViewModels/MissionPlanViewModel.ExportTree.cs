@@ -110,7 +110,7 @@ public partial class MissionPlanViewModel : ObservableObject
             }
 
             // Null-forgiving operators assume both JSON columns deserialize to lists; a null
-            // result ends up in the catch above.
+            // result ends up in the catch below.
             var resolvedControlFields = _placeholderService.ResolvePlaceholders(controlFields!, context);
             var resolvedExtensionFields = _placeholderService.ResolvePlaceholders(extensionFields!, context);
 
@@ -132,9 +132,9 @@ public partial class MissionPlanViewModel : ObservableObject
         catch (Exception ex)
         {
             LogDebug($"[GenerateANPRC161TagFromTemplate] Error: {ex.Message}");
-            // Any exception, including JSON parse failures or a null field list, also returns the
-            // 103-byte zero buffer; the error only reaches the debug log.
-            return new byte[103];
+            // Any exception, including JSON parse failures or a null field list, is passed on, so
+            // the caller writes no file for the key.
+            throw;
         }
     }
 
