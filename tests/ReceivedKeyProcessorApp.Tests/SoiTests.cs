@@ -188,7 +188,7 @@ public class SoiTests
     }
 
     [Fact]
-    public void HopsetGeneratedFromAFrequencyResourceDecodesToItsLockouts()
+    public async Task HopsetGeneratedFromAFrequencyResourceDecodesToItsLockouts()
     {
         var resource = FrequencyResourceService.Parse("M30.000-M45.000, M50.000-M60.000, M70.000");
         Assert.True(resource.Ok, resource.Error);
@@ -210,6 +210,31 @@ public class SoiTests
             var set = SincgarsHopsetCodec.CanonicalCommonSet(slot);
             Assert.Equal(set[15], RbecsCrc8.ChecksumBlock(set, 0, 15));
         }
+
+        // A window given by its first channel alone runs to the band end.
+        var window = SincgarsHopsetCodec.DecodeSet(SincgarsHopsetGeneration.Generate(new HopsetGenerationInput
+        {
+            Channels = resource.Channels, NetId = 613, ResourceName = "RES1", WindowFirst = 1000,
+        }).NetSet, true);
+        Assert.Equal((1000, 2319), (window.WindowFirst, window.WindowLast));
+
+        // On the page: three hopsets of a resource named with an underscore, the first removed, one more.
+        using var _ = new TestDatabase();
+        var page = NewSoiPage();
+        page.FrequencyResources.Add(new FrequencyResourceRow { Name = "RES_A", FrequencyText = "M30.000-M45.000" });
+        await page.SaveFrequencyResourcesToDatabaseCommand.ExecuteAsync(null);
+        page.HopsetResourceName = "RES_A";
+        for (int i = 0; i < 3; i++)
+            await page.GenerateHopsetCommand.ExecuteAsync(null);
+        page.RemoveHopsetCommand.Execute(page.Hopsets[0]);
+        await page.GenerateHopsetCommand.ExecuteAsync(null);
+        await page.SaveHopsetsToDatabaseCommand.ExecuteAsync(null);
+
+        using var db = new Infrastructure.Data.KeyContext();
+        Assert.Equal(3, page.Hopsets.Select(h => h.Name).Distinct().Count());
+        Assert.Equal(page.Hopsets.Select(h => h.Name).Order(), db.SoiHopsetDefinitions.Select(h => h.Name).AsEnumerable().Order());
+        int resourceId = db.SoiFrequencyResources.Single().FrequencyResourceId;
+        Assert.All(db.SoiHopsetDefinitions, h => Assert.Equal(resourceId, h.FrequencyResourceId));
     }
 
     [Fact]

@@ -443,9 +443,11 @@ namespace ReceivedKeyProcessorApp.ViewModels
                 var result = SincgarsHopsetGeneration.Generate(input);
                 // Example name: "RES1_NetDefL7_03", built from the resource name, the enum name
                 // and the one-based position, zero-padded to two digits. After a removal the
-                // position can repeat, and the line below then replaces the pending data stored
-                // under that name.
-                var name = $"{resource.Name.Trim()}_{target}_{Hopsets.Count + 1:D2}";
+                // position can repeat, so it is moved on past any name a row already has.
+                var position = Hopsets.Count + 1;
+                var name = $"{resource.Name.Trim()}_{target}_{position:D2}";
+                while (Hopsets.Any(h => h.Name == name))
+                    name = $"{resource.Name.Trim()}_{target}_{++position:D2}";
                 // The generated cells are kept only in this dictionary, keyed by row name.
                 // SaveHopsetsToDatabaseAsync refuses any row that has no entry here.
                 _pendingHopsets[name] = result;
@@ -642,10 +644,9 @@ namespace ReceivedKeyProcessorApp.ViewModels
         /// <summary>Resolve a hopset's FrequencyResourceId by matching the shared name prefix.</summary>
         private async Task<int> ResolveFrequencyResourceIdAsync(string hopsetName)
         {
-            // Takes the text before the first underscore, matching the name format built in
-            // GenerateHopsetAsync. A resource name that itself contains '_' is cut at that
-            // underscore.
-            var resourceName = hopsetName.Split('_')[0];
+            // Drops the last two '_' parts (target and position) of the name format built in
+            // GenerateHopsetAsync, so a resource name that itself contains '_' is kept whole.
+            var resourceName = string.Join('_', hopsetName.Split('_').SkipLast(2));
             var match = await _frequencyResourceService.FindByNameAsync(resourceName);
             return match?.Id ?? 0;
         }

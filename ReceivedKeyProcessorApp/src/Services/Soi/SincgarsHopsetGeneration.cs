@@ -426,7 +426,9 @@ public static class SincgarsHopsetGeneration
 		set[1] = (byte)(netId & 0xFF);
 		if (windowFirst >= 0)
 		{
-			// Arbitrary frequency block: 12-bit first and last channels packed into bytes 3-5.
+			// Arbitrary frequency block: 12-bit first and last channels packed into bytes 3-5. With
+			// no last channel the block runs to the band end, as for the lockouts.
+			windowLast = windowLast >= 0 ? windowLast : MaxChannels - 1;
 			set[3] = (byte)(windowFirst & 0xFF);
 			// Byte 4 packs the top nibble of the first channel with the low nibble of the last;
 			// e.g. first 300, last 1000 give bytes 0x2C, 0x81, 0x3E.
