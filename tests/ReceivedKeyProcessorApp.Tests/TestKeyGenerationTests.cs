@@ -32,6 +32,10 @@ public class TestKeyGenerationTests
         Assert.Equal("2026-01-10", segments[0].SegmentEffectiveDate);
         Assert.All(segments.Skip(1).Zip(segments), p =>
             Assert.Equal(DateTime.Parse(p.Second.SegmentExpirationDate!).AddDays(1), DateTime.Parse(p.First.SegmentEffectiveDate!)));
+        // Dating the short title's segments again keeps each edition in its own period.
+        var dates = segments.Select(s => (s.SegmentEffectiveDate, s.SegmentExpirationDate)).ToList();
+        new SegmentDatingService().UpdateAllSegmentDates(shortTitles.Single());
+        Assert.Equal(dates, segments.Select(s => (s.SegmentEffectiveDate, s.SegmentExpirationDate)));
 
         var keys = segments.Select(s => s.EncryptedKey).ToList();
         Assert.All(keys, k => Assert.Equal(32, Convert.FromBase64String(k).Length));

@@ -28,8 +28,7 @@ namespace ReceivedKeyProcessorApp.Services
             // Segments are dated by their Number value, not by their position in the list. Gaps or
             // duplicate numbers carry straight into the dates, and duplicates get identical dates.
             var segments = edition.Segment.OrderBy(s => s.Number).ToList();
-            // An explicit start date wins over the edition's own EffectiveDate. This lets
-            // UpdateAllSegmentDates give every edition the first edition's start date.
+            // An explicit start date wins over the edition's own EffectiveDate.
             var effectiveDate = supersessionStartDate ?? ParseDate(edition.EffectiveDate);
             var supersessionEndDate = ParseDate(edition.SupersessionDate);
             var cryptoPeriodDays = GetCryptoPeriodDays(edition.CryptoDuration, edition.CryptoUnits);
@@ -239,9 +238,9 @@ namespace ReceivedKeyProcessorApp.Services
             // Update dates sequentially for each edition using the correct calculation
             foreach (var edition in editions)
             {
-                // Every edition gets the first edition's start date, and previousEdition is passed
-                // as null, so later editions are not shifted after earlier ones.
-                CalculateSegmentDates(edition, null, firstEditionStartDate);
+                // Each edition starts on its own effective date, so its period follows the earlier
+                // ones; one without a date takes the first edition's start date.
+                CalculateSegmentDates(edition, null, ParseDate(edition.EffectiveDate) ?? firstEditionStartDate);
             }
         }
         
