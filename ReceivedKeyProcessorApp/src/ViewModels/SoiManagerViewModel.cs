@@ -444,10 +444,10 @@ namespace ReceivedKeyProcessorApp.ViewModels
                 // Example name: "RES1_NetDefL7_03", built from the resource name, the enum name
                 // and the one-based position, zero-padded to two digits. After a removal the
                 // position can repeat, so it is moved on past any name a row already has.
-                var position = Hopsets.Count + 1;
-                var name = $"{resource.Name.Trim()}_{target}_{position:D2}";
-                while (Hopsets.Any(h => h.Name == name))
-                    name = $"{resource.Name.Trim()}_{target}_{++position:D2}";
+                var position = Hopsets.Count;
+                string name;
+                do name = $"{resource.Name.Trim()}_{target}_{++position:D2}";
+                while (Hopsets.Any(h => h.Name == name));
                 // The generated cells are kept only in this dictionary, keyed by row name.
                 // SaveHopsetsToDatabaseAsync refuses any row that has no entry here.
                 _pendingHopsets[name] = result;
